@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ChallengeButtonUI : ButtonUI
+{
+    public GameObject starObj;
+
+    public void ShowStarObj(bool show)
+    {
+        starObj.SetActive(show);
+    }
+}

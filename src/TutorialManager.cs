@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+public class TutorialManager
+{
+    public static readonly int StepDragStageIdx = 0;
+    public static readonly int StepCamearStageIdx = 1;
+}
