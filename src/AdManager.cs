@@ -6,8 +6,8 @@
 using System;
 using UnityEngine;
 
-public class AdManager : MonoBehaviour {
-    public static AdManager Instance;
+public class GameAdManager : MonoBehaviour {
+    public static GameAdManager Instance;
 
     private static readonly float ScorePerTime = 1;
     private static readonly float ScorePerStage = 60;
@@ -58,6 +58,30 @@ public class AdManager : MonoBehaviour {
 
             SoldeFen.AdMob.Instance.ShowInterstitial();
         }
+    }
+
+    // Plays a rewarded video; the reward runs from GameManager.Update once the video was watched.
+    // Ad-free players get the reward without a video where skipWhenAdFree is set.
+    public void ShowAdVideo(string toastKey, string gameAnalyticsKey, string googleAction, string googleLabel,
+        string firebaseEvent, GameManager.voidDelNoArg onRewarded, bool skipWhenAdFree) {
+        if(skipWhenAdFree && GameIAPManager.IsAdFree) {
+            GameManager.Instance.AdSuccessActions.Add(onRewarded);
+            return;
+        }
+
+        AnalyticsManager.Instance.AdVideoEvent(toastKey, gameAnalyticsKey, googleAction, googleLabel, firebaseEvent);
+
+        if(!SoldeFen.AdMob.Instance.IsVideoLoaded) {
+            SoldeFen.AdMob.Instance.LoadVideo();
+            return;
+        }
+
+        SoldeFen.AdMob.Instance.ShowVideo(delegate (bool success) {
+            if(success) {
+                AnalyticsManager.Instance.AdVideoSuccessEvent(toastKey, gameAnalyticsKey);
+                GameManager.Instance.AdSuccessActions.Add(onRewarded);
+            }
+        });
     }
 	
 }

@@ -1811,7 +1811,7 @@ public class GamePlayer : MonoBehaviour
             }
             else
             {
-                GameAdManager.Instance.ClearStage();
+                GameAdManager.Instance.ClearStage(false);
             }
         }
 
@@ -1883,7 +1883,7 @@ public class GamePlayer : MonoBehaviour
                     if (save)
                     {
                         string filename = string.Format(RushHourHelper.DailyGifFilenameFormat, StageInfo.dateStr);
-                        GifManager.Instance.SaveRecord(filename, true, fullScreen: true);
+                        GifManager.Instance.SaveRecord(filename, true, lazy: true);
                     }
                 }
 
@@ -1892,7 +1892,7 @@ public class GamePlayer : MonoBehaviour
             }
             else if (ARManager.Instance.IsOnAR && GifManager.IsOn)
             {
-                GifManager.Instance.SaveRecord(RushHourHelper.ARGifFilenameName, false, fullScreen: true);
+                GifManager.Instance.SaveRecord(RushHourHelper.ARGifFilenameName, false, lazy: true);
                 this.MainUI.ShowResult(StageInfo, fromStar, moveCount);
             }
             else

@@ -438,23 +438,23 @@ public class SelectPuzzleUI : MonoBehaviour
 
             for (int j = 0; j < StageManager.StageInRow; j++)
             {
-                int index = i * StageManager.StageInRow + j;
-                if (index >= stageSet.stages.Count)
+                int idx = i * StageManager.StageInRow + j;
+                if (idx >= stageSet.stages.Count)
                 {
                     row.stageItems[j].gameObject.SetActive(false);
                     continue;
                 }
                 if (rowShow)
                 {
-                    row.stageItems[j].Init(mode == GameMode.Challenge, index, stageSet, stageSet.stages[index]);
+                    row.stageItems[j].Init(mode == GameMode.Challenge, idx, stageSet, stageSet.stages[idx]);
                 }
                 else
                 {
-                    row.stageItems[j].InitAd(index);
+                    row.stageItems[j].InitAd(idx);
                 }
                 stageButtons.Add(row.stageItems[j]);
 
-                if (isTuto && index == 0 && stageSet.shownName == "THE EARTH")
+                if (isTuto && idx == 0 && stageSet.shownName == "THE EARTH")
                 {
                     row.stageItems[j].PlayShineAnim();
                 }

@@ -278,7 +278,7 @@ public class StageSolver
             else if (solutionHash2.ContainsKey(finishInSolution))
             {
                 Int3 infoIdx = solutionHash2[finishInSolution];
-                List<Move> soulution = asset.otherStates[infoIdx.i].solution;
+                List<Move> soulution = asset.otherStates[infoIdx.x].solution;
                 for (int i = infoIdx.y; i < soulution.Count; ++i)
                 {
                     result.solution.Add(soulution[i]);

@@ -25,6 +25,7 @@ public class TimeManager : MonoBehaviour
     private System.TimeSpan DiffTime;
     private static readonly float syncOverSeconds = 180f;
     private static readonly float serverAndSystemDiffMaxHour = 24f;
+    public static string timeURL = "https://www.google.com/robots.txt";
 
     public bool IsSync { get; private set; }
     private bool SyncNow { get; set; }
@@ -149,7 +150,7 @@ public class TimeManager : MonoBehaviour
     {
         SyncNow = true;
 
-        string url = "https://www.google.com/robots.txt";
+        string url = timeURL;
         WWW www = new WWW(url);
         yield return www;
 

@@ -1,0 +1,8 @@
+// Kinds of line for LineConfig.
+public enum BlockConfig
+{
+    ONE,
+    TWO,
+    THREE,
+    GOAL,
+}

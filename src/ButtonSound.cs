@@ -1,0 +1,5 @@
+public enum ButtonSound
+{
+    OK,
+    Cancel,
+}

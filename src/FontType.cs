@@ -1,0 +1,6 @@
+public enum FontType
+{
+    DEFAULT,
+    Basic,
+    Bold,
+}

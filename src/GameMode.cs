@@ -1,0 +1,8 @@
+public enum GameMode
+{
+    Tutorial,
+    None = Tutorial,
+    Basic,
+    Challenge,
+    Daily,
+}

@@ -1,0 +1,6 @@
+public enum OutlineOverride
+{
+    None,
+    Show,
+    Hide,
+}

@@ -1,0 +1,10 @@
+using System;
+
+// The store's receipt JSON (read with JsonUtility in StoreListenerIOS.ProcessPurchase).
+[Serializable]
+public class PurchaseReceipt
+{
+    public string Store;
+    public string TransactionID;
+    public string Payload;
+}

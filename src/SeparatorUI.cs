@@ -1,0 +1,4 @@
+// The line between the title bar and the screen below it.
+public class SeparatorUI : BaseUI
+{
+}

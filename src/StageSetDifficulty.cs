@@ -1,0 +1,8 @@
+public enum StageSetDifficulty
+{
+    Easy,
+    Normal,
+    Hard,
+    Expert,
+    Master,
+}

@@ -1,0 +1,7 @@
+using System;
+
+// Request body of UserController.IAP.
+[Serializable]
+public class pIAP
+{
+}

@@ -1,0 +1,248 @@
+// Part of the plain Unity engine stand-in for this project's host: audio, rendering,
+// materials, textures, meshes, particles, rigidbodies and animation clips. These only hold
+// values or do nothing; nothing is drawn or played.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGB24, RGBA32, ARGB32 }
+    public enum RenderTextureFormat { ARGB32, Depth, Default }
+    public enum ForceMode { Force, Impulse, VelocityChange, Acceleration }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public int anisoLevel { get; set; }
+        public FilterMode filterMode { get; set; }
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        Color[] pixels;
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color[Math.Max(0, width * height)];
+        }
+        public Color GetPixel(int x, int y)
+        {
+            if (width <= 0 || height <= 0) return Color.clear;
+            x = Mathf.Clamp(x, 0, width - 1);
+            y = Mathf.Clamp(y, 0, height - 1);
+            return pixels[y * width + x];
+        }
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
+        }
+        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
+        public void Apply() { }
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        public byte[] EncodeToPNG() { return new byte[0]; }
+    }
+
+    public class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
+        public static RenderTexture active { get; set; }
+        public bool Create() { return true; }
+        public void Release() { }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; set; }
+        public Rect rect { get; set; }
+    }
+
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name) { return new Shader { name = name }; }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        public Material() { }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source)
+        {
+            name = source.name;
+            shader = source.shader;
+            foreach (var p in source.properties) properties[p.Key] = p.Value;
+        }
+        public Shader shader { get; set; }
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Color GetColor(string name) { return properties.TryGetValue(name, out object v) ? (Color)v : Color.white; }
+        public void SetColor(string name, Color value) { properties[name] = value; }
+        public float GetFloat(string name) { return properties.TryGetValue(name, out object v) ? (float)v : 0f; }
+        public void SetFloat(string name, float value) { properties[name] = value; }
+        public Texture GetTexture(string name) { return properties.TryGetValue(name, out object v) ? (Texture)v : null; }
+        public void SetTexture(string name, Texture value) { properties[name] = value; }
+    }
+
+    public static class Graphics
+    {
+        public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+    }
+
+    public sealed class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; }
+        public Vector3[] normals { get; set; }
+        public Vector2[] uv { get; set; }
+        public int[] triangles { get; set; }
+        public Color[] colors { get; set; }
+        public void RecalculateBounds() { }
+        public void RecalculateNormals() { }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh mesh { get; set; }
+        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+    }
+
+    public class Renderer : Component
+    {
+        Material shared, instance;
+        public bool enabled { get; set; } = true;
+        public Material sharedMaterial { get { return instance ?? shared; } set { shared = value; instance = null; } }
+        // As in Unity, reading material gives this renderer its own copy of the shared one.
+        public Material material
+        {
+            get
+            {
+                if (instance == null) instance = shared != null ? new Material(shared) { name = shared.name + " (Instance)" } : new Material();
+                return instance;
+            }
+            set { shared = value; instance = value; }
+        }
+        public bool receiveShadows { get; set; } = true;
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class Canvas : Behaviour
+    {
+        public float planeDistance { get; set; } = 100f;
+        public Camera worldCamera { get; set; }
+    }
+
+    public sealed class AudioClip : Object
+    {
+        public float length { get; set; }
+        public static AudioClip Create(string name, float length) { return new AudioClip { name = name, length = length }; }
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool isPlaying { get { return false; } }
+        public bool loop { get; set; }
+        public float pitch { get; set; } = 1f;
+        public float volume { get; set; } = 1f;
+        public float time { get; set; }
+        public bool mute { get; set; }
+        public void Play() { }
+        public void Stop() { }
+        public void Pause() { }
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+    }
+
+    public sealed class ParticleSystem : Component
+    {
+        public bool isPlaying { get { return false; } }
+        public void Play() { }
+        public void Stop() { }
+    }
+
+    public class Rigidbody : Component
+    {
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public float drag { get; set; }
+        public Vector3 velocity { get; set; }
+        public void AddForce(Vector3 force, ForceMode mode) { }
+        public void AddTorque(Vector3 torque, ForceMode mode) { }
+    }
+
+    [Serializable]
+    public class Gradient
+    {
+        public Color Evaluate(float time) { return Color.white; }
+    }
+
+    public sealed class AnimationClip : Object
+    {
+        public float length { get; set; }
+    }
+
+    public sealed class AnimationState
+    {
+        public string name { get; internal set; }
+        public float length { get; set; }
+        public float speed { get; set; } = 1f;
+        public float time { get; set; }
+        public float normalizedTime { get; set; }
+        public bool enabled { get; set; }
+        public float weight { get; set; }
+        public AnimationClip clip { get; internal set; }
+    }
+
+    // Holds its named states; playing does nothing and nothing is ever playing.
+    public sealed class Animation : Behaviour, IEnumerable
+    {
+        readonly List<AnimationState> states = new List<AnimationState>();
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public bool isPlaying { get { return false; } }
+
+        public AnimationState this[string name]
+        {
+            get
+            {
+                AnimationState s = states.Find(x => x.name == name);
+                if (s == null) { s = new AnimationState { name = name }; states.Add(s); }
+                return s;
+            }
+        }
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            AnimationState s = this[newName];
+            s.clip = clip;
+            s.length = clip != null ? clip.length : 0f;
+        }
+        public int GetClipCount() { return states.Count; }
+        public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
+        public bool IsPlaying(string name) { return false; }
+        public bool Play() { return true; }
+        public bool Play(string animation) { this[animation].time = 0; return true; }
+        public void Stop() { }
+        public void Stop(string name) { }
+        public void Sample() { }
+        public void Rewind() { }
+    }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) { }
+        public T Call<T>(string methodName, params object[] args) { return default(T); }
+        public void Call(string methodName, params object[] args) { }
+        public void Dispose() { }
+    }
+}

@@ -1,0 +1,13 @@
+// Part of the plain Unity engine stand-in for this project's host: UnityEngine.XR.
+// It renders nothing; the AR background renderer only holds its values.
+namespace UnityEngine.XR
+{
+    public enum ARRenderMode { StandardBackground, MaterialAsBackground }
+
+    public class ARBackgroundRenderer
+    {
+        public Material backgroundMaterial { get; set; }
+        public Camera camera { get; set; }
+        public ARRenderMode mode { get; set; }
+    }
+}
