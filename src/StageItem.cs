@@ -57,7 +57,7 @@ public class StageItem : MonoBehaviour
     private void SetItem(int stageIdx, bool locked, bool clear, int star)
     {
         idx = stageIdx;
-        gameObject.name = string.Format("Stage {0}", stageIdx + 1);
+        gameObject.name = "Stage" + (stageIdx + 1);
         gameObject.SetActive(true);
         numberText.text = (stageIdx + 1).ToString();
 

@@ -1,8 +1,8 @@
 using UnityEngine;
 using TMPro;
 
-// The tutorial's overlays: "drag a block" on the first tutorial stage and "turn the board" on
-// the second, which blocks the blocks until the board has been turned.
+// The tutorial's hints: "drag a block" on the first tutorial stage and "turn the board" on the
+// second, shown until the board has been turned.
 public class TutorialUI : MonoBehaviour
 {
     private static readonly string StepDragStrKey = "TUTORIAL_DRAG";

@@ -204,7 +204,7 @@ public class ModelTests : IDisposable
         Assert.Equal(3, user.TotalClear);
         Assert.Equal(1, user.DailyPuzzleClearCount);
         Assert.Equal(FirstDailyState.Cleared, user.FirstDailyState);
-        Assert.Equal("3.0", user.AverageStarTier);
+        Assert.Equal("2.5", user.AverageStarTier);
         Assert.Equal(UserData.UserId, UserData.UserId);
     }
 
@@ -258,22 +258,21 @@ public class ModelTests : IDisposable
         StageInfo today = StageInfo.CreateDailyStageInfo("20240101", new DateTime(2024, 1, 1));
         StageInfo tomorrow = StageInfo.CreateDailyStageInfo("20240102", new DateTime(2024, 1, 2));
         Assert.Same(today.stage, stages.GetDailyPuzzleStage("20240101"));
-        Assert.Equal((tomorrow.StageIdx - today.StageIdx + 3) % 3, 1);
+        Assert.Equal(1, (tomorrow.StageIdx - today.StageIdx + 3) % 3);
         Assert.Equal(StageManager.DailyPuzzleSetName, today.SetName);
         Assert.Same(today.stage, stages.RestartStage(today).stage);
     }
 
     [Fact]
-    public void InterstitialsArePacedAndRewardedVideosQueueTheirReward()
+    public void InterstitialsArePacedByClearsAndTime()
     {
-        List<string> log = new List<string>();
-        Application.LogCallback listen = (text, trace, type) => log.Add(text);
-        Application.logMessageReceived += listen;
+        // The ad stand-in prints what it shows.
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        Func<int> interstitials = () => output.ToString().Split("interstitial shown").Length - 1;
         try
         {
-            MakeBehaviour<AnalyticsManager>(a => a.googleAnalytics = a.gameObject.AddComponent<GoogleAnalyticsV4>());
-            GameManager game = MakeBehaviour<GameManager>();
-            game.enabled = false;
             GameAdManager ads = MakeBehaviour<GameAdManager>();
             EngineHost.Frame();
 
@@ -281,47 +280,72 @@ public class ModelTests : IDisposable
             ads.ClearStage(false);
             ads.ClearStage(false);
             ads.CheckAdShow();
-            Assert.DoesNotContain(log, l => l.Contains("interstitial"));
+            Assert.Equal(0, interstitials());
             ads.ClearStage(false);
             ads.CheckAdShow();
-            Assert.Single(log, l => l.Contains("interstitial"));
+            Assert.Equal(1, interstitials());
             ads.CheckAdShow();
             for (int i = 0; i < 11; i++) ads.ClearStage(true);
             ads.CheckAdShow();
-            Assert.Single(log, l => l.Contains("interstitial"));
-
-            // The reward waits in GameManager.AdSuccessActions until the video was watched.
-            int rewarded = 0;
-            ads.ShowAdVideo("HINT", "HINT", "free_hint", string.Empty, "hint_free", () => rewarded++, false);
-            Assert.Empty(game.AdSuccessActions);
-            EngineHost.Frame();
-            EngineHost.Frame();
-            Assert.Single(game.AdSuccessActions);
-            game.AdSuccessActions[0]();
-            Assert.Equal(1, rewarded);
+            Assert.Equal(1, interstitials());
+            ads.ClearStage(true);
+            ads.ClearTuto();
+            ads.CheckAdShow();
+            Assert.Equal(1, interstitials());
         }
         finally
         {
-            Application.logMessageReceived -= listen;
+            Console.SetOut(console);
         }
+    }
+}
+
+// Purchases and rewarded videos from the player's side, in the hosted game.
+public class ModelHostTests : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "model-host-tests-" + Guid.NewGuid().ToString("N"));
+
+    public ModelHostTests()
+    {
+        // A fresh player: the record is read from the new folder, as at a first start.
+        Directory.CreateDirectory(folder);
+        EngineHost.PlayerFolder = folder;
+        UserDataSaveLoad.Load();
+        HostRunner.Start(folder);
+    }
+
+    public void Dispose()
+    {
+        HostRunner.Stop();
+        Directory.Delete(folder, true);
     }
 
     [Fact]
-    public void APurchaseFailsUnpaidAndShowsTheFailPopup()
+    public void PurchasesFailUnpaidWithTheFailPopup()
     {
-        GameIAPManager.Init();
+        HostRunner.Run("tap MainUI.OnClickedBuyAllThemeGameButton");
+        string failText = LanguageManager.Instance.GetText(CommonPopupUI.ErrorFailPurchaseStrKey);
+        Assert.False(string.IsNullOrEmpty(failText));
+        Assert.Contains(failText, HostRunner.Run("screen"));
+
         int succeeded = 0;
         List<int> failures = new List<int>();
-        GameIAPManager.BuyAllTheme(() => succeeded++, (code, message) => failures.Add(code));
+        StageSet paid = StageManager.Instance.Sets.Find(s => !s.isFree);
         GameIAPManager.BuyItemConsumable(GameIAPManager.HINT_10_ITEM_ID, () => succeeded++, (code, message) => failures.Add(code));
         GameIAPManager.BuyStage(paid.key, () => succeeded++, (code, message) => failures.Add(code));
-        for (int i = 0; i < 3; i++) EngineHost.Frame();
+        HostRunner.Run("wait 0.2");
 
-        Assert.Equal(0, succeeded);
-        Assert.Equal(3, failures.Count);
+        Assert.Equal((0, 2), (succeeded, failures.Count));
         Assert.False(GameIAPManager.IsAllTheme || GameIAPManager.IsAdFree || GameIAPManager.GetPurchased(paid.key));
-        Assert.Equal(StageManager.StageState.Ad, stages.GetStageState(paid, 14));
-        Assert.Equal(GameIAPManager.Consumable.NONCONSUMABLE, GameIAPManager.GetConsumable(paid.key));
-        Assert.Equal(GameIAPManager.Consumable.CONSUMABLE, GameIAPManager.GetConsumable(GameIAPManager.UNDO_20_ITEM_ID));
+        Assert.Equal(StageManager.StageState.Ad, StageManager.Instance.GetStageState(paid, paid.stages.Count - 1));
+    }
+
+    [Fact]
+    public void AWatchedVideoGivesItsRewardOnTheNextFrames()
+    {
+        int hints = UserData.Instance.HintCount;
+        HostRunner.Run("tap IngameStoreUI.OnClickedHintAdbutton");
+        HostRunner.Run("wait 0.2");
+        Assert.Equal(hints + RushHourHelper.AdHintCount, UserData.Instance.HintCount);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Google ARCore SDK (GoogleARCore), written from how the game calls it, and for
-// the AR surface-scan ProgressIndicatorManager that comes with it. The device offers AR; while an
+// ProgressIndicatorManager, the AR surface-scan indicator. The device offers AR; while an
 // ARCoreSession component is enabled the session runs: the point cloud grows with game time and,
 // after one second, one horizontal plane at y=0 is tracked. Frame.Raycast hits that plane under
 // the screen point. Nothing is drawn.

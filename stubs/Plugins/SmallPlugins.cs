@@ -1,9 +1,9 @@
-// Smallest forms that compile, written from how the game calls them, for plugins whose work is
-// only drawn or only imported: UiEffect.GradientColor (holds its colours, draws nothing), UIBlur
-// (nothing to re-render), GSheetData<T>/GSheetDataEntry (the sheet importer's asset base: a list of
-// entries that JsonUtility fills), EasyAlphabetArabic (CorrectString returns its input: no shaping),
-// and placeholders for the namespaces the game only imports (LoginBonus.Home.Daily,
-// GoogleMobileAds.Common, GoogleARCore.Examples.ObjectManipulation).
+// Stand-ins, in the smallest form that compiles, written from how the game calls them, for plugins
+// whose work is only drawn or only imported: UiEffect.GradientColor (holds its colours, draws
+// nothing), UIBlur (nothing to re-render), GSheetData<T>/GSheetDataEntry (the sheet importer's asset
+// base: a list of entries that JsonUtility fills), EasyAlphabetArabic (CorrectString returns its
+// input: no shaping), and placeholders for the namespaces the game only imports
+// (LoginBonus.Home.Daily, GoogleMobileAds.Common, GoogleARCore.Examples.ObjectManipulation).
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -24,7 +24,7 @@ namespace Toast.IAP
 
     public static class InAppPurchase
     {
-        public const int StoreUnavailableCode = 1;
+        private const int StoreUnavailableCode = 1;
 
         public static void Init() { }
 

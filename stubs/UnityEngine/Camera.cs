@@ -27,9 +27,6 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
-        public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
         public Matrix4x4 projectionMatrix
         {
@@ -63,16 +60,6 @@ namespace UnityEngine
         {
             Vector3 v = WorldToViewportPoint(position);
             return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
-        }
-        public Vector3 ViewportToWorldPoint(Vector3 pos)
-        {
-            float t = TanHalf;
-            var local = new Vector3((pos.x * 2 - 1) * t * aspect * pos.z, (pos.y * 2 - 1) * t * pos.z, pos.z);
-            return transform.position + transform.rotation * local;
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 pos)
-        {
-            return ViewportToWorldPoint(new Vector3(pos.x / Screen.width, pos.y / Screen.height, pos.z));
         }
     }
 
@@ -159,7 +146,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
         public static int NameToLayer(string layerName) { return System.Array.IndexOf(names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

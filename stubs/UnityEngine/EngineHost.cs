@@ -18,7 +18,7 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static readonly Dictionary<string, MethodInfo> messageCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static int silent;
         static bool inEndOfFrame;
         static string pendingScene;
@@ -46,6 +46,19 @@ namespace UnityEngine
         public static void PressKey(KeyCode key) { keysDown.Add(key); }
 
         public static IEnumerable<GameObject> AllObjects() { return objects.ToArray(); }
+
+        // Takes a built object tree out of the scene to serve as a prefab asset: it gets no
+        // messages, is not found, survives scene loads, and Instantiate gives live copies of it.
+        public static void MakePrefab(GameObject root)
+        {
+            root.transform.AttachTo(null);
+            foreach (GameObject go in root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject))
+            {
+                go.isAsset = true;
+                objects.Remove(go);
+                behaviours.RemoveAll(b => b.gameObject == (object)go);
+            }
+        }
 
         // ---- scenes
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
@@ -140,14 +153,14 @@ namespace UnityEngine
         internal static void BeginSilent() { silent++; }
         internal static void EndSilent() { silent--; }
 
-        internal static MethodInfo FindMessage(Type type, string name)
+        static MethodInfo FindMessage(Type type, string name, int parameters)
         {
-            string key = type.FullName + ":" + name;
+            var key = (type, name + parameters);
             if (messageCache.TryGetValue(key, out MethodInfo cached)) return cached;
             MethodInfo found = null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object) && found == null; t = t.BaseType)
                 found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(m => m.Name == name && m.GetParameters().Length <= 1);
+                    .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameters);
             messageCache[key] = found;
             return found;
         }
@@ -164,12 +177,10 @@ namespace UnityEngine
 
         static void Invoke(MonoBehaviour mb, string name, object arg, bool withArg)
         {
-            MethodInfo m = FindMessage(mb.GetType(), name);
+            MethodInfo m = FindMessage(mb.GetType(), name, withArg ? 1 : 0);
             if (m == null) return;
-            int count = m.GetParameters().Length;
-            if (count == 1 && !withArg) return;
             object result;
-            try { result = m.Invoke(mb, count == 1 ? new[] { arg } : null); }
+            try { result = m.Invoke(mb, withArg ? new[] { arg } : null); }
             catch (TargetInvocationException e) { LogException(e.InnerException); return; }
             if (result is IEnumerator routine && !mb.destroyed && mb.gameObject.activeInHierarchy) StartCoroutine(mb, routine);
         }

@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
-        internal bool dontDestroy;
+        internal bool dontDestroy, isAsset;
         Transform transformValue;
 
         public GameObject() : this("New Game Object") { }
@@ -40,10 +40,9 @@ namespace UnityEngine
             {
                 for (Transform t = transformValue; t != null; t = t.parent)
                     if (!t.gameObject.activeSelfValue) return false;
-                return !destroyed;
+                return !destroyed && !isAsset;
             }
         }
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public void SetActive(bool value)
         {
@@ -116,22 +115,6 @@ namespace UnityEngine
             found.AddRange(t.gameObject.components.OfType<T>());
             foreach (Transform c in t.children.ToArray()) Collect(c, includeInactive, found);
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transformValue; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null && t.gameObject.activeInHierarchy) return c;
-            }
-            return default(T);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            foreach (Component c in components.ToArray())
-                if (c is MonoBehaviour mb) EngineHost.SendWithArgument(mb, methodName, value);
-        }
-
         public static GameObject Find(string name)
         {
             return EngineHost.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
@@ -154,9 +137,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-        public bool CompareTag(string tag) { return owner.tag == tag; }
-        public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
     }
 
     public class Behaviour : Component
@@ -173,7 +153,6 @@ namespace UnityEngine
                 if (this is MonoBehaviour mb) EngineHost.EnabledChanged(mb);
             }
         }
-        public bool isActiveAndEnabled { get { return enabledValue && owner != null && owner.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -189,25 +168,8 @@ namespace UnityEngine
             }
             return EngineHost.StartCoroutine(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = EngineHost.FindMessage(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) EngineHost.StopCoroutine(routine); }
         public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutine(this, routine); }
         public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-        IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            EngineHost.Send(this, methodName);
-        }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -19,7 +19,7 @@ namespace UnityEngine
                 var chain = new List<Type>();
                 for (Type t = objectType; t != null && t != typeof(object); t = t.BaseType) chain.Insert(0, t);
                 return chain.SelectMany(t => t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly && Serialized(f.FieldType))
+                    .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && Serialized(f.FieldType))
                     .Cast<MemberInfo>().ToList();
             }
 
@@ -28,7 +28,26 @@ namespace UnityEngine
                 JsonProperty p = base.CreateProperty(member, memberSerialization);
                 p.Readable = true;
                 p.Writable = true;
+                p.ValueProvider = new NoNulls(p.ValueProvider, ((FieldInfo)member).FieldType);
                 return p;
+            }
+        }
+
+        // Unity writes no nulls: a missing string, list, array or class is written empty.
+        sealed class NoNulls : IValueProvider
+        {
+            readonly IValueProvider inner;
+            readonly Type type;
+            public NoNulls(IValueProvider inner, Type type) { this.inner = inner; this.type = type; }
+            public void SetValue(object target, object value) { inner.SetValue(target, value); }
+            public object GetValue(object target)
+            {
+                object v = inner.GetValue(target);
+                if (v != null || type.IsValueType) return v;
+                if (type == typeof(string)) return "";
+                if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+                try { return Activator.CreateInstance(type, true); }
+                catch (MissingMethodException) { return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
             }
         }
 

@@ -37,7 +37,6 @@ namespace UnityEngine
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
         public override bool Equals(object other) { return ReferenceEquals(this, other); }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public int GetInstanceID() { return base.GetHashCode(); }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
@@ -66,7 +65,8 @@ namespace UnityEngine
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go == null) return;
-            go.transform.root.gameObject.dontDestroy = true;
+            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+            go.dontDestroy = true;
         }
 
         public static T FindObjectOfType<T>() where T : Object
@@ -90,9 +90,7 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go)) found.Add(go);
                 foreach (Component c in go.components)
                 {
-                    if (!type.IsInstanceOfType(c)) continue;
-                    if (c is Behaviour b && !b.enabled) continue;
-                    found.Add(c);
+                    if (type.IsInstanceOfType(c)) found.Add(c);
                 }
             }
             return found.ToArray();

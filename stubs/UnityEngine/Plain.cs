@@ -39,14 +39,8 @@ namespace UnityEngine
             y = Mathf.Clamp(y, 0, height - 1);
             return pixels[y * width + x];
         }
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
-        }
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void Apply() { }
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public byte[] EncodeToPNG() { return new byte[0]; }
     }
 
     public class RenderTexture : Texture
@@ -64,30 +58,19 @@ namespace UnityEngine
         public Rect rect { get; set; }
     }
 
-    public sealed class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
-    }
-
     public class Material : Object
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
         public Material() { }
-        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             name = source.name;
-            shader = source.shader;
             foreach (var p in source.properties) properties[p.Key] = p.Value;
         }
-        public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Color GetColor(string name) { return properties.TryGetValue(name, out object v) ? (Color)v : Color.white; }
         public void SetColor(string name, Color value) { properties[name] = value; }
-        public float GetFloat(string name) { return properties.TryGetValue(name, out object v) ? (float)v : 0f; }
         public void SetFloat(string name, float value) { properties[name] = value; }
-        public Texture GetTexture(string name) { return properties.TryGetValue(name, out object v) ? (Texture)v : null; }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
     }
 
@@ -105,13 +88,11 @@ namespace UnityEngine
         public int[] triangles { get; set; }
         public Color[] colors { get; set; }
         public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
 
     public sealed class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public class Renderer : Component
@@ -139,7 +120,6 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public float planeDistance { get; set; } = 100f;
-        public Camera worldCamera { get; set; }
     }
 
     public sealed class AudioClip : Object
@@ -156,12 +136,8 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public float volume { get; set; } = 1f;
         public float time { get; set; }
-        public bool mute { get; set; }
         public void Play() { }
         public void Stop() { }
-        public void Pause() { }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public sealed class ParticleSystem : Component
@@ -176,7 +152,6 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public float drag { get; set; }
-        public Vector3 velocity { get; set; }
         public void AddForce(Vector3 force, ForceMode mode) { }
         public void AddTorque(Vector3 torque, ForceMode mode) { }
     }
@@ -192,24 +167,21 @@ namespace UnityEngine
         public float length { get; set; }
     }
 
+    [Serializable]
     public sealed class AnimationState
     {
         public string name { get; internal set; }
         public float length { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }
-        public float normalizedTime { get; set; }
-        public bool enabled { get; set; }
-        public float weight { get; set; }
         public AnimationClip clip { get; internal set; }
     }
 
     // Holds its named states; playing does nothing and nothing is ever playing.
     public sealed class Animation : Behaviour, IEnumerable
     {
-        readonly List<AnimationState> states = new List<AnimationState>();
+        List<AnimationState> states = new List<AnimationState>();
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public bool isPlaying { get { return false; } }
 
         public AnimationState this[string name]
@@ -227,15 +199,13 @@ namespace UnityEngine
             s.clip = clip;
             s.length = clip != null ? clip.length : 0f;
         }
-        public int GetClipCount() { return states.Count; }
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
         public bool IsPlaying(string name) { return false; }
         public bool Play() { return true; }
-        public bool Play(string animation) { this[animation].time = 0; return true; }
+        public bool Play(string animation) { return states.Exists(x => x.name == animation); }
         public void Stop() { }
         public void Stop(string name) { }
         public void Sample() { }
-        public void Rewind() { }
     }
 
     public class AndroidJavaObject : IDisposable

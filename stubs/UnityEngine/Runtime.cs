@@ -12,9 +12,7 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get { return (float)timeValue; } }
-        public static float unscaledTime { get { return (float)realValue; } }
         public static float realtimeSinceStartup { get { return (float)realValue; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float frame)
@@ -34,13 +32,10 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     // The desktop player: a mouse and keys, no touches.
@@ -57,7 +52,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return EngineHost.keysDown.Contains(key); }
         public static int touchCount { get { return 0; } }
         public static Touch[] touches { get { return new Touch[0]; } }
-        public static Touch GetTouch(int index) { return touches[index]; }
     }
 
     public static class Screen
@@ -87,11 +81,7 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static string version { get { return "1.24.5"; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static string persistentDataPath { get { return EngineHost.PlayerFolder; } }
-        public static string temporaryCachePath { get { return EngineHost.PlayerFolder; } }
-        public static int targetFrameRate { get; set; } = 30;
         public static void Quit() { EngineHost.QuitRequested = true; }
         public static void OpenURL(string url) { Console.WriteLine("[url] " + url); }
     }
@@ -99,17 +89,13 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceModel { get { return "Desktop"; } }
-        public static string deviceUniqueIdentifier { get { return "host-player"; } }
     }
 
     public static class QualitySettings
     {
         public static int level { get; private set; }
         public static void SetQualityLevel(int index) { level = index; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = index; }
     }
-
-    public enum LogType { Error, Assert, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -120,12 +106,10 @@ namespace UnityEngine
         }
         public static void Log(object message) { Write("[log] ", message); }
         public static void Log(object message, Object context) { Write("[log] ", message); }
-        public static void LogFormat(string format, params object[] args) { Write("[log] ", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("[warn] ", message); }
         public static void LogWarning(object message, Object context) { Write("[warn] ", message); }
         public static void LogError(object message) { Write("[error] ", message); }
         public static void LogError(object message, Object context) { Write("[error] ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("[error] ", string.Format(format, args)); }
         public static void LogException(Exception exception) { EngineHost.LogException(exception); }
     }
 }

@@ -23,7 +23,6 @@ namespace UnityEngine
         }
 
         public Transform parent { get { return parentValue; } set { SetParent(value, true); } }
-        public Transform root { get { Transform t = this; while (t.parentValue != null) t = t.parentValue; return t; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
@@ -62,8 +61,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         public Transform Find(string path)
         {
@@ -92,8 +89,6 @@ namespace UnityEngine
         {
             get { return parentValue != null ? Vector3.Scale(parentValue.lossyScale, localScale) : localScale; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
@@ -115,21 +110,12 @@ namespace UnityEngine
             Vector3 inParent = parentValue != null ? parentValue.InverseTransformPoint(p) : p;
             return InvScale(Quaternion.Inverse(localRotation) * (inParent - localPosition));
         }
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            Vector3 inParent = parentValue != null ? parentValue.InverseTransformVector(v) : v;
-            return InvScale(Quaternion.Inverse(localRotation) * inParent);
-        }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         Vector3 InvScale(Vector3 v)
         {
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
         public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-        public void Translate(Vector3 translation) { position += TransformDirection(translation); }
-        public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
     }
 
     // UI layout values are held, not computed; rect is derived from sizeDelta only.

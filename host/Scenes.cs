@@ -1,0 +1,178 @@
+// The game's two scenes as the host builds them: each a short list of objects and the components
+// they hold. Their serialized fields are then filled the way Unity's scene loading would.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class Scenes
+{
+    // "path: Type Type ...": a path with '/' puts the object under one listed before it.
+    static readonly string[] Loading =
+    {
+        "AnalyticsManager: AnalyticsManager GoogleAnalyticsV4",
+        "LoadingScene: LoadingScene",
+        // Stopgap: AnalyticsManager reads ARManager.Instance.IsOnAR while this scene loads "Game";
+        // goes once ARManager answers before the Game scene exists.
+        "ARManager: ARManager",
+    };
+
+    static readonly string[] Game =
+    {
+        "GameManager: GameManager",
+        "StageManager: StageManager",
+        "GamePlayer: GamePlayer",
+        "Main Camera: Camera CameraController ToneMapping UnityStandardAssets.CinematicEffects.AmbientOcclusion GoogleARCore.ARCoreBackgroundRenderer",
+        "Background: Background",
+        "Canvas: RectTransform Canvas MainUI",
+        "Canvas/SafeArea: ScreenSizeByBanner",
+        "Canvas/BackgroundUI: BackgroundUI",
+        "RushHourController: RushHourController_Mouse RushHourController_Mobile",
+        "LanguageManager: LanguageManager",
+        "AudioManager: AudioManager",
+        "GifManager: GifManager AppAdvisory.VSGIF.GIFElement",
+        "GameAdManager: GameAdManager",
+        "ARManager: ARManager",
+        "ARCore Device: GoogleARCore.ARCoreSession",
+        "SurfaceDetection: SurfaceDetection",
+        "SetGamePosition: SetGamePosition",
+        "EventSystem: UnityEngine.EventSystems.EventSystem",
+    };
+
+    const int MaxDepth = 8;
+    static List<Component> top;
+    static Transform prefabs;
+
+    public static void Register()
+    {
+        EngineHost.RegisterScene("Loading", () => Build("Loading", Loading));
+        EngineHost.RegisterScene("Game", () => { Build("Game", Game); GameValues(); });
+    }
+
+    // A type of the game, of an SDK stand-in or of the engine, by its name.
+    public static Type Resolve(string name)
+    {
+        Assembly engine = typeof(GameObject).Assembly;
+        return Type.GetType(name + ", Game") ?? engine.GetType(name) ?? engine.GetType("UnityEngine." + name);
+    }
+
+    static void Build(string scene, string[] list)
+    {
+        Console.WriteLine("[host] scene " + scene);
+        top = new List<Component>();
+        // Prefabs are templates under an inactive holder: they run nothing, and their copies are active.
+        prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        var made = new Dictionary<string, GameObject>();
+        foreach (string entry in list)
+        {
+            string[] parts = entry.Split(':');
+            string path = parts[0];
+            int slash = path.LastIndexOf('/');
+            var go = new GameObject(path.Substring(slash + 1));
+            if (slash >= 0) go.transform.SetParent(made[path.Substring(0, slash)].transform, false);
+            if (go.transform.parent is RectTransform) go.AddComponent<RectTransform>();
+            if (go.name == "Main Camera") go.tag = "MainCamera";
+            made[path] = go;
+            foreach (string name in parts[1].Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            {
+                Type t = Resolve(name);
+                if (t == null) Console.WriteLine("[host] not in the build: " + name);
+                else top.Add(go.GetComponent(t) ?? go.AddComponent(t));
+            }
+        }
+        foreach (Component c in top.ToArray()) Fill(c, c.transform, 0, new List<Component> { c });
+        // Each ButtonUI's Button calls OnButtonClicked, as wired in the editor.
+        foreach (GameObject go in EngineHost.AllObjects())
+            foreach (ButtonUI b in go.GetComponents<ButtonUI>())
+                if (b.button != null) b.button.onClick.AddListener(b.OnButtonClicked);
+    }
+
+    // The few values of the Game scene that the code needs beyond the generic fill.
+    static void GameValues()
+    {
+        var game = (GamePlayer)top.FirstOrDefault(c => c is GamePlayer);
+        if (game != null)
+        {
+            foreach (GameObject p in new[] { game.BlockPrefab_2_1, game.BlockPrefab_3_1, game.BlockPrefab_T })
+            {
+                p.AddComponent<Block>();
+                p.AddComponent<BoxCollider>();
+                p.AddComponent<MeshRenderer>();
+                p.layer = LayerMask.NameToLayer("Block");
+            }
+            Hold(game.WallPrefab.goalEffectPrefab, typeof(GoalEffect), 1, new List<Component>());
+        }
+        // The popup starts hidden, as in the scene; it shows itself with SetActive.
+        foreach (MainUI ui in top.OfType<MainUI>()) ui.CommonPopupUI.gameObject.SetActive(false);
+        DataLoader.Fill(top.OfType<StageManager>().FirstOrDefault(), top.OfType<LanguageManager>().FirstOrDefault());
+    }
+
+    // Game and SDK scripts get their fields filled; the engine's own components keep their defaults.
+    static bool Scripted(Type t)
+    {
+        string ns = t.Namespace ?? "";
+        return !(ns.StartsWith("UnityEngine") || ns.StartsWith("TMPro") || ns.StartsWith("System"));
+    }
+
+    // Public and [SerializeField] fields still null, as Unity's serializer sees them.
+    static void Fill(object target, Transform owner, int depth, List<Component> path)
+    {
+        for (Type t = target.GetType(); t != null && Scripted(t); t = t.BaseType)
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                if (f.GetValue(target) != null) continue;
+                object v = Value(f.FieldType, f.Name, owner, depth, path);
+                if (v != null) f.SetValue(target, v);
+            }
+    }
+
+    static object Value(Type ft, string name, Transform owner, int depth, List<Component> path)
+    {
+        if (ft == typeof(string)) return "";
+        if (ft == typeof(AnimationCurve)) return new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+        if (ft == typeof(AudioClip)) return AudioClip.Create(name, 1f);
+        if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
+        if (ft.IsGenericType) return ft.GetGenericTypeDefinition() == typeof(List<>) ? Activator.CreateInstance(ft) : null;
+        if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) return Child(ft, name, owner, depth, path);
+        if (typeof(UnityEngine.Object).IsAssignableFrom(ft) || !ft.IsClass || ft.IsAbstract || !ft.IsDefined(typeof(SerializableAttribute), false)
+            || ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+        object o = Activator.CreateInstance(ft, true);
+        if (depth < MaxDepth) Fill(o, owner, depth + 1, path);
+        return o;
+    }
+
+    // A scene object of a top-level script type, or an enclosing one, is used; otherwise a new child
+    // named after the field holds the type.
+    static object Child(Type ft, string name, Transform owner, int depth, List<Component> path)
+    {
+        if (ft != typeof(GameObject))
+        {
+            Component found = (Scripted(ft) ? top.FirstOrDefault(ft.IsInstanceOfType) : null) ?? path.LastOrDefault(ft.IsInstanceOfType);
+            if (found != null || ft.IsAbstract) return found;
+        }
+        if (depth >= MaxDepth) return null;
+        bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+        var go = new GameObject(name);
+        go.transform.SetParent(prefab ? prefabs : owner, false);
+        if (owner is RectTransform) go.AddComponent<RectTransform>();
+        if (ft == typeof(GameObject)) return go;
+        return Hold(go, ft, depth + 1, path);
+    }
+
+    // The UI panels animate themselves: a BaseUI's object holds its Animation.
+    static Component Hold(GameObject go, Type t, int depth, List<Component> path)
+    {
+        Component c = go.GetComponent(t) ?? go.AddComponent(t);
+        if (c is BaseUI && go.GetComponent<Animation>() == null) go.AddComponent<Animation>();
+        if (Scripted(t))
+        {
+            path.Add(c);
+            Fill(c, go.transform, depth, path);
+            path.RemoveAt(path.Count - 1);
+        }
+        return c;
+    }
+}
