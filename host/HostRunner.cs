@@ -26,6 +26,7 @@ public static class HostRunner
         {
             Directory.CreateDirectory(playerFolder);
             EngineHost.PlayerFolder = Path.GetFullPath(playerFolder);
+            UserDataSaveLoad.Load();  // this player's record, not one left from an earlier run
             EngineHost.QuitRequested = false;
             server = new LeaderboardServer();
             DailyPuzzleManager.leaderboardAPIURL = server.Url.TrimEnd('/');
@@ -40,7 +41,8 @@ public static class HostRunner
     static bool StartedUp()
     {
         GamePlayer game = Object.FindObjectOfType<GamePlayer>();
-        return game != null && game.StageInfo != null && !game.IsAnimation;
+        // The stage is on the board and the menus have come in (buttons wait for the title bar).
+        return game != null && game.StageInfo != null && !game.IsAnimation && MainUI.Instance != null && MainUI.Instance.IsButtonPossible;
     }
 
     public static void Stop()
@@ -49,6 +51,7 @@ public static class HostRunner
             if (go && go.transform.parent == null) Object.DestroyImmediate(go);
         server?.Dispose();
         server = null;
+        GooglePlayGameServiceManager.Logout();  // the next start signs in (and loads its saved game) anew
     }
 
     // One command line; returns what it printed, the game's log included.
@@ -90,7 +93,8 @@ public static class HostRunner
     }
 
     // "Type.Method [argument]" calls a public handler of the scene's object of that type; otherwise
-    // the Button on or under the named object (a name or the end of its path) is clicked.
+    // the Button on or under the named object (the rest of the line: a name or the end of its path)
+    // is clicked.
     static void Tap(string what, string argument)
     {
         int dot = what.LastIndexOf('.');
@@ -111,7 +115,9 @@ public static class HostRunner
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return;
         }
-        GameObject go = EngineHost.AllObjects().FirstOrDefault(g => g.activeInHierarchy && (PathOf(g) == what || PathOf(g).EndsWith("/" + what)));
+        if (argument != null) what += " " + argument;  // a name with spaces, "THE EARTH"
+        GameObject go = EngineHost.AllObjects().Where(g => g.activeInHierarchy && (PathOf(g) == what || PathOf(g).EndsWith("/" + what)))
+            .OrderBy(g => g.GetComponentInChildren<Button>() == null).FirstOrDefault();  // of the same names, one with a button
         Button button = go == null ? null : go.GetComponent<Button>() ?? go.GetComponentInChildren<Button>();
         if (button == null) { Console.WriteLine("[host] no active button at " + what); return; }
         if (!button.interactable) { Console.WriteLine("[host] not interactable: " + PathOf(button.gameObject)); return; }
@@ -149,8 +155,9 @@ public static class HostRunner
             foreach (Transform t in root.GetComponentsInChildren<Transform>())
             {
                 Graphic g = (Graphic)t.GetComponent<Text>() ?? t.GetComponent<TMP_Text>();
-                string text = g == null || !g.enabled ? null : g is Text x ? x.text : ((TMP_Text)g).text;
+                string text = g == null || !g.enabled || !Drawn(t) ? null : g is Text x ? x.text : ((TMP_Text)g).text;
                 if (!string.IsNullOrEmpty(text)) Console.WriteLine("text " + PathOf(t.gameObject) + ": " + text.Replace("\n", "\\n"));
+                if (t.GetComponent<Image>() is Image i && i.enabled && Drawn(t)) Console.WriteLine("image " + PathOf(t.gameObject));
             }
         GamePlayer game = Object.FindObjectOfType<GamePlayer>();
         var blocks = game == null ? null : (List<Block>)typeof(GamePlayer).GetField("blocks", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
@@ -163,9 +170,37 @@ public static class HostRunner
             Vector3 s = cam.WorldToScreenPoint(centre);
             Vector3 axis = cam.WorldToScreenPoint(centre + b.transform.TransformDirection(b.Direction.ToVec3()).normalized * 0.1f) - s;
             Vector2 dir = new Vector2(axis.x, axis.y).normalized;
-            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "block {0}{1} cells {2} centre {3:0} {4:0} axis {5:0.00} {6:0.00}",
-                b.Index, b.IsTarget ? " target" : "", string.Join(" ", b.GetPositions().Select(Cell)), s.x, s.y, dir.x, dir.y));
+            Vector3 touch = InSight(cam, b, s);
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "block {0}{1} cells {2} centre {3:0} {4:0} axis {5:0.00} {6:0.00} touch {7:0} {8:0}",
+                b.Index, b.IsTarget ? " target" : "", string.Join(" ", b.GetPositions().Select(Cell)), s.x, s.y, dir.x, dir.y, touch.x, touch.y));
         }
+        // A hint's ghost block slides the next move: which block, how many cells along its axis.
+        object hint = typeof(GamePlayer).GetField("hintState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
+        var next = hint == null ? null : ((SolveResult)hint.GetType().GetField("result").GetValue(hint)).solution;
+        if (next != null && next.Count > 0)
+            Console.WriteLine("hint block " + next[0].index + " moves " + next[0].delta + ", " + hint.GetType().GetField("remainCount").GetValue(hint) + " hinted moves left");
+    }
+
+    // A point near the block's centre where a touch reaches that block, not one in front of it.
+    static Vector3 InSight(Camera cam, Block b, Vector3 centre)
+    {
+        for (int r = 0; r <= 150; r += 10)
+            for (int a = 0; a < 360; a += 30)
+            {
+                Vector3 p = centre + new Vector3(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad), 0) * r;
+                if (Physics.Raycast(cam.ScreenPointToRay(p), out RaycastHit hit, float.MaxValue, 1 << LayerMask.NameToLayer("Block"))
+                    && hit.collider.gameObject == b.gameObject)
+                    return p;
+            }
+        return centre;
+    }
+
+    // Under a disabled Canvas nothing is drawn.
+    static bool Drawn(Transform t)
+    {
+        for (; t != null; t = t.parent)
+            if (t.GetComponent<Canvas>() is Canvas c && !c.enabled) return false;
+        return true;
     }
 
     static string Cell(Int3 c) { return "(" + c.x + "," + c.y + "," + c.z + ")"; }

@@ -13,9 +13,6 @@ public static class Scenes
     {
         "AnalyticsManager: AnalyticsManager GoogleAnalyticsV4",
         "LoadingScene: LoadingScene",
-        // Stopgap: AnalyticsManager reads ARManager.Instance.IsOnAR while this scene loads "Game";
-        // goes once ARManager answers before the Game scene exists.
-        "ARManager: ARManager",
     };
 
     static readonly string[] Game =
@@ -83,10 +80,23 @@ public static class Scenes
             }
         }
         foreach (Component c in top.ToArray()) Fill(c, c.transform, 0, new List<Component> { c });
-        // Each ButtonUI's Button calls OnButtonClicked, as wired in the editor.
+        // Each ButtonUI's Button calls OnButtonClicked, as wired in the editor, and the ButtonUI's
+        // clips show and hide that Button.
         foreach (GameObject go in EngineHost.AllObjects())
             foreach (ButtonUI b in go.GetComponents<ButtonUI>())
-                if (b.button != null) b.button.onClick.AddListener(b.OnButtonClicked);
+                if (b.button != null) { b.button.onClick.AddListener(b.OnButtonClicked); ButtonClips(b); }
+    }
+
+    static void ButtonClips(ButtonUI b)
+    {
+        if (b.button.transform.parent != b.transform) return;
+        b.buttonAnim = b.GetComponent<Animation>() ?? b.gameObject.AddComponent<Animation>();
+        foreach (var (name, on) in new[] { ("Button_Show", 1f), ("Button_Hide", 0f) })
+        {
+            var clip = new AnimationClip { length = 0.3f };
+            clip.SetCurve(b.button.name, typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0, on), new Keyframe(clip.length, on)));
+            b.buttonAnim.AddClip(clip, name);
+        }
     }
 
     // The few values of the Game scene that the code needs beyond the generic fill.
@@ -104,8 +114,104 @@ public static class Scenes
             }
             Hold(game.WallPrefab.goalEffectPrefab, typeof(GoalEffect), 1, new List<Component>());
         }
-        // The popup starts hidden, as in the scene; it shows itself with SetActive.
-        foreach (MainUI ui in top.OfType<MainUI>()) ui.CommonPopupUI.gameObject.SetActive(false);
+        // The popups start hidden, as in the scene; they show themselves with SetActive.
+        foreach (MainUI ui in top.OfType<MainUI>()) { ui.CommonPopupUI.gameObject.SetActive(false); ui.GiftUI.gameObject.SetActive(false); }
+        // The GIF's own texts sit on its canvases, which draw into the GIF only and start hidden.
+        foreach (GifManager g in top.OfType<GifManager>())
+        {
+            g.DailyTimeText.transform.SetParent(g.DailyGIFUI.transform, false);
+            g.BasicStagenameText.transform.SetParent(g.BasicARGIFUI.transform, false);
+            foreach (Component c in new Component[] { g.DailyGIFUI.transform, g.BasicARGIFUI.transform, g.percentText, g.rankText })
+                c.transform.SetParent(c is TMPro.TMP_Text ? g.CanvasForWatermark.transform : g.CanvasForGIF.transform, false);
+            foreach (Component c in new Component[] { g.CanvasForGIF, g.CameraForGIF, g.CanvasForWatermark, g.CameraForWatermark })
+                c.gameObject.SetActive(false);
+        }
+        // The gift's counts and icons sit on the reward objects that it shows and hides.
+        foreach (GiftUI g in top.OfType<MainUI>().Select(ui => ui.GiftUI))
+            foreach (var (item, holder) in new (Component, GameObject)[] { (g.HintCountText, g.HintObj), (g.UndoCountText, g.UndoObj),
+                (g.CenterCountText, g.CenterObj), (g.CenterHintIcon.transform, g.CenterObj), (g.CenterUndoIcon.transform, g.CenterObj),
+                (g.AdHintCountText, g.AdHintObj), (g.AdUndoCountText, g.AdUndoObj), (g.AdCenterCountText, g.AdCenterObj),
+                (g.AdCenterHintIcon.transform, g.AdCenterObj), (g.AdCenterUndoIcon.transform, g.AdCenterObj) })
+                item.transform.SetParent(holder.transform, false);
+        // The buy buttons start hidden too (the list and a stage of a theme not owned show them), and so
+        // do the stores, which show and hide themselves with SetActive.
+        foreach (MainUI ui in top.OfType<MainUI>())
+            foreach (MonoBehaviour b in new MonoBehaviour[] { ui.BuyAllThemeButtonGame, ui.BuyAllThemeButtonStageList, ui.BuyThemeButton, ui.HintStore, ui.UndoStore, ui.StoreUI })
+                b.gameObject.SetActive(false);
+        // The language list: a button a language, each calling its LanguageButtonUI as wired in the editor.
+        foreach (MainUI ui in top.OfType<MainUI>())
+            foreach (Language lan in Enum.GetValues(typeof(Language)))
+            {
+                var go = new GameObject(lan.ToString(), typeof(RectTransform));
+                go.transform.SetParent(ui.LanguageUI.transform, false);
+                var item = go.AddComponent<LanguageButtonUI>();
+                item.lan = lan;
+                go.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(item.OnClickedButton);
+                ui.LanguageUI.LanguageItems.Add(go.AddComponent<Animation>());
+            }
+        // The lock panel numbers the stages of its row, one text each, in its layout group.
+        foreach (MainUI ui in top.OfType<MainUI>())
+            ui.LockedStageUI.stageIdxTexts = Enumerable.Range(1, StageManager.StageInRow).Select(i =>
+            {
+                var go = new GameObject("Stage" + i, typeof(RectTransform));
+                go.transform.SetParent(ui.LockedStageUI.hlg.transform, false);
+                return go.AddComponent<TMPro.TextMeshProUGUI>();
+            }).ToArray();
+        // The title bar is hidden through the tutorial; ShowUIs shows it with the first theme stage.
+        foreach (MainUI ui in top.OfType<MainUI>()) ui.TitleUI.HideAwake = true;
+        // The preview's arrows: each a button calling LeftRightUI, as wired in the editor.
+        foreach (MainUI ui in top.OfType<MainUI>())
+        {
+            ui.LeftRightUI.LeftObj.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.LeftRightUI.OnClickedLeftButton);
+            ui.LeftRightUI.RightObj.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.LeftRightUI.OnClickedRightButton);
+        }
+        // Three stars in the challenge preview and in the result; the result's texts and stars sit in
+        // its clear panel and hide with it. Stars and ticks are images.
+        Func<Transform, string, GameObject> star = (parent, name) =>
+        {
+            var go = new GameObject(name, typeof(RectTransform), typeof(UnityEngine.UI.Image));
+            go.transform.SetParent(parent, false);
+            go.SetActive(false);
+            return go;
+        };
+        foreach (MainUI ui in top.OfType<MainUI>())
+        {
+            ResultUI r = ui.resultUI;
+            ui.ChallengeUI.Stars = Enumerable.Range(1, 3).Select(i => star(ui.ChallengeUI.transform, "Star" + i)).ToArray();
+            r.StarAnims = Enumerable.Range(1, 3).Select(i => star(r.ClearUI.transform, "Star" + i).AddComponent<Animation>()).ToArray();
+            foreach (Component c in new Component[] { r.ClearText, r.MoveText, r.PerfectMoveText, r.AllStarAnim })
+                c.transform.SetParent(r.ClearUI.transform, false);
+            ui.BasicUI.ClearIcon.AddComponent<UnityEngine.UI.Image>();  // the basic-clear tick
+            ui.BasicUI.ClearIcon.SetActive(false);
+            // The list's row of stages: each with its number, clear tick, lock and stars.
+            StageItemRowUI row = ui.SelectPuzzleUI.stageRowSample;
+            row.stageItems = Enumerable.Range(1, StageManager.StageInRow).Select(i =>
+            {
+                var go = new GameObject("Stage" + i, typeof(RectTransform));
+                go.transform.SetParent(row.transform, false);
+                StageItem item = go.AddComponent<StageItem>();
+                item.ClearObj = star(go.transform, "Clear");
+                item.LockObj = star(go.transform, "Lock");
+                item.Stars = Enumerable.Range(1, 3).Select(k => star(go.transform, "Star" + k)).ToArray();
+                return item;
+            }).ToArray();
+        }
+        // The hint panel (hidden until a hint) and its glows, one a hinted move; they are images.
+        foreach (MainUI ui in top.OfType<MainUI>())
+            ui.GameUI.HintUI.SetActive(false);
+        foreach (MainUI ui in top.OfType<MainUI>())
+            ui.GameUI.HintGlows = Enumerable.Range(1, RushHourHelper.HintMoveCount(0)).Select(i =>
+            {
+                GameObject glow = star(ui.GameUI.HintUI.transform, "HintGlow" + i);
+                glow.SetActive(true);
+                return glow.AddComponent<Animation>();
+            }).ToArray();
+        // AR: surface detection hides the UI canvas and placement shows it again; the AR text is
+        // shown and hidden by the object that holds it.
+        Canvas canvas = top.OfType<MainUI>().Select(ui => ui.GetComponent<Canvas>()).FirstOrDefault();
+        foreach (SurfaceDetection s in top.OfType<SurfaceDetection>()) { UnityEngine.Object.DestroyImmediate(s.canvas.gameObject); s.canvas = canvas; }
+        foreach (SetGamePosition s in top.OfType<SetGamePosition>()) { UnityEngine.Object.DestroyImmediate(s.canvas.gameObject); s.canvas = canvas; }
+        foreach (ARManager ar in top.OfType<ARManager>()) ar.descText.transform.SetParent(ar.descTextObj.transform, false);
         DataLoader.Fill(top.OfType<StageManager>().FirstOrDefault(), top.OfType<LanguageManager>().FirstOrDefault());
     }
 

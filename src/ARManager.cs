@@ -15,7 +15,23 @@ public class ARManager : MonoBehaviour
         On,
     }
 
-    public static ARManager Instance { get; private set; }
+    private static ARManager instance;
+
+    // The Game scene's ARManager. Before it wakes (the Loading scene's analytics read IsOnAR), an
+    // idle one on an inactive object answers: it never wakes or updates, so AR is off.
+    public static ARManager Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                GameObject idle = new GameObject("ARManager");
+                idle.SetActive(false);
+                instance = idle.AddComponent<ARManager>();
+            }
+            return instance;
+        }
+    }
 
     public ARCoreSession session;
     public SurfaceDetection surfaceDetection;
@@ -54,7 +70,7 @@ public class ARManager : MonoBehaviour
 
     void Awake()
     {
-        Instance = this;
+        instance = this;
 
         Session.CheckApkAvailability().ThenAction((status) =>
         {
@@ -70,14 +86,6 @@ public class ARManager : MonoBehaviour
         AROnOffRT.gameObject.SetActive(false);
         PlaneObj.SetActive(false);
         PlaneVisualizer.SetActive(false);
-    }
-
-    void OnDestroy()
-    {
-        if (Instance == this)
-        {
-            Instance = null;
-        }
     }
 
     void Update()

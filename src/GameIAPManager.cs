@@ -132,6 +132,12 @@ public static class GameIAPManager
         GameIAPManagerIOS.BuyItemNonConsumable(UNDO_FREE_ITEM_NAME, successDel, failDel);
     }
 
+    // Owned non-consumables come back through the store's ProcessPurchase.
+    public static void RestorePurchase(IAPSuccessDelegate successDel, IAPFailDelegate failDel)
+    {
+        GameIAPManagerIOS.RestorePurchase(successDel, failDel);
+    }
+
     public static void ShowPurchaseFailPopup(int resultCode, string resultMessage)
     {
         GameIAPManagerIOS.ShowPurchaseFailPopup(resultCode, resultMessage);

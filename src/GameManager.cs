@@ -575,6 +575,7 @@ public class GameManager : MonoBehaviour
         if (this.game)
         {
             this.game.ClearAll();
+            UserData.Instance.SetTutorialStep(0);
             this.LoadFirst();
         }
     }

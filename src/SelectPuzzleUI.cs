@@ -1006,7 +1006,7 @@ public class SelectPuzzleUI : MonoBehaviour
 
     private void SetMode(GameMode mode)
     {
-        this.mode = mode;
+        this.mode = mode == GameMode.Challenge ? mode : GameMode.Basic;
         if (mode == GameMode.Challenge)
         {
             TitleText.SetText(LanguageManager.Instance.GetText(CHALLENGE_MODE_TITLE));

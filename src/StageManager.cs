@@ -201,7 +201,9 @@ public class StageManager : MonoBehaviour
             {
                 return StageInfo.CreateTutorialStageInfo(current.StageIdx + 1);
             }
-            return StageInfo.CreateStageInfo(GameMode.Basic, stageSets[0], 0);
+            // None: GameManager.NextStage then opens the stage list in its tutorial state, the
+            // tutorial's third step, which leads into the first theme.
+            return null;
         }
 
         if (current.mode == GameMode.Basic || current.mode == GameMode.Challenge)

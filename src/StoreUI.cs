@@ -19,6 +19,14 @@ public class StoreUI : BaseUI
         get { return isAnim; }
     }
 
+    // The restore button, wired in the editor like the buy buttons.
+    public void OnClickedRestoreButton()
+    {
+        AudioManager.Instance.PlayButtonSound(ButtonSound.OK);
+
+        GameIAPManager.RestorePurchase(MainUI.Instance.InitAllThemeButtonForAdFree, GameIAPManager.ShowPurchaseFailPopup);
+    }
+
     public override void ShowAnim()
     {
         if (isAnim)

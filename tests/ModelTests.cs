@@ -123,10 +123,9 @@ public class ModelTests : IDisposable
         StageInfo next = stages.FindNextStage(StageInfo.CreateStageInfo(GameMode.Challenge, paid, 3));
         Assert.Equal(("MARS", 4, GameMode.Challenge), (next.SetName, next.StageIdx, next.mode));
 
-        // The last tutorial stage leads to the first stage of the first theme.
+        // After the last tutorial stage, none: the stage list (the tutorial's third step) follows.
         Assert.Equal(GameMode.Tutorial, stages.FindNextStage(StageInfo.CreateTutorialStageInfo(0)).mode);
-        next = stages.FindNextStage(StageInfo.CreateTutorialStageInfo(1));
-        Assert.Equal(("THE EARTH", 0, GameMode.Basic), (next.SetName, next.StageIdx, next.mode));
+        Assert.Null(stages.FindNextStage(StageInfo.CreateTutorialStageInfo(1)));
 
         StageInfo again = stages.RestartStage(next);
         Assert.Equal((next.stage, next.mode), (again.stage, again.mode));
@@ -307,10 +306,6 @@ public class ModelHostTests : IDisposable
 
     public ModelHostTests()
     {
-        // A fresh player: the record is read from the new folder, as at a first start.
-        Directory.CreateDirectory(folder);
-        EngineHost.PlayerFolder = folder;
-        UserDataSaveLoad.Load();
         HostRunner.Start(folder);
     }
 
@@ -343,8 +338,10 @@ public class ModelHostTests : IDisposable
     [Fact]
     public void AWatchedVideoGivesItsRewardOnTheNextFrames()
     {
+        // The hint store open, as the hint button opens it with no hints left; the tap must reach it.
+        MainUI.Instance.HintStore.ShowAnim();
         int hints = UserData.Instance.HintCount;
-        HostRunner.Run("tap IngameStoreUI.OnClickedHintAdbutton");
+        Assert.Contains("[ad] rewarded video shown", HostRunner.Run("tap IngameStoreUI.OnClickedHintAdbutton"));
         HostRunner.Run("wait 0.2");
         Assert.Equal(hints + RushHourHelper.AdHintCount, UserData.Instance.HintCount);
     }

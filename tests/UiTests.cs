@@ -14,16 +14,12 @@ public class UiTests : IDisposable
     {
         HostRunner.Stop();
         Directory.Delete(folder, true);
-        // The record is static: leave a fresh player's record to the tests that follow.
-        EngineHost.PlayerFolder = folder;
-        UserDataSaveLoad.Load();
     }
 
     // A player who has finished the tutorial comes back to the first theme's stages.
     void StartAfterTutorial()
     {
         HostRunner.Start(folder);
-        UserDataSaveLoad.Load();
         UserData.Instance.SetTutorialStep(StageManager.Instance.TutorialMax);
         HostRunner.Stop();
         HostRunner.Start(folder);

@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// Items, purchases and ads from the player's side (jobs J9-J16): undo, hint, their refill and their
+// in-game store, the theme and ad-free purchases (unpaid), restore, the ad that opens a locked row,
+// and the interstitial and banner calls.
+public class JobsItemsTests : IDisposable
+{
+    readonly string folder = Path.Combine(Path.GetTempPath(), "jobs-items-tests-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        HostRunner.Stop();
+        Directory.Delete(folder, true);
+        // The record is static: leave a fresh player's record to the tests that follow.
+        EngineHost.PlayerFolder = folder;
+        UserDataSaveLoad.Load();
+    }
+
+    // A player past the tutorial, with the given hints and undos; a stock at zero ran out the given
+    // seconds ago (on the device clock, which the time stand-in serves).
+    string StartAfterTutorial(int hints = 3, int undos = 5, double hintsOutFor = 0, double undosOutFor = 0)
+    {
+        Directory.CreateDirectory(folder);
+        EngineHost.PlayerFolder = folder;
+        UserDataSaveLoad.Load();
+        UserData.Instance.SetTutorialStep(2);
+        var data = JsonUtility.FromJson<SerializableUserData>(PlayerPrefs.GetString(UserDataSaveLoad.UserDataKey));
+        data.hintCount = hints;
+        data.undoCount = undos;
+        PlayerPrefs.SetString(UserDataSaveLoad.UserDataKey, JsonUtility.ToJson(data));
+        if (hints == 0) PlayerPrefs.SetString("HINT_ZERO_TIME", DateTime.Now.AddSeconds(-hintsOutFor).Ticks.ToString(CultureInfo.InvariantCulture));
+        if (undos == 0) PlayerPrefs.SetString("UNDO_ZERO_TIME", DateTime.Now.AddSeconds(-undosOutFor).Ticks.ToString(CultureInfo.InvariantCulture));
+        PlayerPrefs.Save();
+        return HostRunner.Start(folder);
+    }
+
+    static GamePlayer Game { get { return Object.FindObjectOfType<GamePlayer>(); } }
+
+    static string Screen() { return HostRunner.Run("screen"); }
+
+    static string Tap(string what) { string o = HostRunner.Run("tap " + what); return o + HostRunner.Run("wait 2"); }
+
+    static string Popup(string key) { return "CommonPopupUI/DescText: " + LanguageManager.Instance.GetText(key).Replace("\n", "\\n"); }
+
+    // "block 3 target cells (0,1,2) (1,1,2) centre 512 800 axis 0.71 -0.70"
+    static (string cells, Vector3 centre, Vector3 axis)? Block(int index)
+    {
+        foreach (string l in Screen().Split('\n').Where(l => l.StartsWith("block " + index + " ")))
+        {
+            string[] w = l.Trim().Split(' ');
+            int cells = Array.IndexOf(w, "cells"), c = Array.IndexOf(w, "centre");
+            Func<int, float> num = i => float.Parse(w[i], CultureInfo.InvariantCulture);
+            return (string.Join(" ", w.Skip(cells + 1).Take(c - cells - 1)), new Vector3(num(c + 1), num(c + 2), 0), new Vector3(num(c + 4), num(c + 5), 0));
+        }
+        return null;
+    }
+
+    // A point near the block's centre where a touch reaches that block, not one in front of it.
+    static Vector3 InSight(int index, Vector3 centre)
+    {
+        for (int r = 0; r <= 150; r += 10)
+            for (int a = 0; a < 360; a += 30)
+            {
+                Vector3 p = centre + new Vector3(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad), 0) * r;
+                if (Physics.Raycast(Camera.main.ScreenPointToRay(p), out RaycastHit hit, float.MaxValue, 1 << LayerMask.NameToLayer("Block"))
+                    && hit.collider.GetComponent<Block>().Index == index)
+                    return p;
+            }
+        return centre;
+    }
+
+    // Moves as drags along each block's axis on the screen, a cell at a time.
+    static void Drag(IEnumerable<Move> moves)
+    {
+        foreach (Move m in moves)
+            for (int step = 0; step < Math.Abs(m.delta); step++)
+            {
+                var b = Block(m.index).Value;
+                Vector3 from = InSight(m.index, b.centre);
+                for (float len = 60; len <= 900; len += 60)
+                {
+                    Vector3 to = from + b.axis * (Math.Sign(m.delta) * len);
+                    HostRunner.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
+                    var now = Block(m.index);
+                    if (now == null || now.Value.cells != b.cells) break;
+                }
+            }
+    }
+
+    [Fact]
+    public void J9_UndoTakesAMoveBackFreeInBasicCountedInChallenge()
+    {
+        StartAfterTutorial();
+        Move first = Game.StageInfo.stage.solution[0];
+        Tap("PlayButton");
+        string start = Block(first.index).Value.cells;
+        Drag(new[] { first });
+        Assert.NotEqual(start, Block(first.index).Value.cells);
+        Tap("UndoButton");
+        Assert.Equal(start, Block(first.index).Value.cells);
+        Assert.Equal(5, UserData.Instance.UndoCount);
+
+        HostRunner.Stop();
+        HostRunner.Start(folder);
+        Tap("ChallengeButton");
+        Tap("ChallengeButton");
+        Assert.Equal(GameMode.Challenge, Game.StageInfo.mode);
+        Tap("UndoButton");  // nothing to undo: nothing is used
+        Assert.Contains("GameUI/UndoCountText: 5", Screen());
+        Drag(new[] { first });
+        Assert.Contains("GameUI/MoveCountText: 1", Screen());
+        Tap("UndoButton");
+        string screen = Screen();
+        Assert.Equal(start, Block(first.index).Value.cells);
+        Assert.Contains("GameUI/UndoCountText: 4", screen);
+        Assert.Contains("GameUI/MoveCountText: 0", screen);
+        Assert.Contains("\\\"undoCount\\\":4", File.ReadAllText(Path.Combine(folder, "prefs.json")));
+    }
+
+    [Fact]
+    public void J10_AHintShowsTheNextMovesAndUsesAHintAndAFailedSolveShowsItsError()
+    {
+        StartAfterTutorial();
+        Tap("PlayButton");
+        Tap("HintButton");
+        string screen = Screen();
+        Move next = Game.StageInfo.stage.solution[0];
+        Assert.Contains("hint block " + next.index + " moves " + next.delta + ", 5 hinted moves left", screen);
+        Assert.Equal(RushHourHelper.HintMoveCount(0), screen.Split('\n').Count(l => l.StartsWith("image Canvas/GameUI/HintUI/HintGlow")));
+        Assert.Contains("GameUI/HintCountText: 2", screen);
+        // Following the hint moves it on to the next move.
+        Drag(new[] { next });
+        Assert.Contains("4 hinted moves left", Screen());
+
+        // A board the solver cannot solve (its blocking block made too long to move): the error
+        // popup, and no hint is used.
+        StageAsset unsolvable = StageManager.Instance.GetStageSet("THE EARTH").stages[1];
+        unsolvable.stage = "dd.\te..\tec.\t\na..\t...\t.c.\t\na*.\t.*.\t.c.\t\n";
+        unsolvable.solution = new List<Move>();
+        Tap("listButton");
+        Tap("Stage2");
+        Tap("PlayButton");
+        Assert.Equal(1, Game.StageInfo.StageIdx);
+        Tap("HintButton");
+        HostRunner.Run("wait 3");
+        screen = Screen();
+        Assert.Contains(Popup("ERROR_FAIL_HINT"), screen);
+        Assert.DoesNotContain("hint block", screen);
+        Assert.Equal(2, UserData.Instance.HintCount);
+    }
+
+    [Fact]
+    public void J11_UsedUpItemsCountDownOnTheSyncedClockThenRefill()
+    {
+        // Hints ran out a minute ago (ten to wait), undos six minutes ago (five to wait).
+        StartAfterTutorial(hints: 0, undos: 0, hintsOutFor: 60, undosOutFor: 360);
+        Tap("ChallengeButton");
+        Tap("ChallengeButton");
+        Assert.True(TimeManager.Instance.IsSync);
+
+        string screen = Screen();
+        Assert.Matches(new Regex(@"GameUI/HintDescText: 0(8:[45]\d|9:00)"), screen);
+        Assert.Contains("GameUI/UndoCountText: 1", screen);
+        Assert.Equal((0, 1), (UserData.Instance.HintCount, UserData.Instance.UndoCount));
+        Assert.False(UserData.Instance.HasUndoZeroTime);
+    }
+
+    [Fact]
+    public void J12_WithNoneLeftTheStoreOpensItsPurchaseFailsUnpaidAndItsAdGivesUndos()
+    {
+        StartAfterTutorial(undos: 0);
+        Tap("ChallengeButton");
+        Tap("ChallengeButton");
+        Drag(new[] { Game.StageInfo.stage.solution[0] });
+
+        Tap("UndoButton");
+        Assert.True(MainUI.Instance.UndoStore.IsShow);
+        Assert.Equal(1, Game.MoveCount);
+
+        Tap("IngameStoreUI.OnClickedUndo20Button");
+        Assert.Contains(Popup(CommonPopupUI.ErrorFailPurchaseStrKey), Screen());
+        Assert.Equal(0, UserData.Instance.UndoCount);
+
+        Tap("UndoButton");
+        string log = Tap("IngameStoreUI.OnClickedUndoAdButton");
+        Assert.Contains("[ad] rewarded video shown", log);
+        Assert.Contains("GameUI/UndoCountText: " + RushHourHelper.AdUndoCount, Screen());
+        Tap("UndoButton");
+        Assert.Equal(0, Game.MoveCount);
+        Assert.Equal(RushHourHelper.AdUndoCount - 1, UserData.Instance.UndoCount);
+    }
+
+    [Fact]
+    public void J13_BuyingAThemeOrAdFreeFailsUnpaidWithThePopup()
+    {
+        StartAfterTutorial();
+        Assert.DoesNotContain("BuyThemeButton/", Screen());
+        Tap("listButton");
+        Tap("MARS");
+        StageSet mars = StageManager.Instance.GetStageSet("MARS");
+        Assert.Contains("BuyThemeButton/DescRext: " + string.Format(LanguageManager.Instance.GetText("BUY_THEME"), LanguageManager.Instance.GetText(mars.languageKey)), Screen());
+
+        Tap("MainUI.OnClickedBuyThemeButton");
+        Assert.Contains(Popup(CommonPopupUI.ErrorFailPurchaseStrKey), Screen());
+        Tap("CommonPopupUI.OnClickedOkButton");
+        Assert.DoesNotContain("CommonPopupUI/DescText", Screen());
+        Tap("MainUI.OnClickedBuyAdFreeButton");
+        Assert.Contains(Popup(CommonPopupUI.ErrorFailPurchaseStrKey), Screen());
+
+        Assert.False(GameIAPManager.GetPurchased(mars.key) || GameIAPManager.IsAdFree);
+        Assert.DoesNotContain("IAP_PURCHASED", File.ReadAllText(Path.Combine(folder, "prefs.json")));
+        Assert.Equal(StageManager.StageState.Ad, StageManager.Instance.GetStageState(mars, StageManager.FreeStageRowCount * StageManager.StageInRow));
+    }
+
+    [Fact]
+    public void J14_RestoreFromTheStoreFindsNothingUnpaid()
+    {
+        StartAfterTutorial();
+        Tap("ShopButton");
+        Assert.True(MainUI.Instance.StoreUI.IsShow);
+
+        string log = Tap("StoreUI.OnClickedRestoreButton");
+        Assert.Contains("[store] restore", log);
+        Assert.DoesNotContain("[error]", log);
+        Assert.False(GameIAPManager.IsAllTheme || GameIAPManager.IsAdFree);
+    }
+
+    [Fact]
+    public void J15_ALockedRowOpensAfterItsAd()
+    {
+        StartAfterTutorial();
+        Tap("listButton");
+        Tap("MARS");
+        Tap("Stage11");
+        Assert.Contains("not interactable", Tap("PlayButton"));
+
+        string log = Tap("PlayAdButton");
+        Assert.Contains("[ad] rewarded video shown", log);
+        Tap("PlayButton");
+        Assert.True(Game.IsPlay);
+        StageSet mars = StageManager.Instance.GetStageSet("MARS");
+        Assert.Equal(StageManager.StageState.Play, StageManager.Instance.GetStageState(mars, 14));
+
+        // The row stays open.
+        HostRunner.Stop();
+        HostRunner.Start(folder);
+        Assert.True(UserData.Instance.IsShowStageAd(mars, 12));
+    }
+
+    [Fact]
+    public void J16_TheBannerShowsPastTheTutorialAndTheInterstitialAfterEnoughClears()
+    {
+        Directory.CreateDirectory(folder);
+        Assert.DoesNotContain("[ad] banner shown", HostRunner.Start(folder));
+        HostRunner.Stop();
+
+        Assert.Contains("[ad] banner shown", StartAfterTutorial());
+        Tap("listButton");
+        Tap("MARS");
+        Tap("Stage1");
+        Tap("PlayButton");
+        // 60 points a clear of a later theme, a point a second: the ad comes with the third
+        // clear's restart (the result's next and restart both check).
+        StageAsset stage = Game.StageInfo.stage;
+        List<string> restarts = new List<string>();
+        for (int i = 0; i < 3; i++)
+        {
+            Drag(stage.solution);
+            HostRunner.Run("wait 5");
+            Assert.Contains("finished", Screen().Split('\n').First(l => l.StartsWith("board ")));
+            restarts.Add(Tap("resultUI/RestartButton"));
+        }
+        Assert.Equal(new[] { false, false, true }, restarts.Select(o => o.Contains("[ad] interstitial shown")));
+        Assert.True(Game.IsPlay);
+    }
+}
