@@ -80,23 +80,10 @@ public static class Scenes
             }
         }
         foreach (Component c in top.ToArray()) Fill(c, c.transform, 0, new List<Component> { c });
-        // Each ButtonUI's Button calls OnButtonClicked, as wired in the editor, and the ButtonUI's
-        // clips show and hide that Button.
+        // Each ButtonUI's Button calls OnButtonClicked, as wired in the editor.
         foreach (GameObject go in EngineHost.AllObjects())
             foreach (ButtonUI b in go.GetComponents<ButtonUI>())
-                if (b.button != null) { b.button.onClick.AddListener(b.OnButtonClicked); ButtonClips(b); }
-    }
-
-    static void ButtonClips(ButtonUI b)
-    {
-        if (b.button.transform.parent != b.transform) return;
-        b.buttonAnim = b.GetComponent<Animation>() ?? b.gameObject.AddComponent<Animation>();
-        foreach (var (name, on) in new[] { ("Button_Show", 1f), ("Button_Hide", 0f) })
-        {
-            var clip = new AnimationClip { length = 0.3f };
-            clip.SetCurve(b.button.name, typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0, on), new Keyframe(clip.length, on)));
-            b.buttonAnim.AddClip(clip, name);
-        }
+                if (b.button != null) b.button.onClick.AddListener(b.OnButtonClicked);
     }
 
     // The few values of the Game scene that the code needs beyond the generic fill.

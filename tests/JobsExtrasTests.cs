@@ -185,7 +185,14 @@ public class JobsExtrasTests : IDisposable
 
         Assert.Equal("KO", PlayerPrefs.GetString("SELECTED_LANGUAGE"));
         Assert.True(MainUI.Instance.OptionUI.IsShow);
-        Assert.Contains("PresentButton/TimeText: " + LanguageManager.Instance.GetText(Language.KO, "PRESENT_BUTTON_GET"), Run("screen"));
+        string get = "PresentButton/TimeText: " + LanguageManager.Instance.GetText(Language.KO, "PRESENT_BUTTON_GET");
+        Assert.Contains(get, Run("screen"));
+
+        // The next start keeps the language.
+        HostRunner.Stop();
+        HostRunner.Start(folder);
+        Assert.Equal(Language.KO, LanguageManager.Instance.Language);
+        Assert.Contains(get, Run("screen"));
     }
 
     [Fact]

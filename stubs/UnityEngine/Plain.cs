@@ -165,8 +165,6 @@ namespace UnityEngine
     public sealed class AnimationClip : Object
     {
         public float length { get; set; }
-        internal readonly List<(string path, string property, AnimationCurve curve)> curves = new List<(string, string, AnimationCurve)>();
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { curves.Add((relativePath, propertyName, curve)); }
     }
 
     [Serializable]
@@ -179,8 +177,7 @@ namespace UnityEngine
         public AnimationClip clip { get; internal set; }
     }
 
-    // Holds its named states; playing a clip gives its objects at once the end value of its
-    // m_IsActive curves (nothing else is animated), and nothing is ever playing.
+    // Holds its named states; playing does nothing and nothing is ever playing.
     public sealed class Animation : Behaviour, IEnumerable
     {
         List<AnimationState> states = new List<AnimationState>();
@@ -205,15 +202,7 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
         public bool IsPlaying(string name) { return false; }
         public bool Play() { return true; }
-        public bool Play(string animation)
-        {
-            AnimationState s = states.Find(x => x.name == animation);
-            if (s != null && s.clip != null)
-                foreach (var c in s.clip.curves)
-                    if (c.property == "m_IsActive" && transform.Find(c.path) is Transform t && c.curve.length > 0)
-                        t.gameObject.SetActive(c.curve[c.curve.length - 1].value > 0.5f);
-            return s != null;
-        }
+        public bool Play(string animation) { return states.Exists(x => x.name == animation); }
         public void Stop() { }
         public void Stop(string name) { }
         public void Sample() { }
