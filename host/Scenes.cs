@@ -177,6 +177,8 @@ public static class Scenes
                 var go = new GameObject("Stage" + i, typeof(RectTransform));
                 go.transform.SetParent(row.transform, false);
                 StageItem item = go.AddComponent<StageItem>();
+                item.button = go.AddComponent<UnityEngine.UI.Button>();
+                item.numberText = go.AddComponent<TMPro.TextMeshProUGUI>();
                 item.ClearObj = star(go.transform, "Clear");
                 item.LockObj = star(go.transform, "Lock");
                 item.Stars = Enumerable.Range(1, 3).Select(k => star(go.transform, "Star" + k)).ToArray();

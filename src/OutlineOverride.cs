@@ -2,5 +2,4 @@ public enum OutlineOverride
 {
     None,
     Show,
-    Hide,
 }

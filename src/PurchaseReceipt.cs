@@ -4,7 +4,5 @@ using System;
 [Serializable]
 public class PurchaseReceipt
 {
-    public string Store;
-    public string TransactionID;
     public string Payload;
 }

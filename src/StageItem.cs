@@ -21,19 +21,6 @@ public class StageItem : MonoBehaviour
         get { return idx; }
     }
 
-    void Awake()
-    {
-        // Items that a row makes for itself come without a button and a number.
-        if (button == null)
-        {
-            button = gameObject.AddComponent<Button>();
-        }
-        if (numberText == null)
-        {
-            numberText = gameObject.AddComponent<TextMeshProUGUI>();
-        }
-    }
-
     public void Init(bool isChallenge, int stageIdx, StageSet set, StageAsset stage)
     {
         int star = 0;

@@ -11,30 +11,6 @@ public class StageItemRowUI : BaseUI
     public GradientColor Back;
     public Animation anim;
 
-    void Awake()
-    {
-        // A row that comes with fewer items makes the rest itself.
-        int count = stageItems == null ? 0 : stageItems.Length;
-        if (count >= StageManager.StageInRow)
-        {
-            return;
-        }
-
-        StageItem[] items = new StageItem[StageManager.StageInRow];
-        for (int i = 0; i < items.Length; i++)
-        {
-            if (i < count)
-            {
-                items[i] = stageItems[i];
-                continue;
-            }
-            GameObject obj = new GameObject("Stage");
-            obj.transform.SetParent(transform, false);
-            items[i] = obj.AddComponent<StageItem>();
-        }
-        stageItems = items;
-    }
-
     public void Init(GameMode mode, StageSet set, int firstStageIdx)
     {
         if (Back)

@@ -3,14 +3,12 @@ using UnityEngine.UI;
 using UiEffect;
 using TMPro;
 
-// One theme of the stage list: its name, colours and progress in the list's mode; a tap opens its
-// stages below it.
+// One theme of the stage list: its name and colours; a tap opens its stages below it.
 [RequireComponent(typeof(RectTransform))]
 public class ThemeItem : MonoBehaviour
 {
     public Button button;
     public TextMeshProUGUI nameText;
-    public TextMeshProUGUI progressText;
     public GradientColor Back;
     public Animation anim;
     public Animation effectAnim;
@@ -28,21 +26,6 @@ public class ThemeItem : MonoBehaviour
         hasSet = StageManager.Instance.IsThemePurchasedOrFree(set.shownName);
 
         nameText.text = LanguageManager.Instance.GetText(set.languageKey);
-        int done = 0;
-        for (int i = 0; i < set.stages.Count; i++)
-        {
-            string stageName = set.stages[i].name;
-            if (isChallenge)
-            {
-                done += StageManager.Instance.GetStar(stageName, UserData.Instance.GetChallengeMove(stageName));
-            }
-            else if (UserData.Instance.GetBasicClear(stageName))
-            {
-                done++;
-            }
-        }
-        int max = isChallenge ? set.stages.Count * 3 : set.stages.Count;
-        progressText.text = string.Format("{0}/{1}", done, max);
 
         if (Back)
         {

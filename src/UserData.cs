@@ -272,36 +272,31 @@ public class UserData
 
     public void UseHint()
     {
-        if (GameIAPManager.IsHintFree || data.hintCount <= 0)
-        {
-            return;
-        }
-        data.hintCount--;
-        if (data.hintCount == 0)
-        {
-            MarkZeroTime(HintZeroTimeKey);
-        }
-        Save();
+        Use(ref data.hintCount, GameIAPManager.IsHintFree, HintZeroTimeKey);
     }
 
     public void UseUndo()
     {
-        if (GameIAPManager.IsUndoFree || data.undoCount <= 0)
+        Use(ref data.undoCount, GameIAPManager.IsUndoFree, UndoZeroTimeKey);
+    }
+
+    private void Use(ref int count, bool free, string zeroTimeKey)
+    {
+        if (free || count <= 0)
         {
             return;
         }
-        data.undoCount--;
-        if (data.undoCount == 0)
+        count--;
+        if (count == 0)
         {
-            MarkZeroTime(UndoZeroTimeKey);
+            MarkZeroTime(zeroTimeKey);
         }
         Save();
     }
 
     public void CheckRefillHint()
     {
-        if (data.hintCount == 0 && HasHintZeroTime
-            && TimeManager.Instance.SynchronizedTime >= HintZeroTime.AddSeconds(HintGiveTimeSec))
+        if (RefillDue(data.hintCount, HintZeroTimeKey, HintGiveTimeSec))
         {
             AddHintCount(HintGiveCount);
         }
@@ -309,11 +304,16 @@ public class UserData
 
     public void CheckRefillUndo()
     {
-        if (data.undoCount == 0 && HasUndoZeroTime
-            && TimeManager.Instance.SynchronizedTime >= UndoZeroTime.AddSeconds(UndoGiveTimeSec))
+        if (RefillDue(data.undoCount, UndoZeroTimeKey, UndoGiveTimeSec))
         {
             AddUndoCount(UndoGiveCount);
         }
+    }
+
+    private static bool RefillDue(int count, string zeroTimeKey, float giveTimeSec)
+    {
+        return count == 0 && PlayerPrefs.HasKey(zeroTimeKey)
+            && TimeManager.Instance.SynchronizedTime >= ReadTime(zeroTimeKey).AddSeconds(giveTimeSec);
     }
 
     // The server time is known: check the refills against it.

@@ -1,6 +1,3 @@
-using System;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -8,49 +5,23 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // The host's start and its player commands, through the game's own scenes and scripts.
-public class HostTests : IDisposable
+public class HostTests : HostFixture
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "host-tests-" + Guid.NewGuid().ToString("N"));
-
     public HostTests()
     {
         HostRunner.Start(folder);
     }
 
-    public void Dispose()
-    {
-        HostRunner.Stop();
-        Directory.Delete(folder, true);
-    }
-
-    // "block 3 target cells (0,1,2) (1,1,2) centre 512 800 axis 0.71 -0.70"
-    static (string cells, float x, float y, float dx, float dy)[] Blocks(string screen)
-    {
-        return screen.Split('\n').Where(l => l.StartsWith("block ")).Select(l =>
-        {
-            string[] w = l.Split(' ');
-            int cells = Array.IndexOf(w, "cells"), c = Array.IndexOf(w, "centre");
-            Func<int, float> num = i => float.Parse(w[i], CultureInfo.InvariantCulture);
-            return (string.Join(" ", w.Skip(cells + 1).Take(c - cells - 1)), num(c + 1), num(c + 2), num(c + 4), num(c + 5));
-        }).ToArray();
-    }
-
     [Fact]
     public void StartUpReachesGamePlayerAndMainUI()
     {
-        string screen = HostRunner.Run("screen");
+        string screen = Screen();
 
         Assert.NotNull(MainUI.Instance);
-        GamePlayer game = UnityEngine.Object.FindObjectOfType<GamePlayer>();
-        Assert.Equal(GameMode.Tutorial, game.StageInfo.mode);
-        Assert.Equal(0, game.StageInfo.StageIdx);
+        Assert.Equal(GameMode.Tutorial, Game.StageInfo.mode);
+        Assert.Equal(0, Game.StageInfo.StageIdx);
         Assert.Contains("target", screen);
         Assert.NotEmpty(Blocks(screen));
-    }
-
-    static string Drag((string cells, float x, float y, float dx, float dy) b, float length)
-    {
-        return string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", b.x, b.y, b.x + b.dx * length, b.y + b.dy * length);
     }
 
     [Fact]
@@ -58,13 +29,13 @@ public class HostTests : IDisposable
     {
         // A click on the board starts the stage; then each block in turn is dragged along its axis
         // until one slides to other cells.
-        HostRunner.Run(Drag(Blocks(HostRunner.Run("screen"))[0], 0));
-        var blocks = Blocks(HostRunner.Run("screen"));
+        ClickBoard();
+        var blocks = Blocks(Screen());
         bool moved = false;
         for (int i = 0; i < blocks.Length && !moved; i++)
         {
-            HostRunner.Run(Drag(blocks[i], 150));
-            moved = Blocks(HostRunner.Run("screen"))[i].cells != blocks[i].cells;
+            Drag(blocks[i], 150);
+            moved = Blocks(Screen())[i].cells != blocks[i].cells;
         }
         Assert.True(moved);
     }

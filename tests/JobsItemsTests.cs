@@ -4,95 +4,21 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 // Items, purchases and ads from the player's side (jobs J9-J16): undo, hint, their refill and their
 // in-game store, the theme and ad-free purchases (unpaid), restore, the ad that opens a locked row,
 // and the interstitial and banner calls.
-public class JobsItemsTests : IDisposable
+public class JobsItemsTests : HostFixture
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "jobs-items-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        HostRunner.Stop();
-        Directory.Delete(folder, true);
-        // The record is static: leave a fresh player's record to the tests that follow.
-        EngineHost.PlayerFolder = folder;
-        UserDataSaveLoad.Load();
-    }
-
     // A player past the tutorial, with the given hints and undos; a stock at zero ran out the given
     // seconds ago (on the device clock, which the time stand-in serves).
     string StartAfterTutorial(int hints = 3, int undos = 5, double hintsOutFor = 0, double undosOutFor = 0)
     {
-        Directory.CreateDirectory(folder);
-        EngineHost.PlayerFolder = folder;
-        UserDataSaveLoad.Load();
-        UserData.Instance.SetTutorialStep(2);
-        var data = JsonUtility.FromJson<SerializableUserData>(PlayerPrefs.GetString(UserDataSaveLoad.UserDataKey));
-        data.hintCount = hints;
-        data.undoCount = undos;
-        PlayerPrefs.SetString(UserDataSaveLoad.UserDataKey, JsonUtility.ToJson(data));
-        if (hints == 0) PlayerPrefs.SetString("HINT_ZERO_TIME", DateTime.Now.AddSeconds(-hintsOutFor).Ticks.ToString(CultureInfo.InvariantCulture));
-        if (undos == 0) PlayerPrefs.SetString("UNDO_ZERO_TIME", DateTime.Now.AddSeconds(-undosOutFor).Ticks.ToString(CultureInfo.InvariantCulture));
-        PlayerPrefs.Save();
-        return HostRunner.Start(folder);
-    }
-
-    static GamePlayer Game { get { return Object.FindObjectOfType<GamePlayer>(); } }
-
-    static string Screen() { return HostRunner.Run("screen"); }
-
-    static string Tap(string what) { string o = HostRunner.Run("tap " + what); return o + HostRunner.Run("wait 2"); }
-
-    static string Popup(string key) { return "CommonPopupUI/DescText: " + LanguageManager.Instance.GetText(key).Replace("\n", "\\n"); }
-
-    // "block 3 target cells (0,1,2) (1,1,2) centre 512 800 axis 0.71 -0.70"
-    static (string cells, Vector3 centre, Vector3 axis)? Block(int index)
-    {
-        foreach (string l in Screen().Split('\n').Where(l => l.StartsWith("block " + index + " ")))
-        {
-            string[] w = l.Trim().Split(' ');
-            int cells = Array.IndexOf(w, "cells"), c = Array.IndexOf(w, "centre");
-            Func<int, float> num = i => float.Parse(w[i], CultureInfo.InvariantCulture);
-            return (string.Join(" ", w.Skip(cells + 1).Take(c - cells - 1)), new Vector3(num(c + 1), num(c + 2), 0), new Vector3(num(c + 4), num(c + 5), 0));
-        }
-        return null;
-    }
-
-    // A point near the block's centre where a touch reaches that block, not one in front of it.
-    static Vector3 InSight(int index, Vector3 centre)
-    {
-        for (int r = 0; r <= 150; r += 10)
-            for (int a = 0; a < 360; a += 30)
-            {
-                Vector3 p = centre + new Vector3(Mathf.Cos(a * Mathf.Deg2Rad), Mathf.Sin(a * Mathf.Deg2Rad), 0) * r;
-                if (Physics.Raycast(Camera.main.ScreenPointToRay(p), out RaycastHit hit, float.MaxValue, 1 << LayerMask.NameToLayer("Block"))
-                    && hit.collider.GetComponent<Block>().Index == index)
-                    return p;
-            }
-        return centre;
-    }
-
-    // Moves as drags along each block's axis on the screen, a cell at a time.
-    static void Drag(IEnumerable<Move> moves)
-    {
-        foreach (Move m in moves)
-            for (int step = 0; step < Math.Abs(m.delta); step++)
-            {
-                var b = Block(m.index).Value;
-                Vector3 from = InSight(m.index, b.centre);
-                for (float len = 60; len <= 900; len += 60)
-                {
-                    Vector3 to = from + b.axis * (Math.Sign(m.delta) * len);
-                    HostRunner.Run(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y));
-                    var now = Block(m.index);
-                    if (now == null || now.Value.cells != b.cells) break;
-                }
-            }
+        var prefs = new Dictionary<string, string>();
+        if (hints == 0) prefs["HINT_ZERO_TIME"] = DateTime.Now.AddSeconds(-hintsOutFor).Ticks.ToString(CultureInfo.InvariantCulture);
+        if (undos == 0) prefs["UNDO_ZERO_TIME"] = DateTime.Now.AddSeconds(-undosOutFor).Ticks.ToString(CultureInfo.InvariantCulture);
+        return StartWith(AfterTutorial, prefs: prefs, record: data => { data.hintCount = hints; data.undoCount = undos; });
     }
 
     [Fact]
@@ -150,7 +76,7 @@ public class JobsItemsTests : IDisposable
         Tap("PlayButton");
         Assert.Equal(1, Game.StageInfo.StageIdx);
         Tap("HintButton");
-        HostRunner.Run("wait 3");
+        Run("wait 3");
         screen = Screen();
         Assert.Contains(Popup("ERROR_FAIL_HINT"), screen);
         Assert.DoesNotContain("hint block", screen);
@@ -206,7 +132,7 @@ public class JobsItemsTests : IDisposable
         Tap("listButton");
         Tap("MARS");
         StageSet mars = StageManager.Instance.GetStageSet("MARS");
-        Assert.Contains("BuyThemeButton/DescRext: " + string.Format(LanguageManager.Instance.GetText("BUY_THEME"), LanguageManager.Instance.GetText(mars.languageKey)), Screen());
+        Assert.Contains("BuyThemeButton/DescRext: " + string.Format(Text("BUY_THEME"), Text(mars.languageKey)), Screen());
 
         Tap("MainUI.OnClickedBuyThemeButton");
         Assert.Contains(Popup(CommonPopupUI.ErrorFailPurchaseStrKey), Screen());
@@ -274,7 +200,7 @@ public class JobsItemsTests : IDisposable
         for (int i = 0; i < 3; i++)
         {
             Drag(stage.solution);
-            HostRunner.Run("wait 5");
+            Run("wait 5");
             Assert.Contains("finished", Screen().Split('\n').First(l => l.StartsWith("board ")));
             restarts.Add(Tap("resultUI/RestartButton"));
         }

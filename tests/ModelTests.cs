@@ -300,35 +300,27 @@ public class ModelTests : IDisposable
 }
 
 // Purchases and rewarded videos from the player's side, in the hosted game.
-public class ModelHostTests : IDisposable
+public class ModelHostTests : HostFixture
 {
-    readonly string folder = Path.Combine(Path.GetTempPath(), "model-host-tests-" + Guid.NewGuid().ToString("N"));
-
     public ModelHostTests()
     {
         HostRunner.Start(folder);
     }
 
-    public void Dispose()
-    {
-        HostRunner.Stop();
-        Directory.Delete(folder, true);
-    }
-
     [Fact]
     public void PurchasesFailUnpaidWithTheFailPopup()
     {
-        HostRunner.Run("tap MainUI.OnClickedBuyAllThemeGameButton");
-        string failText = LanguageManager.Instance.GetText(CommonPopupUI.ErrorFailPurchaseStrKey);
+        Run("tap MainUI.OnClickedBuyAllThemeGameButton");
+        string failText = Text(CommonPopupUI.ErrorFailPurchaseStrKey);
         Assert.False(string.IsNullOrEmpty(failText));
-        Assert.Contains(failText, HostRunner.Run("screen"));
+        Assert.Contains(failText, Screen());
 
         int succeeded = 0;
         List<int> failures = new List<int>();
         StageSet paid = StageManager.Instance.Sets.Find(s => !s.isFree);
         GameIAPManager.BuyItemConsumable(GameIAPManager.HINT_10_ITEM_ID, () => succeeded++, (code, message) => failures.Add(code));
         GameIAPManager.BuyStage(paid.key, () => succeeded++, (code, message) => failures.Add(code));
-        HostRunner.Run("wait 0.2");
+        Run("wait 0.2");
 
         Assert.Equal((0, 2), (succeeded, failures.Count));
         Assert.False(GameIAPManager.IsAllTheme || GameIAPManager.IsAdFree || GameIAPManager.GetPurchased(paid.key));
@@ -341,8 +333,8 @@ public class ModelHostTests : IDisposable
         // The hint store open, as the hint button opens it with no hints left; the tap must reach it.
         MainUI.Instance.HintStore.ShowAnim();
         int hints = UserData.Instance.HintCount;
-        Assert.Contains("[ad] rewarded video shown", HostRunner.Run("tap IngameStoreUI.OnClickedHintAdbutton"));
-        HostRunner.Run("wait 0.2");
+        Assert.Contains("[ad] rewarded video shown", Run("tap IngameStoreUI.OnClickedHintAdbutton"));
+        Run("wait 0.2");
         Assert.Equal(hints + RushHourHelper.AdHintCount, UserData.Instance.HintCount);
     }
 }

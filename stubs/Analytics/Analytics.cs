@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace GameAnalyticsSDK
 {
-    public enum GAProgressionStatus { Undefined = 0, Start = 1, Complete = 2, Fail = 3 }
+    public enum GAProgressionStatus { Start = 1, Complete = 2 }
 
     public static class GameAnalytics
     {
@@ -31,7 +31,6 @@ namespace Firebase.Analytics
 
         public Parameter(string name, long value) { text = name + "=" + value; }
 
-        public Parameter(string name, double value) { text = name + "=" + value; }
 
         public override string ToString() { return text; }
     }

@@ -9,22 +9,19 @@ using UnityEngine;
 
 namespace GoogleARCore
 {
-    public enum TrackingState { Tracking, Paused, Stopped }
-
-    public enum SessionStatus { None, Tracking }
+    public enum TrackingState { Tracking }
 
     public enum ApkAvailabilityStatus { SupportedInstalled }
 
-    public enum TrackableQueryFilter { All, New }
+    public enum TrackableQueryFilter { All }
 
     [Flags]
-    public enum TrackableHitFlags { None = 0, PlaneWithinPolygon = 1, PlaneWithinBounds = 2 }
+    public enum TrackableHitFlags { PlaneWithinPolygon = 1, PlaneWithinBounds = 2 }
 
     public class AsyncTask<T>
     {
         public AsyncTask(T result) { Result = result; }
 
-        public bool IsComplete { get { return true; } }
         public T Result { get; }
 
         public AsyncTask<T> ThenAction(Action<T> action)
@@ -78,7 +75,6 @@ namespace GoogleARCore
         private static float startTime;
         private static readonly TrackedPlane plane = new TrackedPlane();
 
-        public static SessionStatus Status { get { return running ? SessionStatus.Tracking : SessionStatus.None; } }
 
         internal static float RunTime { get { return running ? Time.time - startTime : 0f; } }
 

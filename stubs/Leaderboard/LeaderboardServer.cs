@@ -137,8 +137,8 @@ namespace Leaderboard
                     bool found = board.TryGetValue(userId, out score);
                     return Reply(new { userInfo = UserInfo(board, userId, found ? score : 0, found) });
                 }
-                int start = int.Parse(request.QueryString["start"] ?? "1");
-                int size = int.Parse(request.QueryString["size"] ?? "1");
+                int start = int.Parse(request.QueryString["start"]);
+                int size = int.Parse(request.QueryString["size"]);
                 var infos = board.OrderBy(e => e.Value).ThenBy(e => e.Key, StringComparer.Ordinal)
                     .Skip(Math.Max(start - 1, 0)).Take(size)
                     .Select(e => UserInfo(board, e.Key, e.Value, true)).ToList();

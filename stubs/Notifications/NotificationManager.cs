@@ -12,7 +12,6 @@ namespace Assets.SimpleAndroidNotifications
     {
         public TimeSpan Delay;
         public string Title;
-        public string Message;
     }
 
     public static class NotificationManager
@@ -21,7 +20,7 @@ namespace Assets.SimpleAndroidNotifications
 
         public static int Send(TimeSpan delay, string title, string message, Color smallIconColor, NotificationIcon smallIcon)
         {
-            Scheduled.Add(new ScheduledNotification { Delay = delay, Title = title, Message = message });
+            Scheduled.Add(new ScheduledNotification { Delay = delay, Title = title });
             Debug.Log("[notification] in " + delay + ": " + title + " / " + message);
             return Scheduled.Count;
         }

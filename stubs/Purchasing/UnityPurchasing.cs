@@ -8,17 +8,17 @@ using UnityEngine;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { Consumable, NonConsumable }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
-        UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown
+        PurchasingUnavailable,
+        UserCancelled
     }
 
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum InitializationFailureReason { }
 
     public static class AppleAppStore { public const string Name = "AppleAppStore"; }
 
@@ -47,8 +47,6 @@ namespace UnityEngine.Purchasing
     public interface IStoreListener
     {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-        void OnInitializeFailed(InitializationFailureReason error);
-        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
         void OnPurchaseFailed(Product i, PurchaseFailureReason p);
     }
 
@@ -130,7 +128,6 @@ namespace UnityEngine.Purchasing
 
     public class PurchaseEventArgs
     {
-        public PurchaseEventArgs(Product purchasedProduct) { this.purchasedProduct = purchasedProduct; }
 
         public Product purchasedProduct { get; }
     }

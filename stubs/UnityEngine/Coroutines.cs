@@ -39,9 +39,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal bool isDoneValue;
-        internal float progressValue;
         public bool isDone { get { return isDoneValue; } }
-        public float progress { get { return progressValue; } }
         public bool allowSceneActivation { get; set; } = true;
     }
 }

@@ -31,7 +31,6 @@ namespace UnityEngine
             set { playerFolder = value; PlayerPrefs.Reload(); }
         }
         public static bool QuitRequested { get; set; }
-        internal static string ActiveScene { get; private set; } = "";
 
         // ---- input set by the host
         internal static Vector3 mousePosition;
@@ -49,16 +48,6 @@ namespace UnityEngine
 
         // Takes a built object tree out of the scene to serve as a prefab asset: it gets no
         // messages, is not found, survives scene loads, and Instantiate gives live copies of it.
-        public static void MakePrefab(GameObject root)
-        {
-            root.transform.AttachTo(null);
-            foreach (GameObject go in root.GetComponentsInChildren<Transform>(true).Select(t => t.gameObject))
-            {
-                go.isAsset = true;
-                objects.Remove(go);
-                behaviours.RemoveAll(b => b.gameObject == (object)go);
-            }
-        }
 
         // ---- scenes
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
@@ -68,7 +57,6 @@ namespace UnityEngine
             if (!scenes.TryGetValue(name, out Action build)) throw new ArgumentException("Scene '" + name + "' is not registered.");
             foreach (GameObject go in objects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && !go.dontDestroy) DestroyNow(go);
-            ActiveScene = name;
             silent++;
             try { build(); }
             finally { silent--; }
@@ -85,13 +73,13 @@ namespace UnityEngine
         static void LoadPendingScene()
         {
             if (pendingScene == null) return;
-            if (pendingOperation != null && !pendingOperation.allowSceneActivation) { pendingOperation.progressValue = 0.9f; return; }
+            if (!pendingOperation.allowSceneActivation) return;
             string name = pendingScene;
             AsyncOperation op = pendingOperation;
             pendingScene = null;
             pendingOperation = null;
             LoadScene(name);
-            if (op != null) { op.progressValue = 1f; op.isDoneValue = true; }
+            op.isDoneValue = true;
         }
 
         // ---- one frame
@@ -374,10 +362,6 @@ namespace UnityEngine
         }
 
         internal static void StopCoroutine(Coroutine c) { if (!c.done) Finish(c, false); }
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.owner == (object)owner && c.routine == routine).ToArray()) Finish(c, false);
-        }
         internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in coroutines.Where(c => c.owner == (object)owner).ToArray()) Finish(c, false);

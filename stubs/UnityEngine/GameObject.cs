@@ -14,7 +14,6 @@ namespace UnityEngine
         internal bool dontDestroy, isAsset;
         Transform transformValue;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         public GameObject(string name, params Type[] components) : this(name, false)
         {
@@ -115,10 +114,6 @@ namespace UnityEngine
             found.AddRange(t.gameObject.components.OfType<T>());
             foreach (Transform c in t.children.ToArray()) Collect(c, includeInactive, found);
         }
-        public static GameObject Find(string name)
-        {
-            return EngineHost.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        }
     }
 
     public class Component : Object
@@ -127,16 +122,11 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner.transform; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
         public override string name { get { return owner != null ? owner.name : base.name; } set { if (owner != null) owner.name = value; else base.name = value; } }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component
@@ -169,7 +159,6 @@ namespace UnityEngine
             return EngineHost.StartCoroutine(this, routine);
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) EngineHost.StopCoroutine(routine); }
-        public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutine(this, routine); }
         public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
     }
 }

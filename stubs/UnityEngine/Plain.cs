@@ -7,11 +7,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { RGB24, RGBA32, ARGB32 }
-    public enum RenderTextureFormat { ARGB32, Depth, Default }
-    public enum ForceMode { Force, Impulse, VelocityChange, Acceleration }
+    public enum FilterMode { Bilinear }
+    public enum TextureWrapMode { Clamp }
+    public enum TextureFormat { RGB24 }
+    public enum RenderTextureFormat { ARGB32 }
+    public enum ForceMode { Acceleration }
 
     public class Texture : Object
     {
@@ -25,7 +25,6 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         Color[] pixels;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
@@ -45,17 +44,9 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
         public static RenderTexture active { get; set; }
         public bool Create() { return true; }
-        public void Release() { }
-    }
-
-    public sealed class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
     }
 
     public class Material : Object
@@ -76,7 +67,6 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
     }
 
@@ -98,7 +88,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material shared, instance;
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get { return instance ?? shared; } set { shared = value; instance = null; } }
         // As in Unity, reading material gives this renderer its own copy of the shared one.
         public Material material
@@ -137,13 +126,10 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float time { get; set; }
         public void Play() { }
-        public void Stop() { }
     }
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get { return false; } }
-        public void Play() { }
         public void Stop() { }
     }
 
@@ -159,12 +145,6 @@ namespace UnityEngine
     [Serializable]
     public class Gradient
     {
-        public Color Evaluate(float time) { return Color.white; }
-    }
-
-    public sealed class AnimationClip : Object
-    {
-        public float length { get; set; }
     }
 
     [Serializable]
@@ -174,14 +154,12 @@ namespace UnityEngine
         public float length { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }
-        public AnimationClip clip { get; internal set; }
     }
 
     // Holds its named states; playing does nothing and nothing is ever playing.
     public sealed class Animation : Behaviour, IEnumerable
     {
         List<AnimationState> states = new List<AnimationState>();
-        public AnimationClip clip { get; set; }
         public bool isPlaying { get { return false; } }
 
         public AnimationState this[string name]
@@ -193,26 +171,17 @@ namespace UnityEngine
                 return s;
             }
         }
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            AnimationState s = this[newName];
-            s.clip = clip;
-            s.length = clip != null ? clip.length : 0f;
-        }
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
         public bool IsPlaying(string name) { return false; }
         public bool Play() { return true; }
         public bool Play(string animation) { return states.Exists(x => x.name == animation); }
         public void Stop() { }
-        public void Stop(string name) { }
         public void Sample() { }
     }
 
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
-        public AndroidJavaObject(string className, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) { return default(T); }
         public void Call(string methodName, params object[] args) { }
-        public void Dispose() { }
     }
 }

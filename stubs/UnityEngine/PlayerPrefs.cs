@@ -32,17 +32,13 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(key, new JValue(value)); }
-        public static void SetFloat(string key, float value) { Set(key, new JValue((double)value)); }
         public static void SetString(string key, string value) { Set(key, new JValue(value ?? "")); }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { JToken v = Get(key, JTokenType.Integer); return v != null ? (int)v : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { JToken v = Get(key, JTokenType.Float); return v != null ? (float)v : defaultValue; }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { JToken v = Get(key, JTokenType.String); return v != null ? (string)v : defaultValue; }
         public static bool HasKey(string key) { return Values[key] != null; }
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.RemoveAll(); Save(); }
 
         public static void Save()
         {

@@ -7,20 +7,16 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static double timeValue, realValue;
+        static double timeValue;
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time { get { return (float)timeValue; } }
-        public static float realtimeSinceStartup { get { return (float)realValue; } }
         public static int frameCount { get; private set; }
 
         internal static void Advance(float frame)
         {
             frameCount++;
-            unscaledDeltaTime = frame;
             deltaTime = frame * timeScale;
-            realValue += frame;
             timeValue += deltaTime;
         }
     }
@@ -49,7 +45,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return button == 0 && down; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && up; }
         public static bool GetKeyDown(KeyCode key) { return EngineHost.keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return EngineHost.keysDown.Contains(key); }
         public static int touchCount { get { return 0; } }
         public static Touch[] touches { get { return new Touch[0]; } }
     }
@@ -63,17 +58,17 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8,
-        Android = 11, LinuxPlayer = 13, LinuxEditor = 16
+        IPhonePlayer = 8,
+        Android = 11, LinuxPlayer = 13
     }
 
     public enum SystemLanguage
     {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch,
-        English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic,
-        Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese,
-        Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish,
-        Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+        Arabic, Chinese,
+        English, French, German,
+        Japanese, Korean, Portuguese,
+        Russian, Spanish,
+        ChineseSimplified, ChineseTraditional
     }
 
     public static class Application
@@ -81,9 +76,7 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static string version { get { return "1.24.5"; } }
-        public static string persistentDataPath { get { return EngineHost.PlayerFolder; } }
         public static void Quit() { EngineHost.QuitRequested = true; }
-        public static void OpenURL(string url) { Console.WriteLine("[url] " + url); }
     }
 
     public static class SystemInfo
@@ -93,8 +86,7 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        public static int level { get; private set; }
-        public static void SetQualityLevel(int index) { level = index; }
+        public static void SetQualityLevel(int index) { }
     }
 
     public static class Debug
@@ -105,11 +97,8 @@ namespace UnityEngine
             Console.WriteLine(prefix + text.Replace("\r", "").Replace("\n", "\\n"));
         }
         public static void Log(object message) { Write("[log] ", message); }
-        public static void Log(object message, Object context) { Write("[log] ", message); }
         public static void LogWarning(object message) { Write("[warn] ", message); }
-        public static void LogWarning(object message, Object context) { Write("[warn] ", message); }
         public static void LogError(object message) { Write("[error] ", message); }
-        public static void LogError(object message, Object context) { Write("[error] ", message); }
         public static void LogException(Exception exception) { EngineHost.LogException(exception); }
     }
 }

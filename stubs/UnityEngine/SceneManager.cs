@@ -2,14 +2,6 @@
 // scenes the host registers with EngineHost.
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-        public bool isLoaded { get { return name != null; } }
-    }
-
-    public enum LoadSceneMode { Single, Additive }
-
     public static class SceneManager
     {
         // The load happens at the start of the next frame, as Unity's does.
@@ -19,7 +11,5 @@ namespace UnityEngine.SceneManagement
             EngineHost.RequestScene(sceneName, op);
             return op;
         }
-        public static void LoadScene(string sceneName) { EngineHost.RequestScene(sceneName, null); }
-        public static Scene GetActiveScene() { return new Scene { name = EngineHost.ActiveScene }; }
     }
 }

@@ -33,8 +33,6 @@ namespace AppAdvisory.VSGIF
         public int m_Height = 640;
         public List<Texture2D> m_listText = new List<Texture2D>();
 
-        public bool IsRecording { get; private set; }
-
         public static string appDataPath
         {
             get
@@ -45,14 +43,9 @@ namespace AppAdvisory.VSGIF
             }
         }
 
-        private void Awake()
-        {
-            Directory.CreateDirectory(appDataPath);
-        }
+        public void Record() { }
 
-        public void Record() { IsRecording = true; }
-
-        public void Pause() { IsRecording = false; }
+        public void Pause() { }
 
         public void ClearFrames() { m_listText.Clear(); }
 

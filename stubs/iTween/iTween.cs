@@ -8,9 +8,9 @@ using UnityEngine;
 
 public static class iTween
 {
-    public enum EaseType { easeInOutExpo, easeOutExpo, linear }
+    public enum EaseType { easeOutExpo }
 
-    public enum LoopType { none, loop, pingPong }
+    public enum LoopType { none, loop }
 
     public static Hashtable Hash(params object[] args)
     {

@@ -37,11 +37,6 @@ namespace UnityEngine.Events
             calls.Add(new Call { target = target, methodName = call.Method.Name, action = call });
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            others.Remove(call);
-            calls.RemoveAll(c => ReferenceEquals(c.target, call.Target) && c.methodName == call.Method.Name);
-        }
 
         public void RemoveAllListeners() { calls.Clear(); others.Clear(); }
 

@@ -34,7 +34,7 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Unrestricted, Elastic }
 
         public MovementType movementType { get; set; } = MovementType.Elastic;
 

@@ -2,7 +2,7 @@
 // It renders nothing; the AR background renderer only holds its values.
 namespace UnityEngine.XR
 {
-    public enum ARRenderMode { StandardBackground, MaterialAsBackground }
+    public enum ARRenderMode { MaterialAsBackground }
 
     public class ARBackgroundRenderer
     {
