@@ -80,10 +80,16 @@ public static class Scenes
             }
         }
         foreach (Component c in top.ToArray()) Fill(c, c.transform, 0, new List<Component> { c });
-        // Each ButtonUI's Button calls OnButtonClicked, as wired in the editor.
+        // Each ButtonUI's Button calls OnButtonClicked, as wired in the editor, and its clips
+        // Button_Show and Button_Hide leave that Button's object active and inactive.
         foreach (GameObject go in EngineHost.AllObjects())
             foreach (ButtonUI b in go.GetComponents<ButtonUI>())
-                if (b.button != null) b.button.onClick.AddListener(b.OnButtonClicked);
+                if (b.button != null)
+                {
+                    b.button.onClick.AddListener(b.OnButtonClicked);
+                    foreach (var (clip, active) in new[] { ("Button_Show", true), ("Button_Hide", false) })
+                        b.buttonAnim.AddClip(new AnimationClip { length = 0.3f, activeObject = b.button.gameObject, activeAtEnd = active }, clip);
+                }
     }
 
     // The few values of the Game scene that the code needs beyond the generic fill.
@@ -168,6 +174,10 @@ public static class Scenes
             r.StarAnims = Enumerable.Range(1, 3).Select(i => star(r.ClearUI.transform, "Star" + i).AddComponent<Animation>()).ToArray();
             foreach (Component c in new Component[] { r.ClearText, r.MoveText, r.PerfectMoveText, r.AllStarAnim })
                 c.transform.SetParent(r.ClearUI.transform, false);
+            r.TextNext.transform.SetParent(r.NextButton.button.transform, false);  // the next button's label
+            // The daily button's first appearance, after its unlock popup, leaves its button shown.
+            ButtonUI daily = ui.CenterButtons.DailyPuzzleButton;
+            daily.GetComponent<Animation>().AddClip(new AnimationClip { activeObject = daily.button.gameObject, activeAtEnd = true }, "Daily_FirstAppear");
             ui.BasicUI.ClearIcon.AddComponent<UnityEngine.UI.Image>();  // the basic-clear tick
             ui.BasicUI.ClearIcon.SetActive(false);
             // The list's row of stages: each with its number, clear tick, lock and stars.

@@ -77,10 +77,11 @@ public class JobsDailyTests : HostFixture
         Assert.False(Game.IsPlay);
         Assert.NotEmpty(StageManager.DailyPuzzleRemainStage(Today));
 
-        // Back to Basic, then to the daily again: the board is where it was left.
+        // Back to Basic, then to the daily again from the list: the board is where it was left.
         Tap("CenterButtons/PlayButton");
         Assert.Equal(GameMode.Basic, Game.StageInfo.mode);
-        Tap("CenterButtons/DailyPuzzleButton");
+        Tap("listButton");
+        Tap("SelectPuzzleUI/DailyPuzzleButton");
         Assert.Equal(GameMode.Daily, Game.StageInfo.mode);
         Assert.Equal(board, Board());
         Assert.NotEqual(fresh, board);
@@ -94,14 +95,9 @@ public class JobsDailyTests : HostFixture
         Run("tap GameUI/DailyPuzzleBackButton");
         Run("tap CommonPopupUI/OKButton");
 
-        // A second play needs a reset token.
-        Run("tap CenterButtons/DailyPuzzleButton");
-        Assert.Contains(Shown(CommonPopupUI.ErrorDailyPlayedStrKey), Screen());
-        Assert.False(Game.IsPlay);
-        Run("tap CommonPopupUI/SingleOKButton");
-
-        // The reset button's own show animation is not played by the host: its handler is called.
-        Tap("CenterButtonsUI.OnClickedDailyResetButton", 3);
+        // A second play needs a reset token: the reset button shows in the daily button's place.
+        Assert.False(MainUI.Instance.CenterButtons.DailyPuzzleButton.IsShow);
+        Tap("CenterButtons/DailyResetButton", 3);
         Assert.True(UserData.Instance.IsDailyReset(Today));
         Run("tap CenterButtons/DailyPuzzleButton");
         Assert.True(Game.IsPlay);

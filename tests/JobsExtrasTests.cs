@@ -28,9 +28,7 @@ public class JobsExtrasTests : HostFixture
 
         Tap("dailyResultUI/CheckButton");
         Assert.True(MainUI.Instance.DailyPuzzleUI.IsShow);
-        // Its share button is shown by its clip, which the engine stand-in does not play: the
-        // handler the button calls.
-        Assert.Contains(shared, Run("tap DailyPuzzleUI.OnClickedShareButton"));
+        Assert.Contains(shared, Run("tap DailyPuzzleUI/DailyShareButton"));
     }
 
     [Fact]
@@ -70,12 +68,11 @@ public class JobsExtrasTests : HostFixture
         Assert.InRange(opened - items, 2, 20);
         Assert.True(PlayerPrefs.HasKey("REWARD_OPEN_TIME"));
 
-        // More after an ad (the popup's buttons are shown by clips the engine stand-in does not
-        // play: the handlers they call), then the box waits its period.
-        Assert.Contains("[ad] rewarded video shown", Run("tap GiftUI.OnClickedRewardAdButton"));
+        // More after an ad, then the box waits its period.
+        Assert.Contains("[ad] rewarded video shown", Run("tap GiftUI/RewardAdButton"));
         Run("wait 2");
         Assert.InRange(UserData.Instance.HintCount + UserData.Instance.UndoCount - opened, 2, 20);
-        Tap("GiftUI.OnClickedRewardOKButton", 1);
+        Tap("GiftUI/RewardOKButton", 1);
         Assert.Contains("PresentButton/TimeText: 5:5", Screen());
         Run("tap PresentButtonUI.OnButtonClicked");
         int before = UserData.Instance.HintCount;
@@ -125,7 +122,7 @@ public class JobsExtrasTests : HostFixture
         Run("tap PresentButtonUI.OnButtonClicked");
         Run("tap GiftUI.OnClickedBoxButton");
         Assert.Contains(NotificationManager.Scheduled, n => n.Title == Text("PUSH_GIFT_TITLE") && n.Delay > TimeSpan.FromHours(5.9));
-        Tap("GiftUI.OnClickedRewardOKButton", 1);
+        Tap("GiftUI/RewardOKButton", 1);
 
         Tap("OptionButton");
         Run("tap NotificationToggle");

@@ -71,6 +71,7 @@ public class JobsItemsTests : HostFixture
         StageAsset unsolvable = StageManager.Instance.GetStageSet("THE EARTH").stages[1];
         unsolvable.stage = "dd.\te..\tec.\t\na..\t...\t.c.\t\na*.\t.*.\t.c.\t\n";
         unsolvable.solution = new List<Move>();
+        Tap("TitleUI/backButton");
         Tap("listButton");
         Tap("Stage2");
         Tap("PlayButton");

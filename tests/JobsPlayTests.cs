@@ -95,7 +95,7 @@ public class JobsPlayTests : HostFixture
         string screen = Screen();
         Assert.Contains("finished", screen.Split('\n').First(l => l.StartsWith("board ")));
         Assert.Contains("resultUI/ClearUI/ClearText: ", screen);
-        Assert.Contains("resultUI/TextNext: " + Text("RESULT_NEXT_PUZZLE"), screen);
+        Assert.Contains("NextButton/button/TextNext: " + Text("RESULT_NEXT_PUZZLE"), screen);
         Assert.True(UserData.Instance.GetBasicClear("earth_01"));
 
         // Back to the board, its preview shows the basic-clear tick.
@@ -149,12 +149,13 @@ public class JobsPlayTests : HostFixture
         Assert.Equal(1, Game.StageInfo.StageIdx);
         Assert.Contains("TitleUI/titleText: THE EARTH 2", Screen());
 
-        // The last stage of the set: next opens the list.
+        // The last stage of the set: next opens the list. Back from play, the title bar shows the list button.
+        Tap("TitleUI/backButton");
         Tap("listButton");
         Tap("Stage30");
         Tap("PlayButton");
         Solve(Stage("THE EARTH", 29));
-        Assert.Contains("resultUI/TextNext: " + Text("RESULT_NEXT_THEME"), Screen());
+        Assert.Contains("NextButton/button/TextNext: " + Text("RESULT_NEXT_THEME"), Screen());
         Tap("NextButton");
         Assert.True(MainUI.Instance.SelectPuzzleUI.IsShow);
         Assert.False(Game.IsPlay);

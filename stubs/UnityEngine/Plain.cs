@@ -1,6 +1,7 @@
 // Part of the plain Unity engine stand-in for this project's host: audio, rendering,
 // materials, textures, meshes, particles, rigidbodies and animation clips. These only hold
-// values or do nothing; nothing is drawn or played.
+// values or do nothing, except that a played clip sets the active state it ends with; nothing is
+// drawn or played.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -154,9 +155,19 @@ namespace UnityEngine
         public float length { get; set; }
         public float speed { get; set; } = 1f;
         public float time { get; set; }
+        public AnimationClip clip { get; internal set; }
     }
 
-    // Holds its named states; playing does nothing and nothing is ever playing.
+    // A clip as the host makes it: its only content is one object's active state at its end.
+    public sealed class AnimationClip : Object
+    {
+        public float length { get; set; }
+        public GameObject activeObject { get; set; }
+        public bool activeAtEnd { get; set; }
+    }
+
+    // Holds its named states; a played clip ends at once (its object's active state is set),
+    // Sample sets the states at their time, and nothing is ever playing.
     public sealed class Animation : Behaviour, IEnumerable
     {
         List<AnimationState> states = new List<AnimationState>();
@@ -174,9 +185,19 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
         public bool IsPlaying(string name) { return false; }
         public bool Play() { return true; }
-        public bool Play(string animation) { return states.Exists(x => x.name == animation); }
-        public void Stop() { }
-        public void Sample() { }
+        public bool Play(string animation)
+        {
+            AnimationState s = states.Find(x => x.name == animation);
+            if (s != null) Apply(s, s.length);
+            return s != null;
+        }
+        public void AddClip(AnimationClip clip, string newName) { this[newName].clip = clip; this[newName].length = clip.length; }
+        public void Stop() { foreach (AnimationState s in states) s.time = 0; }
+        public void Sample() { foreach (AnimationState s in states) Apply(s, s.time); }
+        static void Apply(AnimationState s, float time)
+        {
+            if (s.clip != null && s.clip.activeObject != null && time >= s.length) s.clip.activeObject.SetActive(s.clip.activeAtEnd);
+        }
     }
 
     public class AndroidJavaObject
