@@ -206,12 +206,7 @@ public class StageManager : MonoBehaviour
             return null;
         }
 
-        if (current.mode == GameMode.Basic || current.mode == GameMode.Challenge)
-        {
-            return StageInfo.CreateStageInfo(current.mode, GetStageSet(current.SetName), current.StageIdx + 1);
-        }
-
-        return null;
+        return NeighbourStage(current, 1);
     }
 
     public StageInfo RestartStage(StageInfo current)

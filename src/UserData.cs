@@ -84,12 +84,14 @@ public class UserData
         UserDataSaveLoad.Save(data);
     }
 
-    private static void AddOnce(List<string> list, string value)
+    private static bool AddOnce(List<string> list, string value)
     {
-        if (!list.Contains(value))
+        if (list.Contains(value))
         {
-            list.Add(value);
+            return false;
         }
+        list.Add(value);
+        return true;
     }
 
     #region Tutorial
@@ -179,9 +181,8 @@ public class UserData
 
     public void PlayStageBasic(string stageName)
     {
-        if (!IsStagePlayedBasic(stageName))
+        if (AddOnce(data.played_stages_basic, stageName))
         {
-            data.played_stages_basic.Add(stageName);
             Save();
         }
     }
@@ -193,9 +194,8 @@ public class UserData
 
     public void PlayStageChallenge(string stageName)
     {
-        if (!IsStagePlayedChallenge(stageName))
+        if (AddOnce(data.played_stages, stageName))
         {
-            data.played_stages.Add(stageName);
             Save();
         }
     }
