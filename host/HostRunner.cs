@@ -28,7 +28,7 @@ public static class HostRunner
             EngineHost.PlayerFolder = Path.GetFullPath(playerFolder);
             UserDataSaveLoad.Load();  // this player's record, not one left from an earlier run
             EngineHost.QuitRequested = false;
-            server = new LeaderboardServer();
+            server = new LeaderboardServer(Path.Combine(playerFolder, "leaderboard.json"));
             DailyPuzzleManager.leaderboardAPIURL = server.Url.TrimEnd('/');
             TimeManager.timeURL = server.Url;
             Scenes.Register();

@@ -1560,7 +1560,7 @@ public class GamePlayer : MonoBehaviour
             List<Int3> poses = selectedBlock.GetPositions();
             int end = Int3.Dot(selectedBlock.Direction, poses[poses.Count - 1]);
 
-            if (end == last - 1)
+            if (end >= last - 1)
             {
                 isWin = true;
             }

@@ -15,6 +15,21 @@ public class TitleUI : BaseUI
         get { return anim.isPlaying; }
     }
 
+    private void Start()
+    {
+        LanguageManager.Instance.LanguageChangeEvent += ChangeLanguage;
+    }
+
+    private void OnDestroy()
+    {
+        LanguageManager.Instance.LanguageChangeEvent -= ChangeLanguage;
+    }
+
+    private void ChangeLanguage()
+    {
+        MainUI.Instance.UpdateTitleText();
+    }
+
     public void SetTitle(string title)
     {
         titleText.text = title;

@@ -59,6 +59,14 @@ public class JobsDailyTests : HostFixture
         Assert.Contains("dailyResultUI/WorldRankText: 1", screen);
         Assert.Contains("dailyResultUI/PercentageText: 0.1%", screen);
         Assert.Equal(1, UserData.Instance.DailyPuzzleClearCount);
+
+        // A second start the same day: the ranking kept the score, so the daily screen shows it.
+        HostRunner.Stop();
+        HostRunner.Start(folder);
+        Tap("CenterButtons/DailyPuzzleButton");
+        screen = Screen();
+        Assert.Contains("DailyPuzzleUI/WorldRankText: 1", screen);
+        Assert.Contains("TimeText: " + DailyPuzzleManager.ScoreToTimeStr(score, MainUI.Instance.DailyPuzzleUI.TimeText.fontSize * 5 / 6), screen);
     }
 
     [Fact]

@@ -90,7 +90,7 @@ public class JobsExtrasTests : HostFixture
     [Fact]
     public void J26_TheLanguageOfTheOptionsChangesTheTexts()
     {
-        StartWith();
+        StartAfterTutorial();
         Tap("OptionButton");
         Tap("OptionUI.OnClickedLanguageButton");
         Assert.True(MainUI.Instance.LanguageUI.IsShow);
@@ -100,6 +100,8 @@ public class JobsExtrasTests : HostFixture
         Assert.True(MainUI.Instance.OptionUI.IsShow);
         string get = "PresentButton/TimeText: " + LanguageManager.Instance.GetText(Language.KO, "PRESENT_BUTTON_GET");
         Assert.Contains(get, Screen());
+        Assert.Contains("titleText: " + Game.StageInfo.GetTitleStr(), Screen());
+        Assert.DoesNotContain("THE EARTH", Screen());
 
         // The next start keeps the language.
         HostRunner.Stop();

@@ -62,19 +62,20 @@ public class JobsItemsTests : HostFixture
         Assert.Contains("hint block " + next.index + " moves " + next.delta + ", 5 hinted moves left", screen);
         Assert.Equal(RushHourHelper.HintMoveCount(0), screen.Split('\n').Count(l => l.StartsWith("image Canvas/GameUI/HintUI/HintGlow")));
         Assert.Contains("GameUI/HintCountText: 2", screen);
-        // Following the hint moves it on to the next move.
+        // Following the hint moves it on to the next move, and its last move clears the stage.
         Drag(new[] { next });
         Assert.Contains("4 hinted moves left", Screen());
+        for (Match m; (m = Regex.Match(Screen(), @"hint block (\d+) moves (-?\d+)")).Success; )
+            Drag(new[] { new Move(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value)) });
+        Run("wait 3");
+        Assert.True(Game.IsFinish);
 
         // A board the solver cannot solve (its blocking block made too long to move): the error
         // popup, and no hint is used.
         StageAsset unsolvable = StageManager.Instance.GetStageSet("THE EARTH").stages[1];
         unsolvable.stage = "dd.\te..\tec.\t\na..\t...\t.c.\t\na*.\t.*.\t.c.\t\n";
         unsolvable.solution = new List<Move>();
-        Tap("TitleUI/backButton");
-        Tap("listButton");
-        Tap("Stage2");
-        Tap("PlayButton");
+        Tap("resultUI/NextButton");
         Assert.Equal(1, Game.StageInfo.StageIdx);
         Tap("HintButton");
         Run("wait 3");

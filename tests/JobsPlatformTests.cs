@@ -24,6 +24,14 @@ public class JobsPlatformTests : HostFixture
 
         Assert.Contains("[play games] leaderboards:", Run("tap RankingButton"));
         Assert.Contains(PlatformDependent.ACHIEVEMENT_TUTORIAL_CLEAR + " 100%", Run("tap StarButton"));
+
+        // A clear's achievement is still there at the next start.
+        Tap("PlayButton");
+        Drag(Game.StageInfo.stage.solution);
+        Run("wait 3");
+        HostRunner.Stop();
+        HostRunner.Start(folder);
+        Assert.Contains(PlatformDependent.ACHIEVEMENT_THE_EARTH_CLEAR + " ", Run("tap StarButton"));
     }
 
     [Fact]

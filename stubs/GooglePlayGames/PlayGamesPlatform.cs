@@ -1,12 +1,14 @@
 // Stand-in for the Google Play Games plugin (GooglePlayGames, .BasicApi, .BasicApi.SavedGame),
 // written from how the game calls it: sign-in succeeds as a local player; saved games are files in
 // the player's folder (EngineHost.PlayerFolder/savedgames); reported scores and achievement
-// progress are kept and printed; the leaderboard and achievement screens are printed.
+// progress are kept in the player's folder (playgames.json, read at sign-in) and printed; the
+// leaderboard and achievement screens are printed.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
@@ -19,8 +21,25 @@ namespace GooglePlayGames
         private readonly LocalPlayer player = new LocalPlayer();
         private readonly SavedGameFiles savedGames = new SavedGameFiles();
 
-        private readonly Dictionary<string, long> scores = new Dictionary<string, long>();
-        private readonly Dictionary<string, double> achievements = new Dictionary<string, double>();
+        private class Record
+        {
+            public Dictionary<string, long> scores = new Dictionary<string, long>();
+            public Dictionary<string, double> achievements = new Dictionary<string, double>();
+        }
+
+        private Record record = new Record();
+
+        private static string RecordPath { get { return Path.Combine(EngineHost.PlayerFolder, "playgames.json"); } }
+
+        private void Load()
+        {
+            record = File.Exists(RecordPath) ? JsonConvert.DeserializeObject<Record>(File.ReadAllText(RecordPath)) : new Record();
+        }
+
+        private void Save()
+        {
+            File.WriteAllText(RecordPath, JsonConvert.SerializeObject(record));
+        }
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration) { }
 
@@ -38,7 +57,8 @@ namespace GooglePlayGames
 
         public void ReportScore(long score, string board, Action<bool> callback)
         {
-            scores[board] = score;
+            record.scores[board] = score;
+            Save();
             Debug.Log("[play games] score " + score + " on " + board);
             callback?.Invoke(true);
         }
@@ -46,7 +66,8 @@ namespace GooglePlayGames
         public void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
             double old;
-            achievements[achievementID] = achievements.TryGetValue(achievementID, out old) ? Math.Max(old, progress) : progress;
+            record.achievements[achievementID] = record.achievements.TryGetValue(achievementID, out old) ? Math.Max(old, progress) : progress;
+            Save();
             Debug.Log("[play games] achievement " + achievementID + " " + progress + "%");
             callback?.Invoke(true);
         }
@@ -54,13 +75,13 @@ namespace GooglePlayGames
         public void ShowLeaderboardUI()
         {
             Debug.Log("[play games] leaderboards:");
-            foreach (KeyValuePair<string, long> entry in scores) Debug.Log("[play games]   " + entry.Key + " " + entry.Value);
+            foreach (KeyValuePair<string, long> entry in record.scores) Debug.Log("[play games]   " + entry.Key + " " + entry.Value);
         }
 
         public void ShowAchievementsUI()
         {
             Debug.Log("[play games] achievements:");
-            foreach (KeyValuePair<string, double> entry in achievements) Debug.Log("[play games]   " + entry.Key + " " + entry.Value + "%");
+            foreach (KeyValuePair<string, double> entry in record.achievements) Debug.Log("[play games]   " + entry.Key + " " + entry.Value + "%");
         }
 
         private class LocalPlayer : ILocalUser
@@ -70,6 +91,7 @@ namespace GooglePlayGames
             public void Authenticate(Action<bool, string> callback)
             {
                 authenticated = true;
+                Instance.Load();
                 Debug.Log("[play games] signed in as the local player");
                 callback(true, "local player");
             }

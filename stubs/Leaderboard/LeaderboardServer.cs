@@ -1,6 +1,7 @@
 // Stand-in for the daily ranking service (leaderboard REST v2.0) and the time server, written for
 // this project's host from the calls DailyPuzzleManager and TimeManager make. It listens on a free
-// port of 127.0.0.1 and keeps the scores in memory, one board per factor; each user keeps the
+// port of 127.0.0.1 and keeps the scores one board per factor, in a file when one is given (read
+// back when it starts, written at each score); each user keeps the
 // lowest score sent, and ranks go ascending by score (a lower time ranks higher, equal scores share
 // a rank). Every response carries a Date header; any other GET is answered with an empty body and
 // that header, which is all the time sync reads.
@@ -21,9 +22,15 @@ namespace Leaderboard
     {
         private readonly HttpListener listener;
         private readonly Dictionary<int, Dictionary<string, int>> boards = new Dictionary<int, Dictionary<string, int>>();
+        private readonly string file;
 
-        public LeaderboardServer()
+        public LeaderboardServer(string file = null)
         {
+            this.file = file;
+            if (file != null && File.Exists(file))
+            {
+                boards = JsonConvert.DeserializeObject<Dictionary<int, Dictionary<string, int>>>(File.ReadAllText(file));
+            }
             while (true)
             {
                 TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -121,6 +128,10 @@ namespace Leaderboard
                 if (!board.TryGetValue(userId, out old) || score < old)
                 {
                     board[userId] = score;
+                    if (file != null)
+                    {
+                        File.WriteAllText(file, JsonConvert.SerializeObject(boards));
+                    }
                 }
                 return Reply(new { });
             }
