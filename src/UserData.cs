@@ -34,8 +34,8 @@ public class UserData
     private static readonly int UndoGiveCount = 1;
 
     // One free hint (undo) is given this long after the stock ran out.
-    public static float HintGiveTimeSec = 600f;
-    public static float UndoGiveTimeSec = 300f;
+    public const float HintGiveTimeSec = 600f;
+    public const float UndoGiveTimeSec = 300f;
 
     public static string UserId
     {

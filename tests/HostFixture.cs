@@ -8,6 +8,9 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
+// The engine stand-in is one static world, so tests that run it must not run side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // What the tests of the hosted game share: a fresh player folder a test, a saved player state
 // written before the start, the player's commands, the blocks as `screen` lists them, and moves
 // played by drags.

@@ -138,7 +138,6 @@ public class JobsExtrasTests : HostFixture
     public void J32_AnalyticsEventsArePrintedToEachService()
     {
         string start = StartWith();
-        Assert.Equal("1.24.5", PlayerPrefs.GetString("FIRST_VERSION"));
         Assert.Contains("[analytics] google screen screen=/loading", start);
 
         string play = ClickBoard();

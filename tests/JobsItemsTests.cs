@@ -167,7 +167,11 @@ public class JobsItemsTests : HostFixture
         StartAfterTutorial();
         Tap("listButton");
         Tap("MARS");
+        Assert.Contains("image Canvas/SelectPuzzleUI/StagesParent/stageRowSample(Clone)/Stage11/Lock", Screen());
         Tap("Stage11");
+        string screen = Screen();
+        for (int i = 1; i <= StageManager.StageInRow; i++)
+            Assert.Contains("LockedStageUI/hlg/Stage" + i + ": " + (10 + i), screen);
         Assert.Contains("not interactable", Tap("PlayButton"));
 
         string log = Tap("PlayAdButton");

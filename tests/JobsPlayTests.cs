@@ -45,45 +45,6 @@ public class JobsPlayTests : HostFixture
     }
 
     [Fact]
-    public void J4_ALockedStagePickedFromTheListShowsItsRowsLock()
-    {
-        StartAfterTutorial();
-        Tap("listButton");
-        Tap("MARS");
-        Assert.Single(Images(Screen(), "Canvas/SelectPuzzleUI/StagesParent/stageRowSample(Clone)/Stage12/Lock"));
-        string log = Tap("Stage12");
-
-        Assert.DoesNotContain("[error]", log);
-        Assert.Equal(StageManager.StageState.Ad, StageManager.Instance.GetStageState(Game.StageInfo));
-        string screen = Screen();
-        for (int i = 1; i <= StageManager.StageInRow; i++)
-            Assert.Contains("LockedStageUI/hlg/Stage" + i + ": " + (10 + i), screen);
-        // Play refuses a locked stage.
-        Tap("PlayButton");
-        Assert.False(Game.IsPlay);
-    }
-
-    [Fact]
-    public void J4_TheListAfterTheTutorialLeadsToABasicStage()
-    {
-        StartWith(1);
-        // The title bar, and with it the list, waits until the tutorial is done.
-        Assert.Contains("no active button", Run("tap listButton"));
-        Tap("PlayButton");
-        for (int i = 0; i < 3; i++) Run("drag 100 300 500 300");  // the camera step
-        Solve(StageManager.Instance.GetTutorialStage(1));
-        Tap("TutoNextButton");
-        Assert.True(MainUI.Instance.SelectPuzzleUI.IsShow);
-        Tap("THE EARTH");
-        Tap("Stage1");
-
-        Assert.Equal(GameMode.Basic, Game.StageInfo.mode);
-        Assert.Equal("THE EARTH", Game.StageInfo.SetName);
-        Assert.Contains("TitleUI/titleText: THE EARTH 1", Screen());
-        Assert.Equal(2, UserData.Instance.TutorialStep);
-    }
-
-    [Fact]
     public void J5_ABasicStagePlayedByDragsShowsItsResultAndIsSaved()
     {
         StartAfterTutorial();

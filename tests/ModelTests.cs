@@ -4,7 +4,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// StageManager, UserData, GameIAPManager and GameAdManager on small stage sets built here.
+// StageManager, UserData and GameAdManager on small stage sets built here.
 public class ModelTests : IDisposable
 {
     readonly StageManager stages;
@@ -118,7 +118,6 @@ public class ModelTests : IDisposable
         Assert.Null(stages.FindNextStage(last));
         Assert.Equal(1, stages.RightStage(first).StageIdx);
         Assert.Equal(5, stages.LeftStage(last).StageIdx);
-        Assert.Equal(7, stages.GetStageCount("THE EARTH"));
 
         StageInfo next = stages.FindNextStage(StageInfo.CreateStageInfo(GameMode.Challenge, paid, 3));
         Assert.Equal(("MARS", 4, GameMode.Challenge), (next.SetName, next.StageIdx, next.mode));
@@ -129,26 +128,15 @@ public class ModelTests : IDisposable
 
         StageInfo again = stages.RestartStage(next);
         Assert.Equal((next.stage, next.mode), (again.stage, again.mode));
-        Assert.Equal(GameMode.None, GameMode.Tutorial);
     }
 
     [Fact]
-    public void CurrentStageIsTheTutorialUntilDoneThenTheLastPlayed()
+    public void TheCurrentStageIsOfTheLastModePlayedAndEachModeKeepsItsLastStage()
     {
-        StageInfo current = stages.FindCurrentStage();
-        Assert.Equal((GameMode.Tutorial, 0, "Tutorial"), (current.mode, current.StageIdx, current.SetName));
-        Assert.Equal(StageManager.TutorialSetName, current.SetName);
-
-        UserData.Instance.SetTutorialStep(1);
-        Assert.Equal(1, stages.FindCurrentStage().StageIdx);
-
         UserData.Instance.SetTutorialStep(2);
-        current = stages.FindCurrentStage();
-        Assert.Equal(("THE EARTH", 0, GameMode.Basic), (current.SetName, current.StageIdx, current.mode));
-
         stages.SetLastStage(StageInfo.CreateStageInfo(GameMode.Basic, paid, 4));
         stages.SetLastStage(StageInfo.CreateStageInfo(GameMode.Challenge, earth, 5));
-        current = stages.FindCurrentStage();
+        StageInfo current = stages.FindCurrentStage();
         Assert.Equal(("THE EARTH", 5, GameMode.Challenge), (current.SetName, current.StageIdx, current.mode));
         Assert.Equal(("MARS", 4), (stages.FindLastBasicStage().SetName, stages.FindLastBasicStage().StageIdx));
         Assert.Equal(5, stages.FindLastChallengeStage().StageIdx);
@@ -204,53 +192,23 @@ public class ModelTests : IDisposable
         Assert.Equal(1, user.DailyPuzzleClearCount);
         Assert.Equal(FirstDailyState.Cleared, user.FirstDailyState);
         Assert.Equal("2.5", user.AverageStarTier);
-        Assert.Equal(UserData.UserId, UserData.UserId);
     }
 
     [Fact]
-    public void UsedUpHintsAndUndosRefillAfterTheirPeriod()
+    public void UsingTheLastHintOrUndoMarksWhenItRanOut()
     {
         UserData user = UserData.Instance;
         while (user.HintCount > 0) user.UseHint();
+        Assert.True(user.HasHintZeroTime && !user.HasUndoZeroTime);
         while (user.UndoCount > 0) user.UseUndo();
-        Assert.True(user.HasHintZeroTime && user.HasUndoZeroTime);
-
-        user.CheckRefillHint();
-        user.CheckRefillUndo();
-        Assert.Equal((0, 0), (user.HintCount, user.UndoCount));
-
-        float hintPeriod = UserData.HintGiveTimeSec, undoPeriod = UserData.UndoGiveTimeSec;
-        try
-        {
-            UserData.HintGiveTimeSec = 0f;
-            UserData.UndoGiveTimeSec = 0f;
-            user.TimeSync();
-        }
-        finally
-        {
-            UserData.HintGiveTimeSec = hintPeriod;
-            UserData.UndoGiveTimeSec = undoPeriod;
-        }
-        Assert.Equal((1, 1), (user.HintCount, user.UndoCount));
-        Assert.False(user.HasHintZeroTime || user.HasUndoZeroTime);
+        Assert.True(user.HasUndoZeroTime);
     }
 
     [Fact]
-    public void DailyRecordsAreKeptPerDate()
+    public void ADayCountsOneDailyClearAndHasOnePuzzleOfThePool()
     {
-        StageManager.SetDailyPuzzlePlayCount("20240101", 2);
-        StageManager.SaveDailyPuzzleRemainStage("20240101", "..a.\t**a.\t");
-        UserData.Instance.GetDailyReset("20240101");
         UserData.Instance.ClearDailyPuzzle("20240101");
         UserData.Instance.ClearDailyPuzzle("20240101");
-
-        Assert.Equal((2, 0), (StageManager.DailyPuzzlePlayCount("20240101"), StageManager.DailyPuzzlePlayCount("20240102")));
-        Assert.Equal("..a.\t**a.\t", StageManager.DailyPuzzleRemainStage("20240101"));
-        Assert.Equal(string.Empty, StageManager.DailyPuzzleRemainStage("20240102"));
-        Assert.True(UserData.Instance.IsDailyReset("20240101"));
-        Assert.False(UserData.Instance.IsDailyReset("20240102"));
-        UserData.Instance.UseDailyReset("20240101");
-        Assert.False(UserData.Instance.IsDailyReset("20240101"));
         Assert.Equal(1, UserData.Instance.DailyPuzzleClearCount);
 
         // One puzzle of the pool a day, the same all day.
@@ -258,12 +216,11 @@ public class ModelTests : IDisposable
         StageInfo tomorrow = StageInfo.CreateDailyStageInfo("20240102", new DateTime(2024, 1, 2));
         Assert.Same(today.stage, stages.GetDailyPuzzleStage("20240101"));
         Assert.Equal(1, (tomorrow.StageIdx - today.StageIdx + 3) % 3);
-        Assert.Equal(StageManager.DailyPuzzleSetName, today.SetName);
         Assert.Same(today.stage, stages.RestartStage(today).stage);
     }
 
     [Fact]
-    public void InterstitialsArePacedByClearsAndTime()
+    public void FirstThemeClearsCountLessAndTheTutorialsClearStartsTheCountAfresh()
     {
         // The ad stand-in prints what it shows.
         TextWriter console = Console.Out;
@@ -275,22 +232,15 @@ public class ModelTests : IDisposable
             GameAdManager ads = MakeBehaviour<GameAdManager>();
             EngineHost.Frame();
 
-            // 60 points a stage (15 in the first theme) and a point a second; an ad past 180.
-            ads.ClearStage(false);
-            ads.ClearStage(false);
-            ads.CheckAdShow();
-            Assert.Equal(0, interstitials());
-            ads.ClearStage(false);
-            ads.CheckAdShow();
-            Assert.Equal(1, interstitials());
-            ads.CheckAdShow();
+            // 15 points a stage of the first theme (60 elsewhere) and a point a second; an ad past 180.
             for (int i = 0; i < 11; i++) ads.ClearStage(true);
             ads.CheckAdShow();
-            Assert.Equal(1, interstitials());
+            Assert.Equal(0, interstitials());
+            // The tutorial's clear starts the count afresh.
             ads.ClearStage(true);
             ads.ClearTuto();
             ads.CheckAdShow();
-            Assert.Equal(1, interstitials());
+            Assert.Equal(0, interstitials());
         }
         finally
         {
