@@ -131,6 +131,21 @@ public static class Scenes
         foreach (MainUI ui in top.OfType<MainUI>())
             foreach (MonoBehaviour b in new MonoBehaviour[] { ui.BuyAllThemeButtonGame, ui.BuyAllThemeButtonStageList, ui.BuyThemeButton, ui.HintStore, ui.UndoStore, ui.StoreUI })
                 b.gameObject.SetActive(false);
+        // The buy buttons are buttons calling MainUI, and the store holds the ad-free and restore
+        // buttons, as wired in the editor.
+        foreach (MainUI ui in top.OfType<MainUI>())
+        {
+            ui.BuyThemeButton.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.OnClickedBuyThemeButton);
+            ui.BuyAllThemeButtonStageList.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.OnClickedBuyAllThemeStageListButton);
+            ui.BuyAllThemeButtonGame.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.OnClickedBuyAllThemeGameButton);
+            var adFree = new GameObject("BuyAdFreeButton", typeof(RectTransform));
+            adFree.transform.SetParent(ui.StoreUI.transform, false);
+            Hold(adFree, typeof(BuyAdFreeButtonUI), 1, new List<Component>());
+            adFree.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.OnClickedBuyAdFreeButton);
+            var restore = new GameObject("RestoreButton", typeof(RectTransform));
+            restore.transform.SetParent(ui.StoreUI.transform, false);
+            restore.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.StoreUI.OnClickedRestoreButton);
+        }
         // The language list: a button a language, each calling its LanguageButtonUI as wired in the editor.
         foreach (MainUI ui in top.OfType<MainUI>())
             foreach (Language lan in Enum.GetValues(typeof(Language)))
@@ -157,6 +172,10 @@ public static class Scenes
         {
             ui.LeftRightUI.LeftObj.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.LeftRightUI.OnClickedLeftButton);
             ui.LeftRightUI.RightObj.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(ui.LeftRightUI.OnClickedRightButton);
+            // They sit in what the clips LeftRight_Show and LeftRight_Hide show and hide.
+            Animation arrows = ui.LeftRightUI.anim;
+            foreach (GameObject arrow in new[] { ui.LeftRightUI.LeftObj, ui.LeftRightUI.RightObj }) arrow.transform.SetParent(arrows.transform, false);
+            ShowHideClips(arrows, "LeftRight_Show", "LeftRight_Hide", arrows.gameObject);
         }
         // Three stars in the challenge preview and in the result; the result's texts and stars sit in
         // its clear panel and hide with it. Stars and ticks are images.
@@ -211,7 +230,44 @@ public static class Scenes
         foreach (SurfaceDetection s in top.OfType<SurfaceDetection>()) { UnityEngine.Object.DestroyImmediate(s.canvas.gameObject); s.canvas = canvas; }
         foreach (SetGamePosition s in top.OfType<SetGamePosition>()) { UnityEngine.Object.DestroyImmediate(s.canvas.gameObject); s.canvas = canvas; }
         foreach (ARManager ar in top.OfType<ARManager>()) ar.descText.transform.SetParent(ar.descTextObj.transform, false);
+        // Texts sit in what the game shows and hides for them: the challenge's move counts, the undo
+        // count, the daily's lock numbers and the daily screen's rank and percent (its record).
+        foreach (MainUI ui in top.OfType<MainUI>())
+            foreach (var (text, holder) in new (Component, GameObject)[] { (ui.GameUI.MoveCountText, ui.GameUI.MoveObj), (ui.GameUI.BestMoveText, ui.GameUI.MoveObj),
+                (ui.GameUI.UndoCountText, ui.GameUI.UndoAttach), (ui.CenterButtons.DailyPuzzleOpenConditionText, ui.CenterButtons.DailyPuzzleLockButton.button.gameObject),
+                (ui.SelectPuzzleUI.DailyOpenConditinoText, ui.SelectPuzzleUI.DailyLockButton.button.gameObject),
+                (ui.DailyPuzzleUI.WorldRankText, ui.DailyPuzzleUI.RecordObj), (ui.DailyPuzzleUI.PercentageText, ui.DailyPuzzleUI.RecordObj) })
+                text.transform.SetParent(holder.transform, false);
+        // What the game shows starts hidden, as its own HideImmediatly leaves it, so that only what it has
+        // shown is on screen: the menus' buttons, the panels and screens, the unlock popup. The in-game
+        // buttons' clips are the buttons' own; the gift box's button shows and hides by its clips too.
+        // The title bar's list button stays shown: the game shows it only on coming back to the menus.
+        foreach (MainUI ui in top.OfType<MainUI>())
+        {
+            GameUI g = ui.GameUI;
+            (g.HintButtonAnim, g.UndoButtonAnim, g.DailyBackButtonAnim) = (g.HintButton.buttonAnim, g.UndoButton.buttonAnim, g.DailyPuzzleBackButton.buttonAnim);
+            PresentButtonUI present = ui.CommonButtons.PresentButton;
+            ShowHideClips(present.buttonAnim, "Button_Show", "Button_Hide", present.gameObject);
+            ui.CommonButtons.HideImmediatly();
+            ui.CenterButtons.HideImmediatly();
+            ui.DailyPuzzleUI.HideImmediatly();
+            ui.dailyResultUI.HideImmediatly();
+            foreach (ButtonUI b in new[] { ui.RestartButton, ui.TitleUI.backButton, ui.CenterButtons.DailyResetButton, g.HintButton, g.UndoButton, g.DailyPuzzleBackButton,
+                ui.SelectPuzzleUI.DailyPuzzleButton, ui.SelectPuzzleUI.DailyLockButton, ui.SelectPuzzleUI.ModeToggleButton,
+                ui.resultUI.TutoNextButton, ui.resultUI.RestartButton, ui.resultUI.NextButton, ui.resultUI.ShareButton })
+                b.HideImmediatly();
+            foreach (Component c in new Component[] { ui.SelectPuzzleUI, ui.OptionUI, ui.LanguageUI, ui.LockedStageUI, ui.DailyUnlockPopupUI, ui.AROnOffUI,
+                ui.BasicUI, ui.ChallengeUI, ui.Separator, ui.LeftRightUI.anim, ui.resultUI.ClearUI, ui.resultUI.ShareGIFObj })
+                c.gameObject.SetActive(false);
+        }
         DataLoader.Fill(top.OfType<StageManager>().FirstOrDefault(), top.OfType<LanguageManager>().FirstOrDefault());
+    }
+
+    // An animation's show and hide clips leave the given object active and inactive.
+    static void ShowHideClips(Animation anim, string show, string hide, GameObject shown)
+    {
+        foreach (var (clip, active) in new[] { (show, true), (hide, false) })
+            anim.AddClip(new AnimationClip { length = 0.3f, activeObject = shown, activeAtEnd = active }, clip);
     }
 
     // Game and SDK scripts get their fields filled; the engine's own components keep their defaults.

@@ -16,8 +16,14 @@ public class JobsDailyTests : HostFixture
     public void J19_TheDailyUnlocksOnThe45thClearAndOpensWithItsInfo()
     {
         StartWith(AfterTutorial, DailyPuzzleManager.DailyPuzzleOpenClearCut - 1);
-        Assert.Contains("CenterButtons/DailyPuzzleOpenConditionText: 45", Screen());
+        Assert.Contains("DailyPuzzleLockButton/button/DailyPuzzleOpenConditionText: 45", Screen());
         Assert.False(DailyPuzzleManager.IsDailyPuzzleOpen);
+        // Locked: only the lock shows, in the preview and in the list; the unlock popup is hidden.
+        Assert.Contains("no active button", Run("tap CenterButtons/DailyPuzzleButton"));
+        Assert.Contains("no active button", Run("tap DailyUnlockPopupUI/OKButton"));
+        Tap("listButton");
+        Assert.Contains("no active button", Run("tap SelectPuzzleUI/DailyPuzzleButton"));
+        Tap("TitleUI/backButton");
 
         // The 45th clear, by drags; the unlock popup comes with the next stage.
         Run("tap CenterButtons/PlayButton");
@@ -28,6 +34,7 @@ public class JobsDailyTests : HostFixture
         Assert.True(MainUI.Instance.DailyUnlockPopupUI.IsShow);
         Tap("DailyUnlockPopupUI/OKButton", 1);
         Assert.False(MainUI.Instance.DailyUnlockPopupUI.IsShow);
+        Assert.DoesNotContain("OpenConditionText", Screen());
 
         Run("tap CenterButtons/DailyPuzzleButton");
         string screen = Screen();
@@ -37,6 +44,9 @@ public class JobsDailyTests : HostFixture
         string difficulty = Shown("DIFFICULTY_" + DailyPuzzleManager.GetDifficulty(Game.StageInfo.stage.move).ToString().ToUpper());
         Assert.Contains("DailyPuzzleUI/InfoDifficultyText: " + difficulty, screen);
         Assert.Contains("DailyPuzzleUI/TimeText: -", screen);
+        // No record yet: no rank, and nothing to share.
+        Assert.DoesNotContain("WorldRankText", screen);
+        Assert.Contains("no active button", Run("tap DailyShareButton"));
         Assert.Contains("UI_DAILY_INFO", Run("tap DailyPuzzleUI.OnClickedDailyInfoButton"));
     }
 

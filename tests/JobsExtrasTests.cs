@@ -58,7 +58,7 @@ public class JobsExtrasTests : HostFixture
     [Fact]
     public void J25_TheGiftBoxGivesHintsOrUndosMoreAfterAnAdThenWaitsSixHours()
     {
-        StartWith();
+        StartAfterTutorial();
         int items = UserData.Instance.HintCount + UserData.Instance.UndoCount;
         Assert.Contains("PresentButton/TimeText: " + Text("PRESENT_BUTTON_GET"), Screen());
         Run("tap PresentButtonUI.OnButtonClicked");
@@ -83,14 +83,14 @@ public class JobsExtrasTests : HostFixture
         // Six hours on (by the device clock), the box is full again.
         HostRunner.Stop();
         string sixHoursAgo = DateTime.Now.AddHours(-6).AddSeconds(-1).ToString("yyyy/MM/dd-HH:mm:ss", CultureInfo.InvariantCulture);
-        StartWith(prefs: new Dictionary<string, string> { { "REWARD_OPEN_TIME", sixHoursAgo } });
+        StartWith(AfterTutorial, prefs: new Dictionary<string, string> { { "REWARD_OPEN_TIME", sixHoursAgo } });
         Assert.Contains("PresentButton/TimeText: " + Text("PRESENT_BUTTON_GET"), Screen());
     }
 
     [Fact]
     public void J26_TheLanguageOfTheOptionsChangesTheTexts()
     {
-        StartWith();
+        StartAfterTutorial();
         Tap("OptionButton");
         Tap("OptionUI.OnClickedLanguageButton");
         Assert.True(MainUI.Instance.LanguageUI.IsShow);
@@ -98,6 +98,7 @@ public class JobsExtrasTests : HostFixture
 
         Assert.Equal("KO", PlayerPrefs.GetString("SELECTED_LANGUAGE"));
         Assert.True(MainUI.Instance.OptionUI.IsShow);
+        Tap("TitleUI/backButton");
         string get = "PresentButton/TimeText: " + LanguageManager.Instance.GetText(Language.KO, "PRESENT_BUTTON_GET");
         Assert.Contains(get, Screen());
 
@@ -111,7 +112,7 @@ public class JobsExtrasTests : HostFixture
     [Fact]
     public void J28_NotificationsAreScheduledAndCancelledWhenSwitchedOff()
     {
-        string start = StartWith();
+        string start = StartAfterTutorial();
         // A "come back" reminder in about five days (moved into the day's 10:00-22:00 window).
         Assert.Contains("[notification] in ", start);
         ScheduledNotification back = Assert.Single(NotificationManager.Scheduled);

@@ -40,14 +40,14 @@ public class JobsItemsTests : HostFixture
         Tap("ChallengeButton");
         Assert.Equal(GameMode.Challenge, Game.StageInfo.mode);
         Tap("UndoButton");  // nothing to undo: nothing is used
-        Assert.Contains("GameUI/UndoCountText: 5", Screen());
+        Assert.Contains("UndoAttach/UndoCountText: 5", Screen());
         Drag(new[] { first });
-        Assert.Contains("GameUI/MoveCountText: 1", Screen());
+        Assert.Contains("MoveObj/MoveCountText: 1", Screen());
         Tap("UndoButton");
         string screen = Screen();
         Assert.Equal(start, Block(first.index).Value.cells);
-        Assert.Contains("GameUI/UndoCountText: 4", screen);
-        Assert.Contains("GameUI/MoveCountText: 0", screen);
+        Assert.Contains("UndoAttach/UndoCountText: 4", screen);
+        Assert.Contains("MoveObj/MoveCountText: 0", screen);
         Assert.Contains("\\\"undoCount\\\":4", File.ReadAllText(Path.Combine(folder, "prefs.json")));
     }
 
@@ -95,7 +95,7 @@ public class JobsItemsTests : HostFixture
 
         string screen = Screen();
         Assert.Matches(new Regex(@"GameUI/HintDescText: 0(8:[45]\d|9:00)"), screen);
-        Assert.Contains("GameUI/UndoCountText: 1", screen);
+        Assert.Contains("UndoAttach/UndoCountText: 1", screen);
         Assert.Equal((0, 1), (UserData.Instance.HintCount, UserData.Instance.UndoCount));
         Assert.False(UserData.Instance.HasUndoZeroTime);
     }
@@ -119,7 +119,7 @@ public class JobsItemsTests : HostFixture
         Tap("UndoButton");
         string log = Tap("IngameStoreUI.OnClickedUndoAdButton");
         Assert.Contains("[ad] rewarded video shown", log);
-        Assert.Contains("GameUI/UndoCountText: " + RushHourHelper.AdUndoCount, Screen());
+        Assert.Contains("UndoAttach/UndoCountText: " + RushHourHelper.AdUndoCount, Screen());
         Tap("UndoButton");
         Assert.Equal(0, Game.MoveCount);
         Assert.Equal(RushHourHelper.AdUndoCount - 1, UserData.Instance.UndoCount);
@@ -135,11 +135,14 @@ public class JobsItemsTests : HostFixture
         StageSet mars = StageManager.Instance.GetStageSet("MARS");
         Assert.Contains("BuyThemeButton/DescRext: " + string.Format(Text("BUY_THEME"), Text(mars.languageKey)), Screen());
 
-        Tap("MainUI.OnClickedBuyThemeButton");
+        Tap("BuyThemeButton");
         Assert.Contains(Popup(CommonPopupUI.ErrorFailPurchaseStrKey), Screen());
         Tap("CommonPopupUI.OnClickedOkButton");
         Assert.DoesNotContain("CommonPopupUI/DescText", Screen());
-        Tap("MainUI.OnClickedBuyAdFreeButton");
+        // Ad-free is bought in the store.
+        Tap("TitleUI/backButton");
+        Tap("ShopButton");
+        Tap("StoreUI/BuyAdFreeButton");
         Assert.Contains(Popup(CommonPopupUI.ErrorFailPurchaseStrKey), Screen());
 
         Assert.False(GameIAPManager.GetPurchased(mars.key) || GameIAPManager.IsAdFree);
@@ -154,7 +157,7 @@ public class JobsItemsTests : HostFixture
         Tap("ShopButton");
         Assert.True(MainUI.Instance.StoreUI.IsShow);
 
-        string log = Tap("StoreUI.OnClickedRestoreButton");
+        string log = Tap("StoreUI/RestoreButton");
         Assert.Contains("[store] restore", log);
         Assert.DoesNotContain("[error]", log);
         Assert.False(GameIAPManager.IsAllTheme || GameIAPManager.IsAdFree);

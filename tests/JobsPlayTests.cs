@@ -169,12 +169,12 @@ public class JobsPlayTests : HostFixture
         Tap("ChallengeButton");
         string start = string.Join("\n", Blocks(Screen()).Select(b => b.index + " " + b.cells));
         Drag(new[] { Stage("THE EARTH", 0).solution[0] });
-        Assert.Contains("GameUI/MoveCountText: 1", Screen());
+        Assert.Contains("MoveObj/MoveCountText: 1", Screen());
 
         Tap("Canvas/RestartButton");
         string screen = Screen();
         Assert.True(Game.IsPlay);
-        Assert.Contains("GameUI/MoveCountText: 0", screen);
+        Assert.Contains("MoveObj/MoveCountText: 0", screen);
         Assert.Equal(start, string.Join("\n", Blocks(screen).Select(b => b.index + " " + b.cells)));
     }
 }

@@ -36,6 +36,9 @@ public class JobsStartTests : HostFixture
     public void J2_TheTutorialStagesLeadThroughTheStageListIntoTheFirstTheme()
     {
         HostRunner.Start(folder);
+        // The first stage shows only its centre buttons: no menus, no AR toggle.
+        Assert.Contains("no active button", Run("tap OptionButton"));
+        Assert.Contains("no active", Run("tap AROnOffUI.OnClickedButton"));
         DragFirstBlock(0, 0);
         Assert.Contains("StepDragText", Screen());
         Drag(Game.StageInfo.stage.solution);

@@ -7,7 +7,7 @@ public class UiTests : HostFixture
     [Fact]
     public void AnOptionSwitchWritesItsKey()
     {
-        HostRunner.Start(folder);
+        StartAfterTutorial();
         bool before = PlayerPrefs.GetInt("BGM_ON", 1) > 0;
 
         Tap("OptionButton");
