@@ -94,7 +94,7 @@ public static class HostRunner
 
     // "Type.Method [argument]" calls a public handler of the scene's object of that type; otherwise
     // the Button on or under the named object (the rest of the line: a name or the end of its path)
-    // is clicked.
+    // is clicked. Both reach only what is drawn: nothing under a disabled Canvas.
     static void Tap(string what, string argument)
     {
         int dot = what.LastIndexOf('.');
@@ -104,6 +104,7 @@ public static class HostRunner
             Object target = Object.FindObjectOfType(type);
             MethodInfo m = type.GetMethods().FirstOrDefault(x => x.Name == what.Substring(dot + 1) && x.GetParameters().Length == (argument == null ? 0 : 1));
             if (target == null || m == null) { Console.WriteLine("[host] no active " + what); return; }
+            if (!Drawn(((Component)target).transform)) { Console.WriteLine("[host] not drawn: " + what); return; }
             object[] args = null;
             if (argument != null)
             {
@@ -120,6 +121,7 @@ public static class HostRunner
             .OrderBy(g => g.GetComponentInChildren<Button>() == null).FirstOrDefault();  // of the same names, one with a button
         Button button = go == null ? null : go.GetComponent<Button>() ?? go.GetComponentInChildren<Button>();
         if (button == null) { Console.WriteLine("[host] no active button at " + what); return; }
+        if (!Drawn(button.transform)) { Console.WriteLine("[host] not drawn: " + PathOf(button.gameObject)); return; }
         if (!button.interactable) { Console.WriteLine("[host] not interactable: " + PathOf(button.gameObject)); return; }
         Console.WriteLine("[host] tap " + PathOf(button.gameObject));
         try { button.onClick.Invoke(); }
@@ -170,9 +172,10 @@ public static class HostRunner
             Vector3 s = cam.WorldToScreenPoint(centre);
             Vector3 axis = cam.WorldToScreenPoint(centre + b.transform.TransformDirection(b.Direction.ToVec3()).normalized * 0.1f) - s;
             Vector2 dir = new Vector2(axis.x, axis.y).normalized;
-            Vector3 touch = InSight(cam, b, s);
-            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "block {0}{1} cells {2} centre {3:0} {4:0} axis {5:0.00} {6:0.00} touch {7:0} {8:0}",
-                b.Index, b.IsTarget ? " target" : "", string.Join(" ", b.GetPositions().Select(Cell)), s.x, s.y, dir.x, dir.y, touch.x, touch.y));
+            Vector3? touch = InSight(cam, b, s);
+            string at = touch == null ? "none" : string.Format(CultureInfo.InvariantCulture, "{0:0} {1:0}", touch.Value.x, touch.Value.y);
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "block {0}{1} cells {2} centre {3:0} {4:0} axis {5:0.00} {6:0.00} touch {7}",
+                b.Index, b.IsTarget ? " target" : "", string.Join(" ", b.GetPositions().Select(Cell)), s.x, s.y, dir.x, dir.y, at));
         }
         // A hint's ghost block slides the next move: which block, how many cells along its axis.
         object hint = typeof(GamePlayer).GetField("hintState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
@@ -181,8 +184,9 @@ public static class HostRunner
             Console.WriteLine("hint block " + next[0].index + " moves " + next[0].delta + ", " + hint.GetType().GetField("remainCount").GetValue(hint) + " hinted moves left");
     }
 
-    // A point near the block's centre where a touch reaches that block, not one in front of it.
-    static Vector3 InSight(Camera cam, Block b, Vector3 centre)
+    // A point near the block's centre where a touch reaches that block, not one in front of it; none
+    // when other blocks hide it from this view.
+    static Vector3? InSight(Camera cam, Block b, Vector3 centre)
     {
         for (int r = 0; r <= 150; r += 10)
             for (int a = 0; a < 360; a += 30)
@@ -192,7 +196,7 @@ public static class HostRunner
                     && hit.collider.gameObject == b.gameObject)
                     return p;
             }
-        return centre;
+        return null;
     }
 
     // Under a disabled Canvas nothing is drawn.

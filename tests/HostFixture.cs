@@ -83,13 +83,14 @@ public abstract class HostFixture : IDisposable
 
     protected static string Popup(string key) { return "CommonPopupUI/DescText: " + Shown(key); }
 
-    // "block 3 target cells (0,1,2) (1,1,2) centre 512 800 axis 0.71 -0.70 touch 530 790"
+    // "block 3 target cells (0,1,2) (1,1,2) centre 512 800 axis 0.71 -0.70 touch 530 790" (or "touch none")
     protected struct BlockLine
     {
         public int index;
         public bool target;
         public string cells;
-        public Vector3 centre, axis, touch;
+        public Vector3 centre, axis;
+        public Vector3? touch;
     }
 
     protected static BlockLine[] Blocks(string screen)
@@ -106,7 +107,7 @@ public abstract class HostFixture : IDisposable
                 cells = string.Join(" ", w.Skip(cells + 1).Take(c - cells - 1)),
                 centre = new Vector3(num(c + 1), num(c + 2), 0),
                 axis = new Vector3(num(c + 4), num(c + 5), 0),
-                touch = new Vector3(num(t + 1), num(t + 2), 0),
+                touch = w[t + 1] == "none" ? null : new Vector3(num(t + 1), num(t + 2), 0),
             };
         }).ToArray();
     }
@@ -139,10 +140,10 @@ public abstract class HostFixture : IDisposable
         Tap("CenterButtons/DailyPuzzleButton", 1);
     }
 
-    // A click on the board starts the stage on it: a touch on its first block as the screen lists it.
+    // A click on the board starts the stage on it: a touch on its first block in sight as the screen lists it.
     protected static string ClickBoard()
     {
-        Vector3 at = Blocks(Screen())[0].touch;
+        Vector3 at = Blocks(Screen()).First(b => b.touch != null).touch.Value;
         return Drag(at, at);
     }
 

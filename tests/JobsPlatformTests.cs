@@ -35,6 +35,7 @@ public class JobsPlatformTests : HostFixture
         Assert.Contains("descText: " + Text("AR_SURFACE_DETECTION"), screen);
         Assert.DoesNotContain("text Canvas/", screen);
         Assert.Empty(Blocks(screen));
+        Assert.Contains("not drawn", Run("tap CenterButtons/PlayButton"));
 
         Run("wait 1");
         Assert.Contains("descText: " + Text("AR_START_GAME"), Screen());
