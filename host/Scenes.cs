@@ -87,8 +87,7 @@ public static class Scenes
                 if (b.button != null)
                 {
                     b.button.onClick.AddListener(b.OnButtonClicked);
-                    foreach (var (clip, active) in new[] { ("Button_Show", true), ("Button_Hide", false) })
-                        b.buttonAnim.AddClip(new AnimationClip { length = 0.3f, activeObject = b.button.gameObject, activeAtEnd = active }, clip);
+                    ShowHideClips(b.buttonAnim, "Button_Show", "Button_Hide", b.button.gameObject);
                 }
     }
 
