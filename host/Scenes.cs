@@ -106,8 +106,6 @@ public static class Scenes
             }
             Hold(game.WallPrefab.goalEffectPrefab, typeof(GoalEffect), 1, new List<Component>());
         }
-        // The popups start hidden, as in the scene; they show themselves with SetActive.
-        foreach (MainUI ui in top.OfType<MainUI>()) { ui.CommonPopupUI.gameObject.SetActive(false); ui.GiftUI.gameObject.SetActive(false); }
         // The GIF's own texts sit on its canvases, which draw into the GIF only and start hidden.
         foreach (GifManager g in top.OfType<GifManager>())
         {
@@ -125,11 +123,6 @@ public static class Scenes
                 (g.AdHintCountText, g.AdHintObj), (g.AdUndoCountText, g.AdUndoObj), (g.AdCenterCountText, g.AdCenterObj),
                 (g.AdCenterHintIcon.transform, g.AdCenterObj), (g.AdCenterUndoIcon.transform, g.AdCenterObj) })
                 item.transform.SetParent(holder.transform, false);
-        // The buy buttons start hidden too (the list and a stage of a theme not owned show them), and so
-        // do the stores, which show and hide themselves with SetActive.
-        foreach (MainUI ui in top.OfType<MainUI>())
-            foreach (MonoBehaviour b in new MonoBehaviour[] { ui.BuyAllThemeButtonGame, ui.BuyAllThemeButtonStageList, ui.BuyThemeButton, ui.HintStore, ui.UndoStore, ui.StoreUI })
-                b.gameObject.SetActive(false);
         // The buy buttons are buttons calling MainUI, and the store holds the ad-free and restore
         // buttons, as wired in the editor.
         foreach (MainUI ui in top.OfType<MainUI>())
@@ -213,9 +206,7 @@ public static class Scenes
                 return item;
             }).ToArray();
         }
-        // The hint panel (hidden until a hint) and its glows, one a hinted move; they are images.
-        foreach (MainUI ui in top.OfType<MainUI>())
-            ui.GameUI.HintUI.SetActive(false);
+        // The hint panel's glows, one a hinted move; they are images.
         foreach (MainUI ui in top.OfType<MainUI>())
             ui.GameUI.HintGlows = Enumerable.Range(1, RushHourHelper.HintMoveCount(0)).Select(i =>
             {
@@ -238,7 +229,8 @@ public static class Scenes
                 (ui.DailyPuzzleUI.WorldRankText, ui.DailyPuzzleUI.RecordObj), (ui.DailyPuzzleUI.PercentageText, ui.DailyPuzzleUI.RecordObj) })
                 text.transform.SetParent(holder.transform, false);
         // What the game shows starts hidden, as its own HideImmediatly leaves it, so that only what it has
-        // shown is on screen: the menus' buttons, the panels and screens, the unlock popup. The in-game
+        // shown is on screen: the menus' buttons, the panels and screens, the popups, the buy buttons
+        // (the list and a stage of a theme not owned show them), the stores and the hint panel. The in-game
         // buttons' clips are the buttons' own; the gift box's button shows and hides by its clips too.
         // The title bar's list button stays shown: the game shows it only on coming back to the menus.
         foreach (MainUI ui in top.OfType<MainUI>())
@@ -256,7 +248,9 @@ public static class Scenes
                 ui.resultUI.TutoNextButton, ui.resultUI.RestartButton, ui.resultUI.NextButton, ui.resultUI.ShareButton })
                 b.HideImmediatly();
             foreach (Component c in new Component[] { ui.SelectPuzzleUI, ui.OptionUI, ui.LanguageUI, ui.LockedStageUI, ui.DailyUnlockPopupUI, ui.AROnOffUI,
-                ui.BasicUI, ui.ChallengeUI, ui.Separator, ui.LeftRightUI.anim, ui.resultUI.ClearUI, ui.resultUI.ShareGIFObj })
+                ui.BasicUI, ui.ChallengeUI, ui.Separator, ui.LeftRightUI.anim, ui.resultUI.ClearUI, ui.resultUI.ShareGIFObj,
+                ui.CommonPopupUI, ui.GiftUI, ui.BuyAllThemeButtonGame, ui.BuyAllThemeButtonStageList, ui.BuyThemeButton, ui.HintStore, ui.UndoStore, ui.StoreUI,
+                ui.GameUI.HintUI.transform })
                 c.gameObject.SetActive(false);
         }
         DataLoader.Fill(top.OfType<StageManager>().FirstOrDefault(), top.OfType<LanguageManager>().FirstOrDefault());

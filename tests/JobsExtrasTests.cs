@@ -100,9 +100,10 @@ public class JobsExtrasTests : HostFixture
         Assert.True(MainUI.Instance.OptionUI.IsShow);
         Tap("TitleUI/backButton");
         string get = "PresentButton/TimeText: " + LanguageManager.Instance.GetText(Language.KO, "PRESENT_BUTTON_GET");
-        Assert.Contains(get, Screen());
-        Assert.Contains("titleText: " + Game.StageInfo.GetTitleStr(), Screen());
-        Assert.DoesNotContain("THE EARTH", Screen());
+        string screen = Screen();
+        Assert.Contains(get, screen);
+        Assert.Contains("titleText: " + Game.StageInfo.GetTitleStr(), screen);
+        Assert.DoesNotContain("THE EARTH", screen);
 
         // The next start keeps the language.
         HostRunner.Stop();
