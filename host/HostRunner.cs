@@ -52,6 +52,7 @@ public static class HostRunner
         server?.Dispose();
         server = null;
         GooglePlayGameServiceManager.Logout();  // the next start signs in (and loads its saved game) anew
+        MNRateUsPopup.Shown = null;
     }
 
     // One command line; returns what it printed, the game's log included.
@@ -66,6 +67,7 @@ public static class HostRunner
                 case "wait": Frames(Num(a[1])); break;
                 case "tap": Tap(a[1], a.Length > 2 ? string.Join(" ", a.Skip(2)) : null); Frames(0.2f); break;
                 case "drag": Drag(new Vector3(Num(a[1]), Num(a[2]), 0), new Vector3(Num(a[3]), Num(a[4]), 0)); break;
+                case "key" when MNRateUsPopup.Shown != null && a[1] == "Escape": MNRateUsPopup.Shown.Dismiss(); Frames(0.2f); break;
                 case "key": EngineHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); Frames(0.2f); break;
                 case "screen": ShowScreen(); break;
                 case "quit": Application.Quit(); break;
@@ -97,6 +99,13 @@ public static class HostRunner
     // is clicked. Both reach only what is drawn: nothing under a disabled Canvas.
     static void Tap(string what, string argument)
     {
+        // A native popup on screen takes the taps: a button of it by its label.
+        if (MNRateUsPopup.Shown != null)
+        {
+            string label = argument == null ? what : what + " " + argument;
+            if (!MNRateUsPopup.Shown.Answer(label)) Console.WriteLine("[host] the popup on screen has no button " + label);
+            return;
+        }
         int dot = what.LastIndexOf('.');
         Type type = dot > 0 ? Scenes.Resolve(what.Substring(0, dot)) : null;
         if (type != null && typeof(Component).IsAssignableFrom(type))

@@ -188,7 +188,15 @@ public static class Scenes
             r.TextNext.transform.SetParent(r.NextButton.button.transform, false);  // the next button's label
             // The daily button's first appearance, after its unlock popup, leaves its button shown.
             ButtonUI daily = ui.CenterButtons.DailyPuzzleButton;
-            daily.GetComponent<Animation>().AddClip(new AnimationClip { activeObject = daily.button.gameObject, activeAtEnd = true }, "Daily_FirstAppear");
+            daily.GetComponent<Animation>().AddClip(new AnimationClip { atEnd = { (daily.button.gameObject, true) } }, "Daily_FirstAppear");
+            // Once today's daily is played, the daily screen shows the reset button (with its ad mark) in the
+            // daily button's place: Move_Daily2 goes there from Basic, Move_DailyToChallenge2 from there to Challenge.
+            GameObject dailyShown = daily.button.gameObject, reset = ui.CenterButtons.DailyResetButton.button.gameObject;
+            Animation center = ui.CenterButtons.GetComponent<Animation>();
+            center.AddClip(new AnimationClip { length = 0.3f, atStart = { (dailyShown, true), (reset, false) }, atEnd = { (dailyShown, false), (reset, true) } }, "Move_Daily2");
+            center.AddClip(new AnimationClip { length = 0.3f, atStart = { (dailyShown, false), (reset, true) }, atEnd = { (dailyShown, true), (reset, false) } }, "Move_DailyToChallenge2");
+            ui.CenterButtons.DailyResetButtonAdObj.transform.SetParent(reset.transform, false);
+            ui.CenterButtons.DailyResetButtonAdObj.AddComponent<UnityEngine.UI.Image>();
             ui.BasicUI.ClearIcon.AddComponent<UnityEngine.UI.Image>();  // the basic-clear tick
             ui.BasicUI.ClearIcon.SetActive(false);
             // The list's row of stages: each with its number, clear tick, lock and stars.
@@ -260,7 +268,7 @@ public static class Scenes
     static void ShowHideClips(Animation anim, string show, string hide, GameObject shown)
     {
         foreach (var (clip, active) in new[] { (show, true), (hide, false) })
-            anim.AddClip(new AnimationClip { length = 0.3f, activeObject = shown, activeAtEnd = active }, clip);
+            anim.AddClip(new AnimationClip { length = 0.3f, atEnd = { (shown, active) } }, clip);
     }
 
     // Game and SDK scripts get their fields filled; the engine's own components keep their defaults.

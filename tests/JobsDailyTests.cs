@@ -110,11 +110,20 @@ public class JobsDailyTests : HostFixture
     {
         StartWith(AfterTutorial, DailyPuzzleManager.DailyPuzzleOpenClearCut);
         OpenAndPlayDaily();
-        Run("tap GameUI/DailyPuzzleBackButton");
-        Run("tap CommonPopupUI/OKButton");
+        Drag(Game.StageInfo.stage.solution);
+        Run("wait 3");
 
-        // A second play needs a reset token: the reset button shows in the daily button's place.
-        Assert.False(MainUI.Instance.CenterButtons.DailyPuzzleButton.IsShow);
+        // A later start the same day: a second play needs a reset token, so the daily screen shows the
+        // reset button (with its ad mark) in the daily button's place; Play goes back without it.
+        HostRunner.Stop();
+        HostRunner.Start(folder);
+        CenterButtonsUI center = MainUI.Instance.CenterButtons;
+        Tap("CenterButtons/DailyPuzzleButton");
+        Assert.Contains("DailyResetButton/button/DailyResetButtonAdObj", Screen());
+        Assert.False(center.DailyPuzzleButton.IsShow);
+        Tap("CenterButtons/PlayButton");
+        Assert.Equal((true, false), (center.DailyPuzzleButton.IsShow, center.DailyResetButton.IsShow));
+        Tap("CenterButtons/DailyPuzzleButton");
         Tap("CenterButtons/DailyResetButton", 3);
         Assert.True(UserData.Instance.IsDailyReset(Today));
         Run("tap CenterButtons/DailyPuzzleButton");

@@ -32,7 +32,7 @@ public class JobsExtrasTests : HostFixture
     }
 
     [Fact]
-    public void J24_TheRateUsPopupShowsOnceAtItsClearCount()
+    public void J24_TheRateUsPopupShowsAtItsClearCountsUntilRatedOrDeclined()
     {
         // The 9th clear, by drags; the popup comes with the next stage, which starts at once.
         StartWith(AfterTutorial, 8);
@@ -45,7 +45,7 @@ public class JobsExtrasTests : HostFixture
         Assert.Equal((GameMode.Basic, 1), (Game.StageInfo.mode, Game.StageInfo.StageIdx));
         Assert.Contains(popup, first);
         Assert.Contains("screen=/review_top", first);
-        Assert.Equal(1, PlayerPrefs.GetInt("REVIEW_POPUP_0"));
+        Assert.Contains("review_later", Run("tap " + Text("REVIEW_POPUP_LATER")));
 
         // The next start at the same count: no second popup.
         HostRunner.Stop();
@@ -53,6 +53,16 @@ public class JobsExtrasTests : HostFixture
         string again = ClickBoard();
         Assert.Contains("stage_play_basic", again);
         Assert.DoesNotContain("[popup]", again);
+
+        // Asked later, it comes again at 18 clears; rated, never after.
+        HostRunner.Stop();
+        StartWith(AfterTutorial, 17);
+        Assert.Contains(popup, ClickBoard());
+        Assert.Contains("[popup] rate: opens market://", Run("tap " + Text("REVIEW_POPUP_OK")));
+        HostRunner.Stop();
+        StartWith(AfterTutorial, 35);
+        Assert.Equal(36, UserData.Instance.TotalClear);
+        Assert.DoesNotContain("[popup]", ClickBoard());
     }
 
     [Fact]

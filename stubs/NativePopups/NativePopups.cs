@@ -1,6 +1,7 @@
 // Stand-ins for the native popup plugins (Mobile Native Popups' MNRateUsPopup, IOS Native's
 // IOSNativePopUpManager, iCloudData and SA.Common.Models.Result), written from how the game calls
-// them: a popup is printed when shown and fires none of its listeners.
+// them: a popup is printed when shown; the rate-us popup keeps its listeners while it shows and
+// fires the one of the player's answer (the host taps a button by its label, Escape dismisses it).
 using System;
 using UnityEngine;
 
@@ -11,7 +12,12 @@ public class MNPopup
 
 public class MNRateUsPopup : MNPopup
 {
+    // The popup on screen, waiting for an answer.
+    public static MNRateUsPopup Shown { get; set; }
+
     private readonly string title, message, rateUs, decline, remind;
+    private string url;
+    private Action onRateUs, onDecline, onRemind, onDismiss;
 
     public MNRateUsPopup(string title, string message, string rateUs, string decline, string remind)
     {
@@ -22,19 +28,37 @@ public class MNRateUsPopup : MNPopup
         this.remind = remind;
     }
 
-    public void SetAndroidAppUrl(string url) { }
+    public void SetAndroidAppUrl(string url) { this.url = url; }
 
-    public void AddDeclineListener(Action listener) { }
+    public void AddDeclineListener(Action listener) { onDecline += listener; }
 
-    public void AddRemindListener(Action listener) { }
+    public void AddRemindListener(Action listener) { onRemind += listener; }
 
-    public void AddRateUsListener(Action listener) { }
+    public void AddRateUsListener(Action listener) { onRateUs += listener; }
 
-    public void AddDismissListener(Action listener) { }
+    public void AddDismissListener(Action listener) { onDismiss += listener; }
 
     public void Show()
     {
         Debug.Log("[popup] " + title + ": " + message + " [" + rateUs + "] [" + decline + "] [" + remind + "]");
+        Shown = this;
+    }
+
+    // The button with this label is pressed: the popup closes and its listeners run. False if no button has it.
+    public bool Answer(string label)
+    {
+        if (label != rateUs && label != decline && label != remind) return false;
+        Shown = null;
+        if (label == rateUs) Debug.Log("[popup] rate: opens " + url);
+        (label == rateUs ? onRateUs : label == decline ? onDecline : onRemind)?.Invoke();
+        return true;
+    }
+
+    // Closed by the back key, with no answer.
+    public void Dismiss()
+    {
+        Shown = null;
+        onDismiss?.Invoke();
     }
 }
 

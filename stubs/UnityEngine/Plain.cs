@@ -1,6 +1,6 @@
 // Part of the plain Unity engine stand-in for this project's host: audio, rendering,
 // materials, textures, meshes, particles, rigidbodies and animation clips. These only hold
-// values or do nothing, except that a played clip sets the active state it ends with; nothing is
+// values or do nothing, except that a played clip sets the active states it ends with; nothing is
 // drawn or played.
 using System;
 using System.Collections;
@@ -158,19 +158,21 @@ namespace UnityEngine
         public AnimationClip clip { get; internal set; }
     }
 
-    // A clip as the host makes it: its only content is one object's active state at its end.
+    // A clip as the host makes it: its only content is some objects' active states at its end and,
+    // where given, at its start.
     public sealed class AnimationClip : Object
     {
         public float length { get; set; }
-        public GameObject activeObject { get; set; }
-        public bool activeAtEnd { get; set; }
+        public List<(GameObject obj, bool active)> atStart { get; } = new List<(GameObject, bool)>();
+        public List<(GameObject obj, bool active)> atEnd { get; } = new List<(GameObject, bool)>();
     }
 
-    // Holds its named states; a played clip ends at once (its object's active state is set),
-    // Sample sets the states at their time, and nothing is ever playing.
+    // Holds its named states; a played clip ends at once (at its start when played backward),
+    // Sample sets the played state at its time, and nothing is ever playing.
     public sealed class Animation : Behaviour, IEnumerable
     {
         List<AnimationState> states = new List<AnimationState>();
+        AnimationState played;
         public bool isPlaying { get { return false; } }
 
         public AnimationState this[string name]
@@ -188,15 +190,17 @@ namespace UnityEngine
         public bool Play(string animation)
         {
             AnimationState s = states.Find(x => x.name == animation);
-            if (s != null) Apply(s, s.length);
+            if (s != null) { played = s; Apply(s, s.speed < 0 ? 0 : s.length); }
             return s != null;
         }
         public void AddClip(AnimationClip clip, string newName) { this[newName].clip = clip; this[newName].length = clip.length; }
-        public void Stop() { foreach (AnimationState s in states) s.time = 0; }
-        public void Sample() { foreach (AnimationState s in states) Apply(s, s.time); }
+        public void Stop() { foreach (AnimationState s in states) s.time = 0; played = null; }
+        public void Sample() { if (played != null) Apply(played, played.time); }
         static void Apply(AnimationState s, float time)
         {
-            if (s.clip != null && s.clip.activeObject != null && time >= s.length) s.clip.activeObject.SetActive(s.clip.activeAtEnd);
+            if (s.clip == null) return;
+            foreach (var (obj, active) in time >= s.length ? s.clip.atEnd : time <= 0 ? s.clip.atStart : new List<(GameObject, bool)>())
+                obj.SetActive(active);
         }
     }
 
