@@ -110,6 +110,15 @@ public class JobsExtrasTests : HostFixture
         HostRunner.Start(folder);
         Assert.Equal(Language.KO, LanguageManager.Instance.Language);
         Assert.Contains(get, Screen());
+
+        // Arabic, the one language GetText shapes line by line.
+        Tap("OptionButton");
+        Tap("OptionUI.OnClickedLanguageButton");
+        Tap("LanguageUI/AR_XA");
+        Tap("TitleUI/backButton");
+        string arabic = LanguageManager.Instance.GetText(Language.AR_XA, "PRESENT_BUTTON_GET");
+        Assert.NotEmpty(arabic);
+        Assert.Contains("PresentButton/TimeText: " + arabic, Screen());
     }
 
     [Fact]
