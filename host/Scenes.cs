@@ -188,10 +188,10 @@ public static class Scenes
             r.TextNext.transform.SetParent(r.NextButton.button.transform, false);  // the next button's label
             // The daily button's first appearance, after its unlock popup, leaves its button shown.
             ButtonUI daily = ui.CenterButtons.DailyPuzzleButton;
-            daily.GetComponent<Animation>().AddClip(new AnimationClip { atEnd = { (daily.button.gameObject, true) } }, "Daily_FirstAppear");
+            GameObject dailyShown = daily.button.gameObject, reset = ui.CenterButtons.DailyResetButton.button.gameObject;
+            daily.GetComponent<Animation>().AddClip(new AnimationClip { atEnd = { (dailyShown, true) } }, "Daily_FirstAppear");
             // Once today's daily is played, the daily screen shows the reset button (with its ad mark) in the
             // daily button's place: Move_Daily2 goes there from Basic, Move_DailyToChallenge2 from there to Challenge.
-            GameObject dailyShown = daily.button.gameObject, reset = ui.CenterButtons.DailyResetButton.button.gameObject;
             Animation center = ui.CenterButtons.GetComponent<Animation>();
             center.AddClip(new AnimationClip { length = 0.3f, atStart = { (dailyShown, true), (reset, false) }, atEnd = { (dailyShown, false), (reset, true) } }, "Move_Daily2");
             center.AddClip(new AnimationClip { length = 0.3f, atStart = { (dailyShown, false), (reset, true) }, atEnd = { (dailyShown, true), (reset, false) } }, "Move_DailyToChallenge2");

@@ -198,8 +198,8 @@ namespace UnityEngine
         public void Sample() { if (played != null) Apply(played, played.time); }
         static void Apply(AnimationState s, float time)
         {
-            if (s.clip == null) return;
-            foreach (var (obj, active) in time >= s.length ? s.clip.atEnd : time <= 0 ? s.clip.atStart : new List<(GameObject, bool)>())
+            if (s.clip == null || (time > 0 && time < s.length)) return;
+            foreach (var (obj, active) in time >= s.length ? s.clip.atEnd : s.clip.atStart)
                 obj.SetActive(active);
         }
     }
