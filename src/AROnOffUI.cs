@@ -14,8 +14,8 @@ public class AROnOffUI : BaseUI
     public Vector2 UpPosition;
     public Vector2 DownPosition;
 
-    public Color OffColor = new Color(128f, 128f, 128f, 1f);
-    public Color OnColor = new Color(15f, 240f, 15f, 1f);
+    public Color OffColor = new Color(128f / 255f, 128f / 255f, 128f / 255f, 1f);
+    public Color OnColor = new Color(15f / 255f, 240f / 255f, 15f / 255f, 1f);
 
     private float animTime = -1f;
     public AnimationCurve MoveAnimCurve;

@@ -10,6 +10,7 @@ public class BaseUI : MonoBehaviour
 	protected string showAnimName;
 	protected string hideAnimName;
 	bool isInit;
+	bool isHiding;
 
 	void Awake()
 	{
@@ -52,7 +53,8 @@ public class BaseUI : MonoBehaviour
 
     public virtual void ShowAnim()
     {
-		if (IsShow) return;
+		if (IsShow && !isHiding) return;
+		isHiding = false;
 
         gameObject.SetActive(true);
 
@@ -65,6 +67,7 @@ public class BaseUI : MonoBehaviour
 
     public virtual void ShowImmediatly()
     {
+		isHiding = false;
         gameObject.SetActive(true);
     }
 
@@ -76,6 +79,7 @@ public class BaseUI : MonoBehaviour
 		if(animation && !string.IsNullOrEmpty(hideAnimName))
 		{
 	        animation.Play(hideAnimName);
+			isHiding = true;
 			StartCoroutine(HideAfterAnim());
 		}
 		else
@@ -90,6 +94,8 @@ public class BaseUI : MonoBehaviour
 		{
             yield return null;
 		}
+		if (!isHiding) yield break;
+		isHiding = false;
         gameObject.SetActive(false);
 	}
 

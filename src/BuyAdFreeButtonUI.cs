@@ -59,6 +59,8 @@ public class BuyAdFreeButtonUI : BaseUI
         while (anim.IsPlaying("BuyTheme_Hide"))
             yield return null;
 
+        if (isShow)
+            yield break;
         gameObject.SetActive(false);
     }
 }

@@ -77,6 +77,8 @@ public class BuyAllThemeButtonUI : BaseUI
         while (anim.IsPlaying("BuyTheme_Hide"))
             yield return null;
 
+        if (isShow)
+            yield break;
         gameObject.SetActive(false);
     }
 }

@@ -81,6 +81,8 @@ public class BuyThemeButtonUI : BaseUI
         while (anim.IsPlaying("BuyTheme_Hide"))
             yield return null;
 
+        if (isShow)
+            yield break;
         gameObject.SetActive(false);
     }
 }

@@ -34,6 +34,15 @@ public class DailyPuzzleUI : BaseUI {
 		DailyShareButton.SetDel(OnClickedShareButton);
 	}
 
+	void OnDestroy () {
+		DailyPuzzleManager.ScoreChanged -= Init;
+		DailyPuzzleManager.RankChanged -= UpdateRank;
+		DailyPuzzleManager.TotalCountChanged -= UpdatePercent;
+		DailyPuzzleManager.WorldAverageChanged -= UpdateWorldAverage;
+		DailyPuzzleManager.FirstScoreChanged -= UpdateFirstScore;
+		DailyPuzzleManager.ClearCountChanged -= UpdateClearRate;
+	}
+
 	public override void ShowAnim() {
 		if (!IsShow && DailyPuzzleManager.Score > 0 && DailyPuzzleManager.Score < DailyPuzzleManager.DailyPuzzleScoreMax) {
 			DailyShareButton.ShowAnim();
@@ -110,7 +119,7 @@ public class DailyPuzzleUI : BaseUI {
 	}
 
 	private void UpdateClearRate() {
-		if (DailyPuzzleManager.ClearCount >= 0) {
+		if (DailyPuzzleManager.ClearCount >= 0 && DailyPuzzleManager.TotalCount > 0) {
 			int rate = DailyPuzzleManager.ClearCount * 100 / DailyPuzzleManager.TotalCount;
 			InfoClearRateText.text = string.Format("{0}%", rate);
 		} else {

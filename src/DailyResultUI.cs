@@ -59,6 +59,7 @@ public class DailyResultUI : BaseUI {
 	}
 
 	public override void HideAnim() {
+		StopAllCoroutines();
 		StartCoroutine(HideAnimEnum());
 	}
 

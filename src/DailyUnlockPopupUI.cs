@@ -39,6 +39,7 @@ public class DailyUnlockPopupUI : MonoBehaviour {
 		while (anim.IsPlaying(HideAnimName)) {
 			yield return null;
 		}
+		if (isShow) yield break;
 
 		this.gameObject.SetActive(false);
 		MainUI.Instance.CenterButtons.OpenDailyButton();

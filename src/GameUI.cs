@@ -257,6 +257,7 @@ public class GameUI : BaseUI {
             UndoCountText.gameObject.SetActive(false);
             UndoInfiniteObj.gameObject.SetActive(false);
             UndoShopObj.gameObject.SetActive(true);
+            prevUndoSecond = -1;
         }
     }
 
@@ -276,6 +277,7 @@ public class GameUI : BaseUI {
             HintCountText.gameObject.SetActive(false);
             HintInfiniteObj.gameObject.SetActive(false);
             HintShopObj.gameObject.SetActive(true);
+            prevHintSecond = -1;
         }
     }
     

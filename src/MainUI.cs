@@ -213,7 +213,7 @@ public class MainUI : MonoBehaviour
         {
             stageSet = StageManager.Instance.GetStageSet(Game.StageInfo.SetName);
         }
-        this.SelectPuzzleUI.ShowUI(game.StageInfo.mode, IsTuto, stageSet);
+        this.SelectPuzzleUI.ShowUI(Game && Game.StageInfo != null ? Game.StageInfo.mode : GameMode.Basic, IsTuto, stageSet);
 
         if (Game && Game.StageInfo != null)
         {
@@ -236,7 +236,7 @@ public class MainUI : MonoBehaviour
         {
             resultUI.ShowAnim(game.StageInfo, delay);
         }
-        else
+        else if (Game && Game.StageInfo != null)
         {
             ShowUIs(Game.StageInfo, delay);
         }

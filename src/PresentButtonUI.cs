@@ -97,6 +97,7 @@ public class PresentButtonUI : MonoBehaviour {
     }
 
     public void ShowImmediatly() {
+        isShow = true;
         buttonAnim[ButtonShowAnimName].time = buttonAnim[ButtonShowAnimName].length;
         buttonAnim.Play(ButtonShowAnimName);
         buttonAnim.Sample();
@@ -104,6 +105,7 @@ public class PresentButtonUI : MonoBehaviour {
     }
 
     public void HideImmediatly() {
+        isShow = false;
         buttonAnim[ButtonHideAnimName].time = buttonAnim[ButtonHideAnimName].length;
         buttonAnim.Play(ButtonHideAnimName);
         buttonAnim.Sample();

@@ -844,7 +844,7 @@ public class SelectPuzzleUI : MonoBehaviour
                     del(themeButtons[i]);
                     yield return new WaitForSeconds(totalTime / (idxMax - idxMin + 1));
                 }
-                for (int i = idxMax; i < themeButtons.Count; i++)
+                for (int i = idxMax + 1; i < themeButtons.Count; i++)
                 {
                     del(themeButtons[i]);
                 }
@@ -906,7 +906,7 @@ public class SelectPuzzleUI : MonoBehaviour
                     del(themeButtons[i]);
                     yield return new WaitForSeconds(totalTime / (idxMax - idxMin + 1));
                 }
-                for (int i = idxMax; i < themeButtons.Count; i++)
+                for (int i = idxMax + 1; i < themeButtons.Count; i++)
                 {
                     del(themeButtons[i]);
                 }

@@ -148,6 +148,11 @@ public class SelectThemeUI : MonoBehaviour
 
         set.Sort((StageSet setA, StageSet setB) =>
         {
+            if (!setA.isFree && setB.isFree)
+                return 1;
+            else if (setA.isFree && !setB.isFree)
+                return -1;
+
             return string.Compare(setA.name, setB.name);
         });
 
