@@ -397,7 +397,7 @@ public class AnalyticsManager : MonoBehaviour
     /// </summary>
     public void StageRestartBasicEvent(string analyticsKey, int stageIdx)
     {
-        FirebaseAnalytics.LogEvent("stage_restart", new Parameter[]
+        FirebaseAnalytics.LogEvent("stage_restart_basic", new Parameter[]
         {
             new Parameter("id", stageIdx),
             new Parameter("theme_name", analyticsKey),
@@ -405,7 +405,7 @@ public class AnalyticsManager : MonoBehaviour
     }
     public void StageRestartChallengeEvent(string analyticsKey, int stageIdx)
     {
-        FirebaseAnalytics.LogEvent("stage_restart_basic", new Parameter[]
+        FirebaseAnalytics.LogEvent("stage_restart", new Parameter[]
         {
             new Parameter("id", stageIdx),
             new Parameter("theme_name", analyticsKey),
@@ -527,7 +527,7 @@ public class AnalyticsManager : MonoBehaviour
             .SetEventAction("complete")
             .SetEventValue(time)
             .SetCustomMetric(1,  (float)moveCount)));
-        FirebaseAnalytics.LogEvent("daily_start", new Parameter[]
+        FirebaseAnalytics.LogEvent("daily_complete", new Parameter[]
         {
             new Parameter("date", dateStr),
             new Parameter("difficulty", stageMove),

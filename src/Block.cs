@@ -478,7 +478,8 @@ public class Block : MonoBehaviour
 
 		if(shineRenderer != null)
 		{
-			// Putting back the shared material drops the per-renderer copy that the glow changed.
+			// The per-renderer copy that the glow changed is destroyed and the shared material put back.
+			Destroy(shineRenderer.material);
 			shineRenderer.sharedMaterial = sharedMaterial;
 			shineRenderer = null;
 		}

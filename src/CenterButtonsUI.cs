@@ -601,7 +601,7 @@ public class CenterButtonsUI : BaseUI
         }
 
         var now = TimeManager.Instance.SynchronizedTime;
-        var dateStr = now.ToString("yyyyMMdd");
+        var dateStr = now.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
 
         if(TimeManager.Instance.NeedReset)
         {

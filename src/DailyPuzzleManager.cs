@@ -480,7 +480,7 @@ public static Action RankChanged;		//오늘 내 랭크
 
 
 		DateTime time = TimeManager.Instance.SynchronizedTime;
-		string dateStr = time.ToString("yyyyMMdd");
+		string dateStr = time.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
 
 		StageManager.SetDailyPuzzlePlayCount(dateStr, 0);
 
@@ -641,7 +641,7 @@ public static Action RankChanged;		//오늘 내 랭크
 				return false;
 			}
 			DateTime time = TimeManager.Instance.SynchronizedTime;
-			string dateStr = time.ToString("yyyyMMdd");
+			string dateStr = time.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
 			//오늘 처음 하는 거인가?
 			bool possible = (TodayPlayedYet && StageManager.DailyPuzzlePlayCount(dateStr) == 0);
 			//오늘 스테이지 정보 다시 가져오나?

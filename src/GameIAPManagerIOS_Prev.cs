@@ -179,6 +179,7 @@ public static class GameIAPManagerIOS_prev
 				string text = "{\"list\":" + Convert.ToString(data) + "}";
 				itemList = JsonUtility.FromJson<ItemList>(text);
 				itemListLoaded = true;
+				itemListLoadFailed = false;
 				del();
 			}
 			else

@@ -39,7 +39,7 @@ public class GameManager : MonoBehaviour
         GameManager.Instance = this;
     }
 
-    private void Ondestroy()
+    private void OnDestroy()
     {
         GameManager.Instance = null;
     }
@@ -140,7 +140,7 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            AudioManager.Instance.PlayUIBGM(infoNow.mode);
+            AudioManager.Instance.PlayUIBGM(GameMode.Basic);
             ui.ShowSelectPuzzleUI(true);
             if (GameIAPManager.IsAdFree == false)
             {
@@ -451,7 +451,7 @@ public class GameManager : MonoBehaviour
         }
         var time = TimeManager.Instance.SynchronizedTime;
 
-		string dateStr = time.ToString("yyyyMMdd");
+		string dateStr = time.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture);
 
         StageInfo dailyStageInfo = StageInfo.CreateDailyStageInfo(dateStr, time);
         if (dailyStageInfo == null)

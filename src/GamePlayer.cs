@@ -552,8 +552,14 @@ public class GamePlayer : MonoBehaviour
 
         if (finishDel != null)
         {
-            finishDel();
+            StartCoroutine(CallAfterSeconds(time, finishDel));
         }
+    }
+
+    private IEnumerator CallAfterSeconds(float time, voidDelNoArg del)
+    {
+        yield return new WaitForSeconds(time);
+        del();
     }
 
     public void ZoomOut(float time)
@@ -780,7 +786,7 @@ public class GamePlayer : MonoBehaviour
                 AnalyticsManager.Instance.ScreenEventGoogleAnalytics("daily", string.Format("/{0}", StageInfo.dateStr));
             }
 
-            if (ARManager.Instance.IsOnAR && GifManager.IsOn)
+            if ((ARManager.Instance.IsOnAR || StageInfo.mode == GameMode.Daily) && GifManager.IsOn)
             {
                 GifManager.Instance.StartRecord(StageInfo.mode == GameMode.Daily, StageInfo.GetTitleStr());
             }
@@ -1397,7 +1403,7 @@ public class GamePlayer : MonoBehaviour
             "position", prePos + dis,
             "islocal",true,
             "time", 1f,
-            "easyType", "easeInOutExpo",
+            "easeType", "easeInOutExpo",
             "loopType", iTween.LoopType.loop,
             "delay", 0.1
             ));

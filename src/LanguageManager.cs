@@ -56,7 +56,7 @@ public class LanguageManager : MonoBehaviour
         Instance = this;
     }
 
-    private void Ondestroy()
+    private void OnDestroy()
     {
         Instance = null;
     }

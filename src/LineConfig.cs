@@ -19,7 +19,7 @@ public struct LineConfig
         {
             return 0;
         }
-        if (config == BlockConfig.TWO || config == BlockConfig.THREE || config == BlockConfig.GOAL)
+        if (config == BlockConfig.TWO || config == BlockConfig.GOAL)
         {
             return 1;
         }

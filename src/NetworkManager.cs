@@ -38,7 +38,7 @@ public class NetworkManager : MonoBehaviour {
 
     private IEnumerator SendGetRequestEnum(string url, RequestSuccessDelegate successDel, RequestFailDelegate failDel)
     {
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         yield return www;
 
         if (!string.IsNullOrEmpty(www.error))
@@ -57,7 +57,7 @@ public class NetworkManager : MonoBehaviour {
         Dictionary<string, string> postHeader = new Dictionary<string, string>();
         postHeader.Add("Content-Type", "application/json");
 
-        WWW www = new WWW(url, encoding.GetBytes(postJson), postHeader);
+        using WWW www = new WWW(url, encoding.GetBytes(postJson), postHeader);
         yield return www;
 
         if (!string.IsNullOrEmpty(www.error))

@@ -22,7 +22,7 @@ public class QualityManager
 
     public static void Init()
     {
-        SetQuality(Quality.Low);
+        SetQuality((Quality)PlayerPrefs.GetInt(prefs_key, (int)Quality.Low));
     }
 
     public static void SetQuality(Quality q)

@@ -115,7 +115,7 @@ public class RewardBox
             RewardOpenTime = current;
             HasRewardOpenTime = true;
 
-            string openTimeStr = current.ToString(DateTimePattern);
+            string openTimeStr = current.ToString(DateTimePattern, CultureInfo.InvariantCulture);
 
             PlayerPrefs.SetString(RewardOpenTimeKey, openTimeStr);
 

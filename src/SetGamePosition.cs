@@ -190,7 +190,7 @@ public class SetGamePosition : MonoBehaviour {
             ARManager.Instance.deviceAnimObj.SetActive(true);
             valid = false;
             SampleCube.gameObject.SetActive(false);
-            shadowObj.SetActive(true);
+            shadowObj.SetActive(false);
         }
 
         // button

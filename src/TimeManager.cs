@@ -151,7 +151,7 @@ public class TimeManager : MonoBehaviour
         SyncNow = true;
 
         string url = timeURL;
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         yield return www;
 
         if (!string.IsNullOrEmpty(www.error))
@@ -171,7 +171,7 @@ public class TimeManager : MonoBehaviour
         string dateStr = www.responseHeaders["DATE"];
         System.DateTime serverTime;
 
-        if (System.DateTime.TryParse(dateStr, out serverTime))
+        if (System.DateTime.TryParse(dateStr, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out serverTime))
         {
             SyncNow = false;
             if (Mathf.Abs( (float)(System.DateTime.Now - serverTime).TotalHours) < serverAndSystemDiffMaxHour)

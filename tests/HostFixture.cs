@@ -81,6 +81,15 @@ public abstract class HostFixture : IDisposable
 
     protected static string Text(string key) { return LanguageManager.Instance.GetText(key); }
 
+    // Steps taken on a device set to another culture (its own date separators and calendar).
+    protected static void InCulture(string name, Action steps)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(name);
+        try { steps(); }
+        finally { CultureInfo.CurrentCulture = culture; }
+    }
+
     // A text as the screen lists it, on one line.
     protected static string Shown(string key) { return Text(key).Replace("\n", "\\n"); }
 
@@ -153,8 +162,10 @@ public abstract class HostFixture : IDisposable
     // Plays moves as a player does: each block is taken where it shows (not behind another) and
     // dragged as far as the move needs. The controller moves a block by the drag on the plane that
     // faces the camera through the grabbed point, along the block's axis as seen on that plane.
-    protected static void Drag(IEnumerable<Move> moves)
+    // Returns what the drags printed.
+    protected static string Drag(IEnumerable<Move> moves)
     {
+        string output = "";
         Camera cam = Camera.main;
         foreach (Move m in moves)
         {
@@ -174,7 +185,8 @@ public abstract class HostFixture : IDisposable
             Vector3 axis = Vector3.ProjectOnPlane(b.transform.TransformDirection(b.Direction.ToVec3()).normalized, cam.transform.forward);
             float length = m.delta * GamePlayer.BlockScale * b.transform.parent.lossyScale.x / Mathf.Clamp(1 / axis.magnitude, 1, 2.5f);
             Vector3 drop = cam.WorldToScreenPoint(hit.point + axis.normalized * length);
-            Drag(grab, new Vector3((float)Math.Round(drop.x), (float)Math.Round(drop.y), 0));
+            output += Drag(grab, new Vector3((float)Math.Round(drop.x), (float)Math.Round(drop.y), 0));
         }
+        return output;
     }
 }

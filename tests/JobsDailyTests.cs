@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -58,8 +59,7 @@ public class JobsDailyTests : HostFixture
         Assert.True(Game.IsPlay);
         Assert.Equal(1, StageManager.DailyPuzzlePlayCount(Today));
 
-        Drag(Game.StageInfo.stage.solution);
-        Run("wait 3");
+        Assert.Contains("[analytics] firebase daily_complete ", Drag(Game.StageInfo.stage.solution) + Run("wait 3"));
         string screen = Screen();
         int score = DailyPuzzleManager.TimeToScore(Game.ElapsedTime);
         Assert.True(Game.IsFinish && score > 0);
@@ -199,6 +199,17 @@ public class JobsDailyTests : HostFixture
         Run("tap CenterButtons/DailyPuzzleButton");
         Assert.Contains(Shown(CommonPopupUI.ErrorTimeSyncStrKey), Screen());
         Assert.NotEqual(GameMode.Daily, Game.StageInfo.mode);
+
+        // A device on another calendar (Arabic, Saudi Arabia): the server's date is still read, and
+        // the daily is the one of the Gregorian date.
+        HostRunner.Stop();
+        InCulture("ar-SA", () =>
+        {
+            HostRunner.Start(folder);
+            Assert.True(TimeManager.Instance.IsSync);
+            OpenAndPlayDaily();
+            Assert.Equal(DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture), Game.StageInfo.dateStr);
+        });
     }
 
     [Fact]

@@ -95,6 +95,16 @@ public class JobsExtrasTests : HostFixture
         string sixHoursAgo = DateTime.Now.AddHours(-6).AddSeconds(-1).ToString("yyyy/MM/dd-HH:mm:ss", CultureInfo.InvariantCulture);
         StartWith(AfterTutorial, prefs: new Dictionary<string, string> { { "REWARD_OPEN_TIME", sixHoursAgo } });
         Assert.Contains("PresentButton/TimeText: " + Text("PRESENT_BUTTON_GET"), Screen());
+
+        // On a device that writes its dates another way, the box opened there is read back at the next start.
+        InCulture("ar-SA", () =>
+        {
+            Run("tap PresentButtonUI.OnButtonClicked");
+            Tap("GiftUI.OnClickedBoxButton");
+            HostRunner.Stop();
+            Assert.DoesNotContain("[error]", HostRunner.Start(folder) + Run("wait 1"));
+            Assert.Contains("PresentButton/TimeText: 5:59:5", Screen());
+        });
     }
 
     [Fact]

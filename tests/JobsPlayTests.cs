@@ -79,7 +79,7 @@ public class JobsPlayTests : HostFixture
         Assert.Contains("resultUI/ClearUI/MoveText: " + (stage.move + 2), screen);
         Assert.Equal(StageManager.ChallengeStar(stage.move, stage.move + 2), Images(screen, "Canvas/resultUI/ClearUI/Star").Length);
 
-        Tap("resultUI/RestartButton");
+        Assert.Contains("[analytics] firebase stage_restart id=1 ", Tap("resultUI/RestartButton"));
         Solve(stage);
         screen = Screen();
         Assert.Contains("resultUI/ClearUI/ClearText: " + Text("RESULT_GENIUS"), screen);
@@ -100,7 +100,7 @@ public class JobsPlayTests : HostFixture
         StartAfterTutorial();
         Tap("PlayButton");
         Solve(Stage("THE EARTH", 0));
-        Tap("resultUI/RestartButton");
+        Assert.Contains("[analytics] firebase stage_restart_basic id=1 ", Tap("resultUI/RestartButton"));
         Assert.True(Game.IsPlay);
         Assert.Equal(0, Game.StageInfo.StageIdx);
 

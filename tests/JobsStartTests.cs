@@ -19,10 +19,13 @@ public class JobsStartTests : HostFixture
         HostRunner.Start(folder);
         Assert.Equal((GameMode.Tutorial, 0), (Game.StageInfo.mode, Game.StageInfo.StageIdx));
         UserData.Instance.SetTutorialStep(StageManager.Instance.TutorialMax);
+        PlayerPrefs.SetInt("QUALITY_LEVEL", (int)QualityManager.Quality.High);
+        PlayerPrefs.Save();
         HostRunner.Stop();
 
         HostRunner.Start(folder);
         Assert.Contains("titleText: THE EARTH 1", Screen());
+        Assert.Equal(QualityManager.Quality.High, QualityManager.QualityLevel);
         Tap("listButton", 3);
         Tap("Stage4", 3);
         HostRunner.Stop();

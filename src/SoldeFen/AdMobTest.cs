@@ -32,7 +32,7 @@ namespace SoldeFen
 			} else {
 				txtStatus.text = "Play video";
 				AdMob.Instance.ShowVideo (delegate (bool success) {
-					txtStatus.text = "Reward received";
+					if (success) txtStatus.text = "Reward received";
 				});
 			}
         }

@@ -8,7 +8,7 @@ using System.Net.Http;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
@@ -61,5 +61,7 @@ namespace UnityEngine
         public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
         public Dictionary<string, string> responseHeaders { get; private set; }
         public override bool keepWaiting { get { return !isDone; } }
+        // Lets go of the response, as Unity frees the request's native buffers.
+        public void Dispose() { bytes = new byte[0]; responseHeaders.Clear(); }
     }
 }
