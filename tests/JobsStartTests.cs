@@ -19,7 +19,7 @@ public class JobsStartTests : HostFixture
         HostRunner.Start(folder);
         Assert.Equal((GameMode.Tutorial, 0), (Game.StageInfo.mode, Game.StageInfo.StageIdx));
         UserData.Instance.SetTutorialStep(StageManager.Instance.TutorialMax);
-        PlayerPrefs.SetInt("QUALITY_LEVEL", (int)QualityManager.Quality.High);
+        PlayerPrefs.SetInt("QUALITY_LEVEL", (int)QualityManager.Quality.High);  // chosen earlier, kept at the next start
         PlayerPrefs.Save();
         HostRunner.Stop();
 
