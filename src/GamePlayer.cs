@@ -552,14 +552,8 @@ public class GamePlayer : MonoBehaviour
 
         if (finishDel != null)
         {
-            StartCoroutine(CallAfterSeconds(time, finishDel));
+            GameManager.Instance.DoAfterSecond(time, () => finishDel());
         }
-    }
-
-    private IEnumerator CallAfterSeconds(float time, voidDelNoArg del)
-    {
-        yield return new WaitForSeconds(time);
-        del();
     }
 
     public void ZoomOut(float time)
