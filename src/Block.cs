@@ -440,18 +440,18 @@ public class Block : MonoBehaviour
 			return;
 		}
 
-		MeshRenderer rendorer = meshObj.GetComponent<MeshRenderer>();
-		if(rendorer)
+		MeshRenderer meshRenderer = meshObj.GetComponent<MeshRenderer>();
+		if(meshRenderer)
 		{
-			shineRenderer = rendorer;
+			shineRenderer = meshRenderer;
 
 			// 해당 블록에 할당된 material 캐시
-			sharedMaterial = rendorer.sharedMaterial;
+			sharedMaterial = meshRenderer.sharedMaterial;
 
-			Color originalEmissin = rendorer.material.GetColor("_EmissionColor");
+			Color originalEmission = meshRenderer.material.GetColor("_EmissionColor");
 
-			emissionMin = originalEmissin + new Color(0.05f, 0.05f, 0.05f);
-			emissionMax = originalEmissin + new Color(0.10f, 0.10f, 0.10f);
+			emissionMin = originalEmission + new Color(0.05f, 0.05f, 0.05f);
+			emissionMax = originalEmission + new Color(0.10f, 0.10f, 0.10f);
 
 			if(IsTarget)
 			{

@@ -183,7 +183,7 @@ public static Action RankChanged;		//오늘 내 랭크
 			//업적 - 일일 첫 클리어
 			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLEAR_FIRST, 100.0f);
 			///업적 - 일일 5회 클리어
-			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLAER_5TH, 100.0f);
+			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLEAR_5TH, 100.0f);
 			//업적 - 일일 10회 클리어
 			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLEAR_10TH, 100.0f);
 		}
@@ -192,7 +192,7 @@ public static Action RankChanged;		//오늘 내 랭크
 			//업적 - 일일 첫 클리어
 			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLEAR_FIRST, 100.0f);
 			//업적 - 일일 5회 클리어
-			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLAER_5TH, 100.0f);
+			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLEAR_5TH, 100.0f);
 
 			float percent = (float)UserData.Instance.DailyPuzzleClearCount / 10.0f * 100.0f;
 			//업적 - 일일 10회 클리어
@@ -209,9 +209,9 @@ public static Action RankChanged;		//오늘 내 랭크
 			float percent = (float)UserData.Instance.DailyPuzzleClearCount / 5.0f * 100.0f;
 			//업적 - 일일 5회 클리어
 			//혹시 몰라서 일단 0 올리고
-			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLAER_5TH, 0.0f);
+			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLEAR_5TH, 0.0f);
 			//수치 올려두고
-			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLAER_5TH, percent);
+			GameAchievementManager.SendAchievement(PlatformDependent.ACHIEVEMENT_DAILY_CLEAR_5TH, percent);
 		}
 	}
 

@@ -257,7 +257,7 @@ public class StoreListenerIOS : IStoreListener
         }
     }
 
-    public void RestorePurhase(GameIAPManager.IAPSuccessDelegate del, GameIAPManager.IAPFailDelegate failDel)
+    public void RestorePurchase(GameIAPManager.IAPSuccessDelegate del, GameIAPManager.IAPFailDelegate failDel)
     {
         if (!IsInitialized)
         {
@@ -305,7 +305,7 @@ public static class GameIAPManagerIOS
 
     public static void RestorePurchase(GameIAPManager.IAPSuccessDelegate del, GameIAPManager.IAPFailDelegate failDel)
     {
-        listener.RestorePurhase(del, failDel);
+        listener.RestorePurchase(del, failDel);
     }
 
     public static void ShowPurchaseFailPopup(int resultCode, string resultString)

@@ -619,7 +619,7 @@ public class GamePlayer : MonoBehaviour
                     {
                         MainUI.Instance.TutorialUI.ShowStepDrag();
                     }
-                    else if (StageInfo.StageIdx == TutorialManager.StepCamearStageIdx)
+                    else if (StageInfo.StageIdx == TutorialManager.StepCameraStageIdx)
                     {
                         MainUI.Instance.TutorialUI.ShowStepCamera();
                         tutorialCameraMove = 0;
@@ -707,7 +707,7 @@ public class GamePlayer : MonoBehaviour
                 if (UserData.Instance.FirstDailyState == FirstDailyState.Ignored || UserData.Instance.FirstDailyState == FirstDailyState.Not_Shown)
                 {
                     IsFirstDaily = true;
-                    UserData.Instance.SetDaliyFirstState(FirstDailyState.Failed);
+                    UserData.Instance.SetDailyFirstState(FirstDailyState.Failed);
                 }
             }
 
@@ -1134,7 +1134,7 @@ public class GamePlayer : MonoBehaviour
 
     public GameObject HintPrefab_2 = null;
     public GameObject HintPrefab_3 = null;
-    private static readonly string FintSolutionStrKey = "HINT_FIND_SOLUTION";
+    private static readonly string FindSolutionStrKey = "HINT_FIND_SOLUTION";
     private static readonly string FailHintStrKey = "ERROR_FAIL_HINT";
     private GameObject hintObj = null;
     private HintState hintState = null;
@@ -1179,7 +1179,7 @@ public class GamePlayer : MonoBehaviour
             return false;
         }
 
-        if (StageInfo != null && StageInfo.mode == GameMode.Tutorial && StageInfo.StageIdx == TutorialManager.StepCamearStageIdx && MainUI.Instance.TutorialUI.IsStepCamera)
+        if (StageInfo != null && StageInfo.mode == GameMode.Tutorial && StageInfo.StageIdx == TutorialManager.StepCameraStageIdx && MainUI.Instance.TutorialUI.IsStepCamera)
         {
             return false;
         }
@@ -1319,7 +1319,7 @@ public class GamePlayer : MonoBehaviour
 
         StageData current = CurrentStateStageData();
 
-        MainUI.Instance.IndicatorUI.SetDesc(LanguageManager.Instance.GetText(FintSolutionStrKey));
+        MainUI.Instance.IndicatorUI.SetDesc(LanguageManager.Instance.GetText(FindSolutionStrKey));
         MainUI.Instance.IndicatorUI.ShowUI();
 
         StartCoroutine(StageSolver.SolveStageInGame(current, newHintSystem ? this.StageInfo.stage : null, (SolveResult result) =>
@@ -1609,7 +1609,7 @@ public class GamePlayer : MonoBehaviour
 
     public void SetRotation(Quaternion rotation)
     {
-        if (StageInfo != null && StageInfo.mode == GameMode.Tutorial && StageInfo.StageIdx == TutorialManager.StepCamearStageIdx && MainUI.Instance.TutorialUI.IsStepCamera)
+        if (StageInfo != null && StageInfo.mode == GameMode.Tutorial && StageInfo.StageIdx == TutorialManager.StepCameraStageIdx && MainUI.Instance.TutorialUI.IsStepCamera)
         {
             float angleDif = Quaternion.Angle(this.rotation, rotation);
             tutorialCameraMove += angleDif;
@@ -1771,7 +1771,7 @@ public class GamePlayer : MonoBehaviour
             DailyPuzzleManager.ClearDailyPuzzle(StageInfo.dateStr);
             if (IsFirstDaily)
             {
-                UserData.Instance.SetDaliyFirstState(FirstDailyState.Cleared);
+                UserData.Instance.SetDailyFirstState(FirstDailyState.Cleared);
                 IsFirstDaily = false;
             }
         }

@@ -391,7 +391,7 @@ public class MainUI : MonoBehaviour
 
             if (UserData.Instance.FirstDailyState == FirstDailyState.Not_Shown)
             {
-                UserData.Instance.SetDaliyFirstState(FirstDailyState.Ignored);
+                UserData.Instance.SetDailyFirstState(FirstDailyState.Ignored);
             }
 
             AddUIAnimation(Separator, 0.5f, true, true);
@@ -630,7 +630,7 @@ public class MainUI : MonoBehaviour
         AnalyticsManager.Instance.DailyShowEvent(game.StageInfo.dateStr, game.StageInfo.stage.move);
         if (UserData.Instance.FirstDailyState == FirstDailyState.Not_Shown)
         {
-            UserData.Instance.SetDaliyFirstState(FirstDailyState.Ignored);
+            UserData.Instance.SetDailyFirstState(FirstDailyState.Ignored);
         }
     }
 

@@ -63,7 +63,7 @@ public class PlatformDependent
 
     // achievement - daily
     public static string ACHIEVEMENT_DAILY_CLEAR_FIRST = "YOUR_ACHIEVEMENT_ID_DAILY_CLEAR_FIRST";
-    public static string ACHIEVEMENT_DAILY_CLAER_5TH= "YOUR_ACHIEVEMENT_ID_DAILY_CLEAR_5TH";
+    public static string ACHIEVEMENT_DAILY_CLEAR_5TH= "YOUR_ACHIEVEMENT_ID_DAILY_CLEAR_5TH";
     public static string ACHIEVEMENT_DAILY_CLEAR_10TH = "YOUR_ACHIEVEMENT_ID_DAILY_CLEAR_10TH";
     public static string ACHIEVEMENT_DAILY_SHARE = "YOUR_ACHIEVEMENT_ID_DAILY_SHARE";
     public static string ACHIEVEMENT_DAILY_1ST = "YOUR_ACHIEVEMENT_ID_DAILY_1ST";
@@ -188,7 +188,7 @@ public class PlatformDependent
     static Action<GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus, GooglePlayGames.BasicApi.SavedGame.ISavedGameMetadata> openSavedGameAction;
     static Action<GooglePlayGames.BasicApi.SavedGame.SavedGameRequestStatus, byte[]> loadGameAction;
 
-    static void OnCloundInitAction(SA.Common.Models.Result result)
+    static void OnCloudInitAction(SA.Common.Models.Result result)
     {
         if(result.IsSucceeded)
         {

@@ -19,7 +19,7 @@ public abstract class RushHourController : MonoBehaviour{
 	Vector3 prevMousePos;
 	Int3 prevSize = Int3.Zero;
 
-	private int prevScreenWitdh = 0;
+	private int prevScreenWidth = 0;
 	private int prevScreenHeight = 0;
 	RenderTexture GameTexture;
 
@@ -167,24 +167,24 @@ public abstract class RushHourController : MonoBehaviour{
 	protected void CheckScreenRatio(){
 		if (ARManager.Instance.IsOnAR) return;
 
-		int screenWitdh = Screen.width;
+		int screenWidth = Screen.width;
 		int screenHeight = Screen.height;
 
 		Int3 size = Int3.Max (Int3.One, this.game.Size);
-		if (this.prevScreenWitdh != screenWitdh || this.prevScreenHeight != screenHeight || this.prevSize != size) {
+		if (this.prevScreenWidth != screenWidth || this.prevScreenHeight != screenHeight || this.prevSize != size) {
 
 			ReleaseGameTexture ();
-			MakeGameTexture (screenWitdh, screenHeight, QualityManager.AntialiasingLevel);
+			MakeGameTexture (screenWidth, screenHeight, QualityManager.AntialiasingLevel);
 
 			UIBlur.NeedUpdate ();
 
 			if (this.cc) {
 				float height = screenHeight * 0.74f;
-				if (height > screenWitdh) {
+				if (height > screenWidth) {
 					float scaledWidth = new Vector2 (size.x, size.z).magnitude * GamePlayer.BlockScale;
 					float dist = scaledWidth / (this.cam.fieldOfView * Mathf.Deg2Rad);
 
-					dist = dist * screenHeight / screenWitdh; //for iphoneX
+					dist = dist * screenHeight / screenWidth; //for iphoneX
 					if (size.y > size.x && size.y > size.z) {
 						dist *= 1.2f;
 					}
@@ -206,7 +206,7 @@ public abstract class RushHourController : MonoBehaviour{
 				this.background.ResetTransform ();
 			}
 
-			this.prevScreenWitdh = screenWitdh;
+			this.prevScreenWidth = screenWidth;
 			this.prevScreenHeight = screenHeight;
 			this.prevSize = size;
 		}

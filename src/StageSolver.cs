@@ -124,7 +124,7 @@ public class StageSolver
         }
         else
         {
-            // soulution hash 얻기
+            // solution hash 얻기
             StageData solutionData = new StageData();
             solutionData.Load(asset.stage);
 
@@ -278,10 +278,10 @@ public class StageSolver
             else if (solutionHash2.ContainsKey(finishInSolution))
             {
                 Int3 infoIdx = solutionHash2[finishInSolution];
-                List<Move> soulution = asset.otherStates[infoIdx.x].solution;
-                for (int i = infoIdx.y; i < soulution.Count; ++i)
+                List<Move> solution = asset.otherStates[infoIdx.x].solution;
+                for (int i = infoIdx.y; i < solution.Count; ++i)
                 {
-                    result.solution.Add(soulution[i]);
+                    result.solution.Add(solution[i]);
                 }
             }
 
@@ -289,7 +289,7 @@ public class StageSolver
 
             Int3[] offsets = new Int3[data.blocks.Count];
 
-            List<List<Int3>> tryedPoses = new List<List<Int3>>();
+            List<List<Int3>> triedPoses = new List<List<Int3>>();
             List<List<Int3>> triedEmptyPoses = new List<List<Int3>>();
 
             HashSet<Int3> emptyPoses = new HashSet<Int3>();
@@ -326,14 +326,14 @@ public class StageSolver
                     Move move = result.solution[i];
                     BlockData block = data.blocks[move.index];
 
-                    if (i < tryedPoses.Count)
+                    if (i < triedPoses.Count)
                     {
-                        tryedPoses[i].Clear();
+                        triedPoses[i].Clear();
                         triedEmptyPoses[i].Clear();
                     }
                     else
                     {
-                        tryedPoses.Add(new List<Int3>());
+                        triedPoses.Add(new List<Int3>());
                         triedEmptyPoses.Add(new List<Int3>());
                     }
                     
@@ -348,7 +348,7 @@ public class StageSolver
                             Int3 p = pos - block.Direction * n;
                             if (n < block.positions.Count)
                             {
-                                tryedPoses[i].Add(p);
+                                triedPoses[i].Add(p);
                             }
                             else
                             {
@@ -371,7 +371,7 @@ public class StageSolver
                             Int3 p = pos + block.Direction * n;
                             if (n < block.positions.Count)
                             {
-                                tryedPoses[i].Add(p);
+                                triedPoses[i].Add(p);
                             }
                             else
                             {
@@ -405,14 +405,14 @@ public class StageSolver
                                 if (emptyPoses.Contains(triedEmptyPoses[n][j]))
                                 {
                                     conflict = true;
-                                    allowedDelta[n] = Mathf.Max(allowedDelta[n], tryedPoses[n].Count + j + 1);
+                                    allowedDelta[n] = Mathf.Max(allowedDelta[n], triedPoses[n].Count + j + 1);
                                     break;
                                 }
                             }
                             
-                            for (int j = tryedPoses[n].Count - 1; j >= 0; --j)
+                            for (int j = triedPoses[n].Count - 1; j >= 0; --j)
                             {
-                                if (emptyPoses.Contains(tryedPoses[n][j]))
+                                if (emptyPoses.Contains(triedPoses[n][j]))
                                 {
                                     emptyConflict = true;
                                     conflict = true;

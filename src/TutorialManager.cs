@@ -4,5 +4,5 @@ using UnityEngine;
 public class TutorialManager
 {
     public static readonly int StepDragStageIdx = 0;
-    public static readonly int StepCamearStageIdx = 1;
+    public static readonly int StepCameraStageIdx = 1;
 }

@@ -352,7 +352,7 @@ public class UserData
 
     public FirstDailyState FirstDailyState { get { return (FirstDailyState)data.firstDailyState; } }
 
-    public void SetDaliyFirstState(FirstDailyState state)
+    public void SetDailyFirstState(FirstDailyState state)
     {
         data.firstDailyState = (int)state;
         Save();
