@@ -503,7 +503,7 @@ public class GameManager : MonoBehaviour
         // 광고를 봐서 다시 플레이 할 수 있는 지 판단하기 위해서 필요
         if(playCount > 0 || DailyPuzzleManager.TodayPlayedYet == false)
         {
-            bool dailyReset = (bool)UserData.Instance.IsDailyReset(dateStr);
+            bool dailyReset = UserData.Instance.IsDailyReset(dateStr);
             if (dailyReset == true)
             {
                 bool isPlayed = this.game.Play();

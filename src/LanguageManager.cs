@@ -127,7 +127,7 @@ public class LanguageManager : MonoBehaviour
     private static readonly string SELECTED_LANGUAGE_KEY = "SELECTED_LANGUAGE";
 
     private List<UITextLanguage> registeredTexts = new List<UITextLanguage>();
-    private List<UITextOutlineAR> registeredTexts2 = new List<UITextOutlineAR>();
+    private List<UITextOutlineAR> registeredOutlineTexts = new List<UITextOutlineAR>();
 
     public void RegisterText(UITextLanguage text)
     {
@@ -141,12 +141,12 @@ public class LanguageManager : MonoBehaviour
 
     public void RegisterText(UITextOutlineAR text)
     {
-        registeredTexts2.Add(text);
+        registeredOutlineTexts.Add(text);
     }
 
     public void UnRegisterText(UITextOutlineAR text)
     {
-        registeredTexts2.Remove(text);
+        registeredOutlineTexts.Remove(text);
     }
 
     public void ChangeLanguage(Language lan)
@@ -173,9 +173,9 @@ public class LanguageManager : MonoBehaviour
         {
             registeredTexts[i].ChangeLanguage();
         }
-        for (int i = 0; i < registeredTexts2.Count; i++)
+        for (int i = 0; i < registeredOutlineTexts.Count; i++)
         {
-            registeredTexts2[i].SetOutline();
+            registeredOutlineTexts[i].SetOutline();
         }
     }
 

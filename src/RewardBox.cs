@@ -128,7 +128,7 @@ public class RewardBox
 
     public RewardSetChance PickReward()
     {
-        int ser = UnityEngine.Random.Range(0, rewardChanceSum);
+        int roll = UnityEngine.Random.Range(0, rewardChanceSum);
 
         int i = 0;
         int ac = 0;
@@ -136,7 +136,7 @@ public class RewardBox
         for (i = 0; i < RewardChances.Count; i++)
         {
             ac += RewardChances[i].chance;
-            if (ser < ac)
+            if (roll < ac)
             {
                 return RewardChances[i];
             }

@@ -24,8 +24,8 @@ public class Stage
                 }
             }
         }
-        int maxBlockConfig = Mathf.Max(size.x, size.y, size.z);
-        HASH_BASE = maxBlockConfig - 1;
+        int maxSize = Mathf.Max(size.x, size.y, size.z);
+        HASH_BASE = maxSize - 1;
         blockMovableDirection = new List<Int3>();
         for (int i = 0; i < data.blocks.Count; i++)
         {

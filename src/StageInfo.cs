@@ -28,7 +28,7 @@ public class StageInfo {
 		info.mode = GameMode.Tutorial;
 		info.stage = StageManager.Instance.GetTutorialStage (idx);
         info.skin = StageManager.Instance.GetTutorialSkin(idx);
-        info.SetName = "Tutorial";
+        info.SetName = StageManager.TutorialSetName;
 		info.analyticsKey = "00tutorial";
 		info.StageIdx = idx;
 		return info;
