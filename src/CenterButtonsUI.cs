@@ -137,7 +137,7 @@ public class CenterButtonsUI : BaseUI
         if (state == State.Basic || state == State.Challenge)
         {
             var basicActive = PlayButton.button.gameObject.activeSelf;
-            if (info.mode == GameMode.Basic || info.mode == GameMode.None)
+            if (info.mode == GameMode.Basic || info.mode == GameMode.Tutorial)
             {
                 anim[MOVE_CHALLENGE_ANIM].time = 0;
                 anim.Play(MOVE_CHALLENGE_ANIM);
@@ -160,7 +160,7 @@ public class CenterButtonsUI : BaseUI
             }
 
             PlayButton.button.gameObject.SetActive(basicActive);
-            if (info.mode == GameMode.None)
+            if (info.mode == GameMode.Tutorial)
             {
                 PlayButton.ShowAnim();
             }
@@ -302,7 +302,7 @@ public class CenterButtonsUI : BaseUI
         {
             DailyPuzzleButton.SetShine(true);
         }
-        else if (info.mode == GameMode.None)
+        else if (info.mode == GameMode.Tutorial)
         {
             PlayButton.SetShine(true);
         }
@@ -339,7 +339,7 @@ public class CenterButtonsUI : BaseUI
             StageSet set = StageManager.Instance.GetStageSet(info.SetName);
             StageManager.StageState state = StageManager.Instance.GetStageState(set, info.StageIdx);
 
-            if (state == StageManager.StageState.Open)
+            if (state == StageManager.StageState.Normal)
             {
                 PlayIcon.SetActive(true);
                 PlayLockIcon.SetActive(false);
@@ -359,7 +359,7 @@ public class CenterButtonsUI : BaseUI
             StageSet set = StageManager.Instance.GetStageSet(info.SetName);
             StageManager.StageState state = StageManager.Instance.GetStageState(set, info.StageIdx);
 
-            if (state == StageManager.StageState.Open)
+            if (state == StageManager.StageState.Normal)
             {
                 ChallengeOpenIcon.SetActive(true);
                 ChallengeLockIcon.SetActive(false);

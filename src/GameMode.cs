@@ -1,7 +1,6 @@
 public enum GameMode
 {
     Tutorial,
-    None = Tutorial,
     Basic,
     Challenge,
     Daily,

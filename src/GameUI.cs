@@ -98,7 +98,7 @@ public class GameUI : BaseUI {
         isShow = true;
 
         gameObject.SetActive(true);
-        if (mode == GameMode.None) {
+        if (mode == GameMode.Tutorial) {
 
         } else if (mode == GameMode.Basic) {
             HintButtonAnim.Play(ButtonShowAnimName);
@@ -130,7 +130,7 @@ public class GameUI : BaseUI {
     }
 
     IEnumerator HideAnimEnum() {
-        if (mode == GameMode.None) {
+        if (mode == GameMode.Tutorial) {
             gameObject.SetActive(false);
         } else if (mode == GameMode.Basic) {
 
@@ -177,7 +177,7 @@ public class GameUI : BaseUI {
     public void Init(StageInfo info) {
 
         mode = info.mode;
-        if (mode == GameMode.None) {
+        if (mode == GameMode.Tutorial) {
             ShowTutorial();
         } else if (mode == GameMode.Basic) {
             ShowBasic(info);

@@ -89,7 +89,7 @@ public class LockedStageUI : MonoBehaviour
         {
             StageSet set = StageManager.Instance.GetStageSet(info.SetName);
             var state = StageManager.Instance.GetStageState(set, info.StageIdx);
-            if (state == StageManager.StageState.Free)
+            if (state == StageManager.StageState.Normal)
             {
                 SetFree();
             }

@@ -156,7 +156,7 @@ public class MainUI : MonoBehaviour
         if (Game)
         {
             StageManager.StageState stageState = StageManager.Instance.GetStageState(Game.StageInfo);
-            if (stageState == StageManager.StageState.Play)
+            if (stageState == StageManager.StageState.Normal)
             {
                 bool playFirst = Game.Play();
                 

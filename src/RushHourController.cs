@@ -68,7 +68,7 @@ public abstract class RushHourController : MonoBehaviour{
 					}
 				}
 			} else if (this.game.IsBeforePlay || game.IsPause) {
-                if (this.game.StageInfo.mode != GameMode.Daily && StageManager.Instance.GetStageState(this.game.StageInfo) == StageManager.StageState.Unlocked) {
+                if (this.game.StageInfo.mode != GameMode.Daily && StageManager.Instance.GetStageState(this.game.StageInfo) == StageManager.StageState.Normal) {
 					this.mainUI.Play ();
 				} else {
 					this.cameraRotate = true;

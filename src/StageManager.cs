@@ -8,10 +8,6 @@ public class StageManager : MonoBehaviour
     public enum StageState
     {
         Normal = 0,
-        Play = Normal,
-        Open = Normal,
-        Free = Normal,
-        Unlocked = Normal,
         Ad = 1,
     }
 

@@ -182,7 +182,7 @@ public class JobsItemsTests : HostFixture
         Tap("PlayButton");
         Assert.True(Game.IsPlay);
         StageSet mars = StageManager.Instance.GetStageSet("MARS");
-        Assert.Equal(StageManager.StageState.Play, StageManager.Instance.GetStageState(mars, 14));
+        Assert.Equal(StageManager.StageState.Normal, StageManager.Instance.GetStageState(mars, 14));
 
         // The row stays open.
         HostRunner.Stop();

@@ -65,21 +65,20 @@ public class ModelTests : IDisposable
     [Fact]
     public void RowsOfAPaidThemeAreFreeThenWaitForAnAd()
     {
-        // The first FreeStageRowCount rows are open, the next waits for an ad; the names of the
-        // playable state are one value.
+        // The first FreeStageRowCount rows are open, the next waits for an ad.
         Assert.Equal(StageManager.StageState.Normal, stages.GetStageState(paid, 0));
-        Assert.Equal(StageManager.StageState.Open, stages.GetStageState(paid, StageManager.FreeStageRowCount * StageManager.StageInRow - 1));
+        Assert.Equal(StageManager.StageState.Normal, stages.GetStageState(paid, StageManager.FreeStageRowCount * StageManager.StageInRow - 1));
         int locked = StageManager.FreeStageRowCount * StageManager.StageInRow + 1;
         Assert.Equal(StageManager.StageState.Ad, stages.GetStageState(paid, locked));
         Assert.Equal(StageManager.StageState.Ad, stages.GetStageState(StageInfo.CreateStageInfo(GameMode.Challenge, paid, locked)));
-        Assert.Equal(StageManager.StageState.Free, stages.GetStageState(earth, 6));
+        Assert.Equal(StageManager.StageState.Normal, stages.GetStageState(earth, 6));
         Assert.True(stages.IsThemePurchasedOrFree("THE EARTH"));
         Assert.False(stages.IsThemePurchasedOrFree("MARS"));
-        Assert.Equal(StageManager.StageState.Unlocked, stages.GetStageState(StageInfo.CreateTutorialStageInfo(0)));
+        Assert.Equal(StageManager.StageState.Normal, stages.GetStageState(StageInfo.CreateTutorialStageInfo(0)));
 
         // Watching the ad from any stage of the row opens the whole row, and it stays open.
         UserData.Instance.ShowStageAd(paid, locked);
-        Assert.Equal(StageManager.StageState.Play, stages.GetStageState(paid, locked - 1));
+        Assert.Equal(StageManager.StageState.Normal, stages.GetStageState(paid, locked - 1));
         Assert.True(UserData.Instance.IsShowStageAd(paid, locked - 1));
         UserDataSaveLoad.Load();
         Assert.Equal(StageManager.StageState.Normal, stages.GetStageState(paid, locked + 3));
