@@ -46,9 +46,6 @@ namespace UnityEngine
 
         public static IEnumerable<GameObject> AllObjects() { return objects.ToArray(); }
 
-        // Takes a built object tree out of the scene to serve as a prefab asset: it gets no
-        // messages, is not found, survives scene loads, and Instantiate gives live copies of it.
-
         // ---- scenes
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 

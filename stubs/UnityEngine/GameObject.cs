@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
-        internal bool dontDestroy, isAsset;
+        internal bool dontDestroy;
         Transform transformValue;
 
         public GameObject(string name) : this(name, false) { }
@@ -39,7 +39,7 @@ namespace UnityEngine
             {
                 for (Transform t = transformValue; t != null; t = t.parent)
                     if (!t.gameObject.activeSelfValue) return false;
-                return !destroyed && !isAsset;
+                return !destroyed;
             }
         }
 

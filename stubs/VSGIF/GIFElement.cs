@@ -1,7 +1,7 @@
 // Stand-in for the VSGIF recorder plugin (AppAdvisory.VSGIF), written from how the game calls it.
-// It captures no frames: Record, Pause and ClearFrames only keep the recorder's state; Save writes
-// a blank placeholder GIF into appDataPath (a folder in the player's folder, created on first
-// use); ShareGIF prints the share text and calls its callback.
+// It captures no frames: Record and Pause do nothing; ClearFrames and FlushMemory empty the frame
+// list; Save writes a blank placeholder GIF into appDataPath (a folder in the player's folder,
+// created on first use); ShareGIF prints the share text and calls its callback.
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
