@@ -4,7 +4,7 @@ using UnityEngine;
 public class CommonPopupUI : MonoBehaviour {
 	public static readonly string MessageDailyGiveupStrKey = "MESSAGE_DAILY_GIVEUP";
 
-	public static readonly string MessageQuiStrKey = "MESSAGE_QUIT";
+	public static readonly string MessageQuitStrKey = "MESSAGE_QUIT";
 
 	public static readonly string ErrorTimeSyncStrKey = "ERROR_FAIL_SYNC_TIME";
 

@@ -306,7 +306,7 @@ public class MainUI : MonoBehaviour
             if (Game.StageInfo.mode == GameMode.Tutorial)
             {
                 this.CommonPopupUI.ShowPopup(
-                    LanguageManager.Instance.GetText(CommonPopupUI.MessageQuiStrKey), () => { Application.Quit(); });
+                    LanguageManager.Instance.GetText(CommonPopupUI.MessageQuitStrKey), () => { Application.Quit(); });
                 return;
             }
 
@@ -343,7 +343,7 @@ public class MainUI : MonoBehaviour
             if (resultUI.IsShow || dailyResultUI.IsShow)
             {
                 this.CommonPopupUI.ShowPopup(
-                    LanguageManager.Instance.GetText(CommonPopupUI.MessageQuiStrKey), () => { Application.Quit(); });
+                    LanguageManager.Instance.GetText(CommonPopupUI.MessageQuitStrKey), () => { Application.Quit(); });
             }
             else if (DailyPuzzleUI.IsShow && CenterButtons.IsStateDaily)
             {
@@ -358,7 +358,7 @@ public class MainUI : MonoBehaviour
                 if (Game.IsBeforePlay || Game.IsPause)
                 {
                     this.CommonPopupUI.ShowPopup(
-                        LanguageManager.Instance.GetText(CommonPopupUI.MessageQuiStrKey),
+                        LanguageManager.Instance.GetText(CommonPopupUI.MessageQuitStrKey),
                         () => { Application.Quit(); });
                 }
             }
@@ -438,8 +438,8 @@ public class MainUI : MonoBehaviour
         }
 
         bool canContinue = game.IsFinish ? false : true;
-        string timeStr = game.CurrentStateStageData(canContinue).Save();
-        StageManager.SaveDailyPuzzleRemainStage(game.StageInfo.dateStr, timeStr);
+        string stageText = game.CurrentStateStageData(canContinue).Save();
+        StageManager.SaveDailyPuzzleRemainStage(game.StageInfo.dateStr, stageText);
         GameUI.HideAnim();
 
         DailyPuzzleUI.Init();

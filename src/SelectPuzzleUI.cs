@@ -63,7 +63,7 @@ public class SelectPuzzleUI : MonoBehaviour
         FromStage
     }
     
-    private delegate void buttonAnimdDelegate(ThemeItem item);
+    private delegate void buttonAnimDelegate(ThemeItem item);
     private delegate void stageButtonAnimDelegate(StageItemRowUI row);
 
     void InitViewPortHeight()
@@ -827,7 +827,7 @@ public class SelectPuzzleUI : MonoBehaviour
         animState = AnimState.Hide;
     }
 
-    IEnumerator ShowingButtonAnimation(bool dir, float totalTime, buttonAnimdDelegate del)
+    IEnumerator ShowingButtonAnimation(bool dir, float totalTime, buttonAnimDelegate del)
     {
         int idxMin = GetShowIdxMin();
         int idxMax = GetShowIdxMax();
@@ -887,7 +887,7 @@ public class SelectPuzzleUI : MonoBehaviour
         }
     }
 
-    IEnumerator ShowingButtonAnimation(bool dir, float totalTime, int openThemeIdx, buttonAnimdDelegate del, stageButtonAnimDelegate del2)
+    IEnumerator ShowingButtonAnimation(bool dir, float totalTime, int openThemeIdx, buttonAnimDelegate del, stageButtonAnimDelegate del2)
     {
         int idxMin = GetShowIdxMin();
         int idxMax = GetShowIdxMax();

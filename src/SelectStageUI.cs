@@ -21,7 +21,7 @@ public class SelectStageUI : MonoBehaviour
     private bool isShow = false;
     public bool IsShow { get { return this.isShow; } }
 
-    private delegate void buttonAnimdDelegate(StageItemRowUI item);
+    private delegate void buttonAnimDelegate(StageItemRowUI item);
 
     private List<StageItemRowUI> buttonRows = new List<StageItemRowUI>();
     private List<StageItem> buttons = new List<StageItem>();
@@ -107,7 +107,7 @@ public class SelectStageUI : MonoBehaviour
             obj.transform.localScale = Vector3.one;
             obj.gameObject.SetActive(true);
 
-            bool adStage = purchased || i < StageManager.FreeStageRowCount || UserData.Instance.IsShowStageAd(stageSet, i * buttonsInRow);
+            bool rowShow = purchased || i < StageManager.FreeStageRowCount || UserData.Instance.IsShowStageAd(stageSet, i * buttonsInRow);
             for (int j = 0; j < buttonsInRow; j++)
             {
                 int idx = i * buttonsInRow + j;
@@ -118,7 +118,7 @@ public class SelectStageUI : MonoBehaviour
                     continue;
                 }
 
-                if (adStage)
+                if (rowShow)
                 {
                     obj.stageItems[j].Init(i * buttonsInRow + j, stageSet, stageSet.stages[idx]);
                 }
@@ -136,7 +136,7 @@ public class SelectStageUI : MonoBehaviour
             }
 
             obj.Init(stageSet, i * buttonsInRow);
-            obj.LockObj.SetActive(!adStage);
+            obj.LockObj.SetActive(!rowShow);
 
             this.buttonRows.Add(obj);
 
@@ -215,7 +215,7 @@ public class SelectStageUI : MonoBehaviour
         }
     }
 
-    private IEnumerator ShowingButtonAnimation(bool dir, float totalTime, buttonAnimdDelegate del)
+    private IEnumerator ShowingButtonAnimation(bool dir, float totalTime, buttonAnimDelegate del)
     {
         int rowMin = this.GetShowRowMin();
         int rowMax = this.GetShowRowMax();

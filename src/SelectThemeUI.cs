@@ -9,7 +9,7 @@ public class SelectThemeUI : MonoBehaviour
 
     private List<ThemeItem> buttons = new List<ThemeItem>();
 
-    private delegate void buttonAnimdDelegate(ThemeItem item);
+    private delegate void buttonAnimDelegate(ThemeItem item);
 
     public Animation anim = null;
 
@@ -236,7 +236,7 @@ public class SelectThemeUI : MonoBehaviour
         }
     }
 
-    private IEnumerator ShowingButtonAnimation(bool dir, float totalTime, buttonAnimdDelegate del)
+    private IEnumerator ShowingButtonAnimation(bool dir, float totalTime, buttonAnimDelegate del)
     {
         int min = this.GetShowIdxMin();
         int max = this.GetShowIdxMax();

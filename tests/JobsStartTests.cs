@@ -88,7 +88,7 @@ public class JobsStartTests : HostFixture
         // In a tutorial stage, back asks to quit.
         DragFirstBlock(0, 0);
         Run("key Escape");
-        Assert.Contains(Popup(CommonPopupUI.MessageQuiStrKey), Screen());
+        Assert.Contains(Popup(CommonPopupUI.MessageQuitStrKey), Screen());
     }
 
     [Fact]
@@ -123,7 +123,7 @@ public class JobsStartTests : HostFixture
         Tap("backButton", 2);
         Assert.True(Game.IsPause);
 
-        string quit = Popup(CommonPopupUI.MessageQuiStrKey);
+        string quit = Popup(CommonPopupUI.MessageQuitStrKey);
         Run("key Escape");
         Assert.Contains(quit, Screen());
         Run("tap CancelButton");
