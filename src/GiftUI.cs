@@ -90,9 +90,6 @@ public class GiftUI : MonoBehaviour {
     }
 
     private void Update() {
-        TimeSpan remainTS = UserData.Instance.RewardBox.RemainRewardTime;
-        TimeSpan periodTS = RewardBox.RewardPeriod;
-
         if (state == State.box) {
             UpdateBox();
         }

@@ -95,7 +95,7 @@ public class LockedStageUI : MonoBehaviour
             }
             else if (state == StageManager.StageState.Ad)
             {
-                SetAds((int)(info.StageIdx / StageManager.StageInRow));
+                SetAds(info.StageIdx / StageManager.StageInRow);
             }
         }
         else

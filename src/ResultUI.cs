@@ -357,9 +357,7 @@ public class ResultUI : MonoBehaviour {
     private void OnClickedTutoNextButton() {
         HideAnim();
 
-        int a = UserData.Instance.TutorialStep;
-
-        GameAnalytics.NewDesignEvent(string.Format("tutorial:stage_{0:000}:next", a));
+        GameAnalytics.NewDesignEvent(string.Format("tutorial:stage_{0:000}:next", UserData.Instance.TutorialStep));
 
         if(GameManager.Instance != null) {
             GameManager.Instance.NextStage();
