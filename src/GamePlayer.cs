@@ -1004,8 +1004,6 @@ public class GamePlayer : MonoBehaviour
 
             Block block = blocks[idx];
 
-            Vector3 targetPosition = block.transform.position;
-
             block.transform.localPosition += Dir * 3;
 
             block.gameObject.SetActive(true);
@@ -1288,7 +1286,6 @@ public class GamePlayer : MonoBehaviour
 
         if (hintState != null)
         {
-            int prevStepCount = hintState.result.solution.Count;
             if (result.solution.Count > 0 && result.solution.Count < hintStep)
             {
                 GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("tutorial:stage_002:stage_{0:000}", 4 - result.solution.Count));
@@ -1828,8 +1825,6 @@ public class GamePlayer : MonoBehaviour
     {
         yield return null;
 
-
-        Vector3 startBlockPos = targetblock.transform.localPosition;
 
         targetblock.Move(new Int3(12, 0, 0));
         targetblock.TweenPosition(Size, BlockScale, blockMargin, BlockFinishAnimCurve, false);

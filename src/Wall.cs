@@ -242,7 +242,6 @@ public class Wall : MonoBehaviour{
 
 	public void CreateClearEffect(float scale){
 		Vector3 goalPosVec = (Int3.Scale(this.goalDir, this.size) + this.goalPos).ToVec3() - this.goalDir.ToVec3() / 2;
-		Vector3 goalVec = BlockHelper.blockPosToWorldPos (this.size, goalPosVec, GamePlayer.BlockScale);
 
 		if (this.clearEffectPrefab != null) {
 			GameObject effectObj = GameObject.Instantiate (this.clearEffectPrefab);
