@@ -11,7 +11,7 @@ using Xunit;
 // clock against the ranking stand-in, given up, replayed after an ad, and kept to the synced day.
 public class JobsDailyTests : HostFixture
 {
-    string Today { get { return TimeManager.Instance.SynchronizedTime.ToString("yyyyMMdd"); } }
+    string Today { get { return TimeManager.Instance.SynchronizedTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture); } }
 
     [Fact]
     public void J19_TheDailyUnlocksOnThe45thClearAndOpensWithItsInfo()
